@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace CommonRescource
+{
+    public class SnakeSenceRescoures : BaseSystem
+    {
+    }
+}
