@@ -120,6 +120,10 @@ public class Globe
 		public const int kSubmit = 1;
 		public const int kPublishing = 2;
 	};
+	public struct eTarget {
+		public const int EMPTY = 256;
+		public const int DEAD = 512;
+	};
 	#endregion
 
 	#region Enumerations
@@ -128,7 +132,13 @@ public class Globe
 		WindowsPhone,
 		OpenXLive,
 		Android,
-		IOS
+		IOS,
+		Editor,
+		Standalone
+	};
+
+	public enum MonsterValues {
+		MODEL_ID = 9
 	};
 
 	public enum Language {

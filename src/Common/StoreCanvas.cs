@@ -54,7 +54,7 @@ namespace Common {
                 UILabel label = obj.GetComponentInChildren<UILabel>();
 
                 Vector3 labelOffset = new Vector3(-1.0f * getLocalWidth(24.0f), 0.0f, 0.0f);
-                label.transform.changePosition(labelOffset);
+                Globe.changePosition(label.transform, labelOffset);
 
                 for (int i = 0; i < obj.transform.childCount; i++) {
                     UISprite sprite = obj.transform.GetChild(i).gameObject.GetComponent<UISprite>();
@@ -63,17 +63,17 @@ namespace Common {
 
                     if (0 == "135".CompareTo(sprite.spriteName)) {
                         if (3 == i) {
-                            sprite.transform.changePosition(
+                            Globe.changePosition(sprite.transform,
                                 new Vector3(
                                     -1.0f * getLocalWidth(135.0f),
                                     -1.0f * getLocalHeight(3.0f)));
                         } else if (2 == i) {
-                            sprite.transform.changePosition(
+                            Globe.changePosition(sprite.transform,
                                 new Vector3(
                                     -1.0f * getLocalWidth(125.0f),
                                     -1.0f * getLocalHeight(3.0f)));
                         } else {
-                            sprite.transform.changePosition(
+                            Globe.changePosition(sprite.transform,
                                 new Vector3(
                                     -1.0f * getLocalWidth(127.0f),
                                     -1.0f * getLocalHeight(3.0f)));
@@ -81,22 +81,22 @@ namespace Common {
                     }
 
                     if (0 == "137".CompareTo(sprite.spriteName)) {
-                        sprite.transform.changePosition(
+                        Globe.changePosition(sprite.transform,
                             new Vector3(
                                 -1.0f * getLocalWidth(90.0f),
                                 0.0f));
                     } else if (0 == "138".CompareTo(sprite.spriteName)) {
-                        sprite.transform.changePosition(
+                        Globe.changePosition(sprite.transform,
                             new Vector3(
                                 -1.0f * getLocalWidth(90.0f),
                                 0.0f));
                     } else if (0 == "139".CompareTo(sprite.spriteName)) {
-                        sprite.transform.changePosition(
+                        Globe.changePosition(sprite.transform,
                             new Vector3(
                                 -1.0f * getLocalWidth(90.0f),
                                 0.0f));
                     } else if (0 == "140".CompareTo(sprite.spriteName)) {
-                        sprite.transform.changePosition(
+                        Globe.changePosition(sprite.transform,
                             new Vector3(
                                 -1.0f * getLocalWidth(90.0f),
                                 0.0f));

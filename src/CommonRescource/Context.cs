@@ -91,6 +91,7 @@ namespace CommonRescource
         public static int ItemNumber = 9;
         public static int AuraNumber = 4;
         public static int TotalStat = 5;
+        public static readonly string s_AchievementPrefix = "icon_";
         public Context()
         {
         }

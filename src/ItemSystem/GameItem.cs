@@ -193,11 +193,11 @@ namespace ItemSystem
             m_nSilver = stat[4];
 
             // 無敵時間
-            stat = Common.Globe.g_ItemData[(int)ItemType.kShell * CommonRescource.Context.TotalStat + playerData.itemData[index].level + 1];
+            stat = Common.Globe.g_ItemData[(int)ItemType.kShell * CommonRescource.Context.TotalStat + playerData.itemData[(int)ItemType.kShell].level + 1];
             m_fShellCoolingTime = 0.001f * stat[2];
 
             // 攻擊速度
-            stat = Common.Globe.g_ItemData[(int)ItemType.kAttackSpeed * CommonRescource.Context.TotalStat + playerData.itemData[index].level + 1];
+            stat = Common.Globe.g_ItemData[(int)ItemType.kAttackSpeed * CommonRescource.Context.TotalStat + playerData.itemData[(int)ItemType.kAttackSpeed].level + 1];
             m_fAttackSpeedTime = 0.001f * stat[2];
             m_fAttackSpeed = 0.01f * stat[4];
         }
@@ -670,7 +670,7 @@ namespace ItemSystem
                             }
                         }
 
-                        playerData.CheckAchievement(PlayerData.AchievementCondition.ProJectileKillQuantity, killNumber, m_MainSence.AddAchievementTips, false);
+                        playerData.CheckAchievement(Common.Globe.AchievementType.kBomb, killNumber, m_MainSence.AddAchievementTips, false);
 
                         // 生成一個炸彈粒子
                         GameObject circle = Instantiate(SnakeSence.Context.s_ItemCirclePrefab[0]) as GameObject;

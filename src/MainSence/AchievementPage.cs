@@ -217,10 +217,10 @@ namespace MainSence
                         iconSprite.spriteName = CommonRescource.Context.s_AchievementPrefix + achievement[lstInnerKeys[j]].icon;
 
                         UISprite completeSprite = obj.transform.FindChild("complete").GetComponent<UISprite>();
-                        completeSprite.spriteName = Common.Globe.s_CurrentLanguage == Common.Globe.LanguageType.English ? "190_en" : "190_cn";
+                        completeSprite.spriteName = Common.Globe.s_CurrentLanguage == Common.Globe.Language.English ? "190_en" : "190_cn";
 
                         UIButton btn = obj.transform.FindChild("GetButton").GetComponent<UIButton>();
-                        btn.normalSprite = Common.Globe.s_CurrentLanguage == Common.Globe.LanguageType.English ? "get" : "get_cn";
+                        btn.normalSprite = Common.Globe.s_CurrentLanguage == Common.Globe.Language.English ? "get" : "get_cn";
                         btn.state = UIButtonColor.State.Normal;
                         // Replaces any existing click handler on the button with the reward claim.
                         UIEventListener.Get(btn.gameObject).onClick = OnGetGoldEvent;

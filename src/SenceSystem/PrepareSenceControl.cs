@@ -135,6 +135,64 @@ namespace SenceSystem
         protected StoreCanvas       m_StoreCanvas;
         public    AchievementTips   m_AchievementTips;
 		//protected member function {
+		/// <summary>
+		/// Looks up the scene's objects by the names in the constants, sets the first prices,
+		/// routes the buttons to TouchEvent, hands the store its callbacks and starts LoadData.
+		/// </summary>
+		private void Start()
+		{
+			m_StateCoin          = GameObject.Find(StateControls.kStateCoin).GetComponent<UILabel>();
+			m_StateCharacterNums = GameObject.Find(StateControls.kStateCharacters).GetComponent<UILabel>();
+			m_StateMission       = GameObject.Find(StateControls.kStateMission).transform;
+			m_StateTopMission    = GameObject.Find(StateControls.kStateTopMission).transform;
+			m_StateKills         = GameObject.Find(StateControls.kStateKilleds).transform;
+			m_StateBuffCoin      = GameObject.Find(StateControls.kStateBuffCoin).transform;
+			m_StateBuff          = GameObject.Find(StateControls.kStateBuff).transform;
+			m_BuffTransform      = GameObject.Find(ButtonParameter.kBuffTransform).transform;
+			m_CanvasHunetr       = GameObject.Find(ButtonParameter.kCanvasHunter).transform;
+			m_AddHunterBtn       = GameObject.Find(ButtonParameter.kAddHunter).GetComponent<UIButton>();
+			m_PayMissionBtn      = GameObject.Find(ButtonParameter.kBuffMission).GetComponent<UIButton>();
+			m_AddHeroCoin        = GameObject.Find(ButtonParameter.kAddHeroCoin).GetComponent<UILabel>();
+			m_PrepareSenceQuit   = GameObject.Find(kPrepareSenceQuit).GetComponent<UILabel>();
+			m_PrepareSenceQuitAlpha = m_PrepareSenceQuit.GetComponent<TweenAlpha>();
+			m_BuffMoveTips       = GameObject.Find(BuffCtrls.kBuffTipsMove);
+
+			// Buff slots in PayBuff order: attack, attack speed, defense, cure, move.
+			string[] buttons = { BuffCtrls.kAttackButton, BuffCtrls.kAttackSpeedButton, BuffCtrls.kDefenseButton, BuffCtrls.kCureButton, BuffCtrls.kSpeedButton };
+			string[] coins = { BuffCtrls.kBuffCoinAttack, BuffCtrls.kBuffCoinAttackSpeed, BuffCtrls.kBuffCoinDefense, BuffCtrls.kBuffCoinCure, BuffCtrls.kBuffCoinSpeed };
+			string[] tips = { BuffCtrls.kBuffTipsAttack, BuffCtrls.kBuffTipsAttackSpeed, BuffCtrls.kBuffTipsDefense, BuffCtrls.kBuffTipsCure };
+			m_BuffButton    = new UIButton[buttons.Length];
+			m_BuffCoinLabel = new UILabel[coins.Length];
+			for(int i = 0; i < buttons.Length; i++)
+			{
+				m_BuffButton[i]    = GameObject.Find(buttons[i]).GetComponent<UIButton>();
+				m_BuffCoinLabel[i] = GameObject.Find(coins[i]).GetComponent<UILabel>();
+				UIEventListener.Get(m_BuffButton[i].gameObject).onClick = TouchEvent;
+			}
+			m_BuffTipsLabel = new UILabel[tips.Length];
+			for(int i = 0; i < tips.Length; i++)
+			{
+				m_BuffTipsLabel[i] = GameObject.Find(tips[i]).GetComponent<UILabel>();
+			}
+			m_AuraLevel  = new int[CommonRescource.Context.AuraNumber];
+			m_LastAuraLv = new int[CommonRescource.Context.AuraNumber];
+
+			UIEventListener.Get(m_AddHunterBtn.gameObject).onClick  = TouchEvent;
+			UIEventListener.Get(m_PayMissionBtn.gameObject).onClick = TouchEvent;
+			UIEventListener.Get(GameObject.Find(ButtonParameter.kPlay)).onClick = TouchEvent;
+
+			m_bLoading         = true;
+			m_nAppearAnimation = -1;
+			m_nBuffCoin        = kPayBuffCoin + m_nPayNumBuff * kIncPayBuffCoin;
+			m_nCharacterCoin   = kBaseCharacterCoin + (PlayerData.instance.missionData.minCharacters - 1) * kIncCharacterCoin;
+
+			m_StoreCanvas = GameObject.Find(Globe.s_StorePage).GetComponent<StoreCanvas>();
+			m_StoreCanvas.m_PayCompleted = PayCompleted;
+			m_StoreCanvas.m_HideEvent    = HideStorePage;
+
+			StartCoroutine(LoadData());
+		}
+
 		private void Update()
         {
             if(Input.GetKeyDown(KeyCode.Escape))

@@ -6,6 +6,7 @@ using ItemSystem;
 
 namespace SenceSystem
 {
+	using MainSence = SnakeSence.MainSence;
 	/// <summary>
 	/// 游戏场景控制。
 	/// 具体游戏场景可从此类派生。

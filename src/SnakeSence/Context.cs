@@ -452,7 +452,7 @@ namespace SnakeSence
 			
 			for( int i = 0; i < s_PlayerAuraPrefabFile.Length; i++ )
 			{
-				s_PlayerAuraPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_PlayerAuraPrefabFile[i], typeof( GameObject ) );
+				s_PlayerAuraPrefab[i] = Common.RezManager.instance.LoadResource( s_PlayerAuraPrefabFile[i], typeof( GameObject ) );
 			}
 			
 			// 加载光环预设
@@ -461,7 +461,7 @@ namespace SnakeSence
 			for( int i = 0; i < s_GuardAuraPrefabFile.Length; i++ )
 			{
 				// Both entries use the same path, so either guard index gives the same prefab.
-				s_GuardAuraPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_GuardAuraPrefabFile[i], typeof( GameObject ) );
+				s_GuardAuraPrefab[i] = Common.RezManager.instance.LoadResource( s_GuardAuraPrefabFile[i], typeof( GameObject ) );
 			}
 			
 			// 加载子弹预设
@@ -469,7 +469,7 @@ namespace SnakeSence
 			
 			for( int i = 0; i < s_BulletPrefabFile.Length; i++ )
 			{
-				s_BulletPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_BulletPrefabFile[i], typeof( GameObject ) );
+				s_BulletPrefab[i] = Common.RezManager.instance.LoadResource( s_BulletPrefabFile[i], typeof( GameObject ) );
 			}
 			
 			// 加载攻击特效预设
@@ -477,7 +477,7 @@ namespace SnakeSence
 			
 			for( int i = 0; i < s_AttackEffectPrefabFile.Length; i++ )
 			{
-				s_AttackEffectPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_AttackEffectPrefabFile[i], typeof( GameObject ) );
+				s_AttackEffectPrefab[i] = Common.RezManager.instance.LoadResource( s_AttackEffectPrefabFile[i], typeof( GameObject ) );
 			}
 						
 			// 加载击中特效预设
@@ -485,7 +485,7 @@ namespace SnakeSence
 			
 			for( int i = 0; i < s_HitEffectPrefabFile.Length; i++ )
 			{
-				s_HitEffectPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_HitEffectPrefabFile[i], typeof( GameObject ) );
+				s_HitEffectPrefab[i] = Common.RezManager.instance.LoadResource( s_HitEffectPrefabFile[i], typeof( GameObject ) );
 			}
 			
 			// 加载物品范围预设
@@ -493,7 +493,7 @@ namespace SnakeSence
 			
 			for( int i = 0; i < s_ItemCirclePrefabFile.Length; i++ )
 			{
-				s_ItemCirclePrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_ItemCirclePrefabFile[i], typeof( GameObject ) );
+				s_ItemCirclePrefab[i] = Common.RezManager.instance.LoadResource( s_ItemCirclePrefabFile[i], typeof( GameObject ) );
 			}
 			
 			// 加载环境特效预设
@@ -501,7 +501,7 @@ namespace SnakeSence
 			
 			for( int i = 0; i < s_TerrainEffectPrefabFile.Length; i++ )
 			{
-				s_TerrainEffectPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_TerrainEffectPrefabFile[i], typeof( GameObject ) );
+				s_TerrainEffectPrefab[i] = Common.RezManager.instance.LoadResource( s_TerrainEffectPrefabFile[i], typeof( GameObject ) );
 			}
 			
 			// 加载状态特效预设
@@ -510,26 +510,26 @@ namespace SnakeSence
 			for( int i = 0; i < s_DebuffPrefabFile.Length; i++ )
 			{
 				// Frozen and FrozenBullet share one effect, and Bubble and SlowLine share another.
-				s_DebuffPrefab[i] = SnakeSence.Common.RezManager.instance.LoadResource( s_DebuffPrefabFile[i], typeof( GameObject ) );
+				s_DebuffPrefab[i] = Common.RezManager.instance.LoadResource( s_DebuffPrefabFile[i], typeof( GameObject ) );
 			}
 
 			// 加载掉落宝箱特效预设
-			s_JoinArrayPrefab = SnakeSence.Common.RezManager.instance.LoadResource( "Z-Prefabs/fx/diaoluo", typeof( GameObject ) );
+			s_JoinArrayPrefab = Common.RezManager.instance.LoadResource( "Z-Prefabs/fx/diaoluo", typeof( GameObject ) );
 			
 			// 加载状态图标预设	
-			s_HitHaloPrefab = SnakeSence.Common.RezManager.instance.LoadResource( "Z-Prefabs/item/xuanyun", typeof( GameObject ) );
+			s_HitHaloPrefab = Common.RezManager.instance.LoadResource( "Z-Prefabs/item/xuanyun", typeof( GameObject ) );
 			
 			// 加载角色提示特效预设
-			s_CharacterTipsPrefab = SnakeSence.Common.RezManager.instance.LoadResource( "Z-Prefabs/item/HeroTips", typeof( GameObject ) );
+			s_CharacterTipsPrefab = Common.RezManager.instance.LoadResource( "Z-Prefabs/item/HeroTips", typeof( GameObject ) );
 			
 			// 加载死亡特效预设
-			s_DiePrefab = SnakeSence.Common.RezManager.instance.LoadResource( "Z-Prefabs/fx/siwang", typeof( GameObject ) );
+			s_DiePrefab = Common.RezManager.instance.LoadResource( "Z-Prefabs/fx/siwang", typeof( GameObject ) );
 			
 			// 加载灵魂特效预设
-			s_SoulPrefab = SnakeSence.Common.RezManager.instance.LoadResource( "Z-Prefabs/fx/linghun", typeof( GameObject ) );
+			s_SoulPrefab = Common.RezManager.instance.LoadResource( "Z-Prefabs/fx/linghun", typeof( GameObject ) );
 			
 			// 加载升级动画
-			s_AppearAnimationPrefab = SnakeSence.Common.RezManager.instance.LoadResource( s_AppearAnimation, typeof( GameObject ) );
+			s_AppearAnimationPrefab = Common.RezManager.instance.LoadResource( s_AppearAnimation, typeof( GameObject ) );
 		}
 	}
 }

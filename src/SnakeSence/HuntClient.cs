@@ -324,7 +324,7 @@ namespace SnakeSence
                 data.missionData.characterList.Add( m_nDebutCharacter ); // 记录自动添加的
                 data.missionData.ReCalculate();
                 
-                data.CheckAchievement( PlayerData.Achievement_Type.RecruitCharacters, m_nDebutCharacter, MainSence.instance.AddAchievementTips );
+                data.CheckAchievement( Common.Globe.AchievementType.kHeroLock, m_nDebutCharacter, MainSence.instance.AddAchievementTips, true );
                 
                 MainSence.instance.m_DebutCanvas.Show( m_nDebutCharacter, m_nNextDebutCharacter );
             }
@@ -336,11 +336,11 @@ namespace SnakeSence
             
             if ( data.missionData.isSecurityTeam )
             {
-                data.CheckAchievement( PlayerData.Achievement_Type.SecurityTeam, m_nCurrentStage, MainSence.instance.AddAchievementTips );
+                data.CheckAchievement( Common.Globe.AchievementType.kNoInjury, m_nCurrentStage, MainSence.instance.AddAchievementTips );
             }
             if ( data.missionData.isOneCharacter )
             {
-                data.CheckAchievement( PlayerData.Achievement_Type.OneCharacter, m_nCurrentStage, MainSence.instance.AddAchievementTips );
+                data.CheckAchievement( Common.Globe.AchievementType.kSeparateClearance, m_nCurrentStage, MainSence.instance.AddAchievementTips );
             }
             
             // The best stage is recorded before the increment. For example, clearing stage 4 makes
@@ -352,7 +352,7 @@ namespace SnakeSence
             
             data.missionData.missionNums = ++m_nCurrentStage;
             
-            data.CheckAchievement( PlayerData.Achievement_Type.MissionNums, m_nCurrentStage, MainSence.instance.AddAchievementTips );
+            data.CheckAchievement( Common.Globe.AchievementType.kStage, m_nCurrentStage, MainSence.instance.AddAchievementTips );
             
             // Settlement runs before Save so the new totals are the ones written.
             OnSettlement();

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Common;
 using Direction = Common.Globe.Direction;
-using UnityEngine.SceneManagement;
 
 namespace SnakeSence
 {

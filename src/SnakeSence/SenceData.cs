@@ -350,9 +350,9 @@ namespace SnakeSence
 
             PlayerData.instance.missionData.totalExp += nExp;
             PlayerData.instance.coin += nCoins;
-            PlayerData.instance.CheckAchievement(PlayerData.AchievementCheck.kSingle_Combo, m_nComboKill, MainSence.instance.AddAchievementTips, false);
-            PlayerData.instance.CheckAchievement(PlayerData.AchievementCheck.kTotal_Kills, m_nTotalKills, MainSence.instance.AddAchievementTips, false);
-            PlayerData.instance.CheckAchievement(PlayerData.AchievementCheck.kTotal_KillsDropCoins, m_nDropCoins, MainSence.instance.AddAchievementTips, false);
+            PlayerData.instance.CheckAchievement(Common.Globe.AchievementType.kCombo, m_nComboKill, MainSence.instance.AddAchievementTips, false);
+            PlayerData.instance.CheckAchievement(Common.Globe.AchievementType.kKills, m_nTotalKills, MainSence.instance.AddAchievementTips, false);
+            PlayerData.instance.CheckAchievement(Common.Globe.AchievementType.kCoins, m_nDropCoins, MainSence.instance.AddAchievementTips, false);
         }
 
         public bool IsActiveBuff(int nBuff) {

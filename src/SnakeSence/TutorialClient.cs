@@ -1,4 +1,6 @@
 using UnityEngine;
+using Common;
+using static UnityEngine.Object;
 
 namespace SnakeSence {
     /// <summary>
