@@ -205,7 +205,7 @@ namespace UnityEngine
         static float Wrap(double rad) {
             double d = rad * Mathf.Rad2Deg % 360.0;
             if (d < 0) d += 360.0;
-            return (float)d;
+            return (float)(d + 0.0);   // no -0
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) {

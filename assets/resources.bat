@@ -1,0 +1,9 @@
+BG6
+Cover
+EmailLogo
+BG_PIC0
+BG_PIC1
+BG_PIC2
+BG_PIC3
+BG_PIC4
+BG_PIC5
