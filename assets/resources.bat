@@ -7,3 +7,4 @@ BG_PIC2
 BG_PIC3
 BG_PIC4
 BG_PIC5
+UPTipsEffect

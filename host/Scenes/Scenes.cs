@@ -16,6 +16,8 @@ namespace Host
             Build.Prefab("Prefabs/PlayerData", () => Build.Child<PlayerData>("PlayerData", null).gameObject);
             Build.Prefab("Prefabs/SoundManager", () => Build.Child<SoundManager>("SoundManager", null).gameObject);
             MenuPrefabs();
+            EnginePlayer.scenes["PrepareSence"] = Prepare;
+            PreparePrefabs();
         }
 
         /// <summary>The first scene: the object whose LoadingControl loads the game.</summary>

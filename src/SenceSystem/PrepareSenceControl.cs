@@ -246,7 +246,7 @@ namespace SenceSystem
 					    // Shortfall passed to the store, e.g. price 300 with 250 available opens
 					    // the store asking for 50.
 					    int coin = m_nCharacterCoin - (data.coin - m_nPayCoin);
-					    m_StoreCanvas.Show(coin);
+					    m_StoreCanvas.Show(coin + data.coin);
 				    }
 				    else
 				    {
@@ -342,7 +342,7 @@ namespace SenceSystem
 				    if(data.coin - m_nPayCoin < nMissionCoin)
 				    {
 					    int coin = nMissionCoin - (data.coin - m_nPayCoin);
-					    m_StoreCanvas.Show(coin);
+					    m_StoreCanvas.Show(coin + data.coin);
 					    // Returns early so no sound or UpdateState runs while the store is shown.
 					    return;
 				    }
@@ -571,7 +571,7 @@ namespace SenceSystem
             if(data.coin - m_nPayCoin < m_nBuffCoin)
             {
 				int coin = m_nBuffCoin - (data.coin - m_nPayCoin);
-				m_StoreCanvas.Show(coin);
+				m_StoreCanvas.Show(coin + data.coin);
             }
             else
             {
