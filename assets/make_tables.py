@@ -165,3 +165,40 @@ write('CheckpointData.dat', {
     2: [1, 0, 8, 16, 2, 3, 2800, 200, 1000, 6, 2, 120, 10, 3, 30, 10, 300],
     3: [1, 0, 10, 20, 2, 3, 2600, 200, 1000, 6, 2, 140, 10, 3, 30, 10, 300],
 })
+
+# MonsterAttributes: 0 type (2 guard, 3 elite, 5 boss), 1 detection, 2 hp, 3 attack, 4 interval ms,
+# 5-6 search params, 7 move step, 8 skill, 9 prefab, 10 damage ratio, 11-13 -, 14 first stage,
+# 15 end stage (exclusive; -1 open), 16-17 -, 18 attack type, 19 bullet speed, 20-21 attack params,
+# 22 space id, 23 appearances per run (0 unlimited), 24 most alive at once (0 no cap).
+def monster(kind, hp, att, ms, skill, prefab, first, end, space, total, alive, atype, speed, rng):
+    return [kind, 1, hp, att, ms, 2, 0, 15, skill, prefab, 100, 0, 0, 0, first, end, 0, 0,
+            atype, speed, rng, 0, space, total, alive]
+
+
+MONSTERS = {  # per space: id offset: type, hp, att, ms, skill, prefab, first, end, total, alive, atype, speed, range
+    1: (2, 40, 8, 1500, 4, 0, -1, -1, 0, 0, 1, 0, 2),     # a guard, every stage
+    2: (2, 30, 6, 2000, 5, 1, 2, -1, 0, 3, 1, 40, 1),     # an archer from stage 2
+    3: (3, 80, 12, 1800, 4, 2, 3, -1, 0, 2, 1, 0, 2),     # an elite from stage 3
+    4: (2, 20, 30, 1000, 7, 0, 3, -1, 0, 2, 3, 0, 2),     # a bomber from stage 3: blows up on death
+    9: (5, 150, 20, 2000, 6, 3, -1, -1, 0, 1, 3, 0, 2),   # the boss, the stage's last spawn
+}
+monsters = {100: monster(2, 40, 5, 2000, 4, 0, -1, -1, -1, 0, 0, 1, 0, 2)}  # the tutorial's
+for space in range(6):
+    for offset, (kind, hp, att, ms, skill, prefab, first, end, total, alive, atype, speed, rng) \
+            in MONSTERS.items():
+        monsters[space * 10 + offset] = monster(kind, hp, att, ms, skill, prefab, first, end, space,
+                                                total, alive, atype, speed, rng)
+write('MonsterAttributes.dat', monsters)
+
+# SnakeAvatarSkills: 0 flags (1 no turning while launched, 2 death skill, 4 heal, 8 effect not
+# rotated), 1 attack effect (-1 bullet instead), 2 bullet (-1 melee), 3 hit effect (-1 none),
+# 4 blood effect, 5 hit sound (0 none), 6 launch sound, 7 terrain effect (0 Pit, -1 none).
+write('SnakeAvatarSkills.dat', {
+    1: [0, 0, -1, 0, 0, 12, 0, -1],     # heroes' blade: AttackEffect0, hit qiege04
+    2: [0, -1, 0, 14, 0, 0, 24, -1],    # heroes' shot: bullet0, hit zidanB
+    3: [4, -1, -1, 16, 0, 0, 0, -1],    # heroes' heal: ReplyBlood on the healed
+    4: [1, 1, -1, 2, 0, 0, 0, -1],      # monsters' blow: AttackEffect2, hit chui
+    5: [0, -1, 1, 3, 0, 0, 0, -1],      # monsters' shot: bullet1 (animated), hit dian1
+    6: [8, 3, -1, 4, 0, 0, 0, -1],      # the boss's strike: AttackEffect3, hit BOSSdian
+    7: [2, -1, -1, 9, 0, 37, 0, 0],     # a bomber's death: BOOM03 and a pit
+})

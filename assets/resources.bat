@@ -8,3 +8,13 @@ BG_PIC3
 BG_PIC4
 BG_PIC5
 UPTipsEffect
+Aura_Boss
+Bundle
+Frozen
+koushui
+xuanyun
+HeroTips
+EnemyTips
+effect0
+effect1
+effect7

@@ -18,6 +18,21 @@ namespace Tests
             return saveFolder;
         }
 
+        /// <summary>
+        /// A saved game past the tutorial with that many coins, started and taken from the start
+        /// screen to the character page.
+        /// </summary>
+        public static string Menu(int coins)
+        {
+            string saveFolder = Start();
+            PlayerData.instance.completeTutorial = true;
+            PlayerData.instance.coin = coins;
+            PlayerData.instance.SaveData();
+            Start(saveFolder);
+            Run("tap Cover", "wait 1");
+            return saveFolder;
+        }
+
         /// <summary>Typed commands, one a line; returns what they print.</summary>
         public static string Run(params string[] commands)
         {

@@ -18,6 +18,8 @@ namespace Host
             MenuPrefabs();
             EnginePlayer.scenes["PrepareSence"] = Prepare;
             PreparePrefabs();
+            EnginePlayer.scenes["SnakeSence"] = Stage;
+            StagePrefabs();
         }
 
         /// <summary>The first scene: the object whose LoadingControl loads the game.</summary>
