@@ -170,24 +170,26 @@ write('CheckpointData.dat', {
 # 5-6 search params, 7 move step, 8 skill, 9 prefab, 10 damage ratio, 11-13 -, 14 first stage,
 # 15 end stage (exclusive; -1 open), 16-17 -, 18 attack type, 19 bullet speed, 20-21 attack params,
 # 22 space id, 23 appearances per run (0 unlimited), 24 most alive at once (0 no cap).
-def monster(kind, hp, att, ms, skill, prefab, first, end, space, total, alive, atype, speed, rng):
-    return [kind, 1, hp, att, ms, 2, 0, 15, skill, prefab, 100, 0, 0, 0, first, end, 0, 0,
+def monster(kind, hp, att, ms, step, skill, prefab, first, end, space, total, alive, atype, speed,
+            rng):
+    return [kind, 1, hp, att, ms, 2, 0, step, skill, prefab, 100, 0, 0, 0, first, end, 0, 0,
             atype, speed, rng, 0, space, total, alive]
 
 
-MONSTERS = {  # per space: id offset: type, hp, att, ms, skill, prefab, first, end, total, alive, atype, speed, range
-    1: (2, 40, 8, 1500, 4, 0, -1, -1, 0, 0, 1, 0, 2),     # a guard, every stage
-    2: (2, 30, 6, 2000, 5, 1, 2, -1, 0, 3, 1, 40, 1),     # an archer from stage 2
-    3: (3, 80, 12, 1800, 4, 2, 3, -1, 0, 2, 1, 0, 2),     # an elite from stage 3
-    4: (2, 20, 30, 1000, 7, 0, 3, -1, 0, 2, 3, 0, 2),     # a bomber from stage 3: blows up on death
-    9: (5, 150, 20, 2000, 6, 3, -1, -1, 0, 1, 3, 0, 2),   # the boss, the stage's last spawn
+MONSTERS = {  # id in its space: type, hp, att, ms, step, skill, prefab, first, end, total, alive,
+    #                            attack type, bullet speed, range
+    1: (2, 30, 8, 1500, 15, 4, 0, -1, -1, 0, 0, 1, 0, 2),    # a guard, every stage
+    2: (2, 20, 6, 2000, 15, 5, 1, 2, -1, 0, 3, 1, 40, 1),    # an archer from stage 2
+    3: (3, 60, 12, 1800, 12, 4, 2, 3, -1, 0, 2, 1, 0, 2),    # an elite from stage 3
+    4: (2, 15, 30, 1000, 15, 7, 0, 3, -1, 0, 2, 3, 0, 2),    # a bomber from stage 3: blows up when it dies
+    9: (5, 80, 20, 2000, 10, 6, 3, -1, -1, 0, 1, 3, 0, 2),   # the boss: each stage's last spawn
 }
-monsters = {100: monster(2, 40, 5, 2000, 4, 0, -1, -1, -1, 0, 0, 1, 0, 2)}  # the tutorial's
+monsters = {100: monster(2, 40, 5, 2000, 15, 4, 0, -1, -1, -1, 0, 0, 1, 0, 2)}  # the tutorial's
 for space in range(6):
-    for offset, (kind, hp, att, ms, skill, prefab, first, end, total, alive, atype, speed, rng) \
-            in MONSTERS.items():
-        monsters[space * 10 + offset] = monster(kind, hp, att, ms, skill, prefab, first, end, space,
-                                                total, alive, atype, speed, rng)
+    for offset, row in MONSTERS.items():
+        kind, hp, att, ms, step, skill, prefab, first, end, total, alive, atype, speed, rng = row
+        monsters[space * 10 + offset] = monster(kind, hp, att, ms, step, skill, prefab, first, end,
+                                                space, total, alive, atype, speed, rng)
 write('MonsterAttributes.dat', monsters)
 
 # SnakeAvatarSkills: 0 flags (1 no turning while launched, 2 death skill, 4 heal, 8 effect not

@@ -37,7 +37,8 @@ namespace Host
             sence.m_InvalidObjects = Build.Obj("InvalidObjects", null).transform;
             // Speed multiples under Bundle, Frozen, FrozenBullet, Bubble, SlowLine.
             sence.m_DebuffEffect = new[] { 0f, 0f, 0.3f, 0.6f, 0.5f };
-            Build.Child<ItemSystem.GameItem>("EffectPool", null);
+            // Items are picked up within the leader's footprint (three cells wide).
+            Build.Child<ItemSystem.GameItem>("EffectPool", null).m_ItemRadius = 0.3f;
 
             // The HUD: buff levels, coins, team, stage banner, score, kills, combo, progress, pause.
             GameObject hud = Build.Child<SenceSystem.SnakeSenceControl>("Canvas", ui).gameObject;
@@ -201,7 +202,7 @@ namespace Host
             {
                 if (!path.EndsWith("/LaserEmitter"))
                 {
-                    StageClip(StageName(path), 0.6f, Build.Event(0.25f, "Attack"), Build.Event(0.45f, "FinishAttack"), Build.Event(0.6f, "DestroySelf"));
+                    StageClip(StageName(path), 0.5f, Build.Event(0.1f, "Attack"), Build.Event(0.4f, "FinishAttack"), Build.Event(0.5f, "DestroySelf"));
                 }
             }
             foreach (string path in Context.s_HitEffectPrefabFile)
