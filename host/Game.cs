@@ -128,7 +128,7 @@ namespace Host
             return true;
         }
 
-        /// <summary>The loaded scene's name, then each shown label and sprite.</summary>
+        /// <summary>The loaded scene's name, then each shown label and sprite, and in a stage each avatar.</summary>
         public static string Show()
         {
             StringBuilder text = new StringBuilder("scene: " + Application.loadedLevelName + "\n");
@@ -147,6 +147,16 @@ namespace Host
                 else if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName))
                 {
                     text.Append("  " + widget.name + ": " + sprite.spriteName + "\n");
+                }
+            }
+            // In a stage: each hunter and monster, where it stands on the grid.
+            foreach (SnakeSence.Avatar avatar in UnityEngine.Object.FindObjectsOfType<SnakeSence.Avatar>())
+            {
+                if (avatar.terrain != null)
+                {
+                    Vector3 at = avatar.transform.position;
+                    text.Append("  " + avatar.name.Replace("(Clone)", "") + ": hp " + Math.Ceiling(avatar.hp) + " at "
+                        + avatar.terrain.GetGridX(at) + "," + avatar.terrain.GetGridZ(at) + " " + avatar.direction + "\n");
                 }
             }
             return text.ToString();
