@@ -18,3 +18,4 @@ EnemyTips
 effect0
 effect1
 effect7
+shouzhi

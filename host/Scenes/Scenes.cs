@@ -20,6 +20,7 @@ namespace Host
             PreparePrefabs();
             EnginePlayer.scenes["SnakeSence"] = Stage;
             StagePrefabs();
+            EnginePlayer.scenes["TutorialSence"] = Tutorial;
         }
 
         /// <summary>The first scene: the object whose LoadingControl loads the game.</summary>

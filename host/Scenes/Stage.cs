@@ -17,8 +17,15 @@ namespace Host
 
         static void Stage()
         {
+            GameObject ui;
+            StageBuild(out ui);
+        }
+
+        /// <summary>The stage's set-up, shared with the tutorial: its MainSence, and its UI root in ui.</summary>
+        static SnakeSence.MainSence StageBuild(out GameObject ui)
+        {
             // The interface comes first, so that its camera is the first one (StoreCanvas uses it).
-            GameObject ui = Build.Obj("UI Root", null);
+            ui = Build.Obj("UI Root", null);
             ui.AddComponent<UIRoot>();
             Build.Child<Camera>("Camera", ui).orthographicSize = 1f;
 
@@ -160,6 +167,7 @@ namespace Host
             flash.alpha = 0f;
             achievement.m_FlashTweenAlpha = StageFade(flash.gameObject, 1f, 0f, 0.5f, null);
             sence.m_AchievementTips = achievement;
+            return sence;
         }
 
         static void StagePrefabs()
@@ -236,26 +244,29 @@ namespace Host
             });
         }
 
-        /// <summary>A space: 64 x 64 cells of 0.2 around the middle, one rock, born cells.</summary>
+        /// <summary>A space: 64 x 64 cells of 0.2 around the middle (space 0: 64 x 80), one rock, born cells.</summary>
         static GameObject StageSpace(int id)
         {
             GameObject space = Build.Obj("space" + id, null);
             ChunkSpace chunk = space.AddComponent<ChunkSpace>();
             chunk.m_BackgroundMusic = "bg" + (id + 2);
             ChunkTerrain terrain = chunk.m_TerrainChunk = Build.Child<ChunkTerrain>("Terrain", space);
+            // Space 0 (stage 1's) is also the tutorial's: 16 more rows toward the front (-z), for
+            // its walk of 30 rows back and about 60 forward; the rest lies where it does in the others.
+            int front = id == 0 ? 16 : 0;
             terrain.m_GridSize = 0.2f;
             terrain.m_GridX = 64;
-            terrain.m_GridZ = 64;
-            terrain.m_Origin = new Vector3(-6.3f, 0f, -6.3f);
+            terrain.m_GridZ = 64 + front;
+            terrain.m_Origin = new Vector3(-6.3f, 0f, -6.3f - front * terrain.m_GridSize);
             List<int> rock = new List<int>();
             for (int i = 0; i < 9; ++i)
             {
-                rock.Add(kStageRocks[id][0] + i % 3 + (kStageRocks[id][1] + i / 3) * terrain.m_GridX);
+                rock.Add(kStageRocks[id][0] + i % 3 + (kStageRocks[id][1] + front + i / 3) * terrain.m_GridX);
             }
             terrain.m_Obstacles = rock.ToArray();
             terrain.m_MaxGuards = 4;
             terrain.m_PlayerBornX = 16;
-            terrain.m_PlayerBornZ = 24;
+            terrain.m_PlayerBornZ = 24 + front;
             terrain.m_GuardBornGrids = new int[0];
             terrain.m_BornDistance = 10;
             return space;

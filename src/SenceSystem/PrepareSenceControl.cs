@@ -243,7 +243,7 @@ namespace SenceSystem
 				    // raw balance.
 				    if(data.coin - m_nPayCoin < m_nCharacterCoin)
 				    {
-					    // Shortfall passed to the store, e.g. price 300 with 250 available opens
+					    // The store asks for the shortfall, e.g. price 300 with 250 available opens
 					    // the store asking for 50.
 					    int coin = m_nCharacterCoin - (data.coin - m_nPayCoin);
 					    m_StoreCanvas.Show(coin + data.coin);

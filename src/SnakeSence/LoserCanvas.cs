@@ -99,9 +99,9 @@ namespace SnakeSence {
         public void DoRevive() {
             PlayerData data = PlayerData.instance;
             if( data.coin < m_nRaisedGold ) {
-                // Opens the store for only the shortfall, e.g. price 400 with 150 coins asks for
-                // 250.
-                m_StoreCanvas.Show( m_nRaisedGold - data.coin );
+                // The store asks for only the shortfall, e.g. price 400 with 150 coins asks for
+                // 250 (Show takes the price and subtracts the coins).
+                m_StoreCanvas.Show( m_nRaisedGold );
                 return;
             }
 
