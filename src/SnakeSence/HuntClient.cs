@@ -713,7 +713,7 @@ namespace SnakeSence
                     }
                     else
                     {
-                        m_AppearGuards.RemoveAt( nLocal );
+                        m_AppearGuards.Remove( nIdentity );
                         
                         // 被小怪跟随的怪物删除时要把保存的被小怪组合的容器删除
                         for ( int i = 0; i < m_EntourageGuards.Count; i++ )
