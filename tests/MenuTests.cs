@@ -108,7 +108,7 @@ namespace Tests
         {
             Harness.Menu(10000);
             Harness.Run("tap ShopButton", "wait 0.5", "tap Item2");
-            for (int i = 0; i < 5; ++i) Harness.Run("tap ShopUpgrade");
+            for (int i = 0; i < 6; ++i) Harness.Run("tap ShopUpgrade");
             Assert.Equal(4, Data.itemData[2].level);
             Assert.Equal(10000 - 300 - 600 - 1200 - 2400, Data.coin);
             Assert.Contains("Experience Lv.5", Show());
@@ -152,6 +152,8 @@ namespace Tests
             Harness.Start(folder);
             Harness.Run("tap Cover", "wait 0.5", "tap OptionsButton");
             Assert.Contains("MusicVolume: 75%", Show());
+            Harness.Run("tap OptionsTutorial", "wait 0.2");
+            Assert.Equal(Globe.s_TutorialSence, Application.loadedLevelName);
         }
 
         [Fact]
@@ -179,7 +181,8 @@ namespace Tests
             Harness.Run("tap CoinButton", "wait 0.5", "back", "wait 0.5");
             Assert.False(GameObject.Find(Globe.s_StorePage).GetComponent<StoreCanvas>().isShow);
             Assert.False(EnginePlayer.quitRequested);
-            Harness.Run("tap GooglePlayButton", "back");
+            Assert.Contains("GameCenterMessage: Not signed in to the game centre.", Harness.Run("tap GooglePlayButton", "show"));
+            Harness.Run("back");
             Assert.True(EnginePlayer.quitRequested);
         }
 

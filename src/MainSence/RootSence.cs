@@ -356,6 +356,8 @@ namespace MainSence
 
         public void UnconnectGameCenter()
         {
+            m_GameCenterMessageAlpha.tweenFactor = 0;
+            m_GameCenterMessageAlpha.PlayForward();
         }
 
 		/// <summary>
