@@ -71,6 +71,26 @@ namespace Host
             return tween;
         }
 
+        /// <summary>An alpha tween from one value to another, waiting to be played.</summary>
+        public static TweenAlpha Fade(GameObject go, float from, float to, float duration, EventDelegate.Callback onFinished = null)
+        {
+            TweenAlpha tween = Tween<TweenAlpha>(go, duration, onFinished);
+            tween.from = from;
+            tween.to = to;
+            return tween;
+        }
+
+        /// <summary>A row of digit sprites, one a decimal place.</summary>
+        public static GameObject Digits(string name, string digit, int count, GameObject parent)
+        {
+            GameObject row = Obj(name, parent);
+            for (int i = 0; i < count; ++i)
+            {
+                Sprite(digit + i, row);
+            }
+            return row;
+        }
+
         /// <summary>An animator with states of that length; each event is (time, method).</summary>
         public static Animator Animator(GameObject go, float length, params string[] states)
         {

@@ -14,23 +14,10 @@ namespace Host
 
         static void Menu()
         {
-            GameObject ui = Build.Obj("UI Root", null);
-            ui.layer = LayerMask.NameToLayer("UI");
-            ui.transform.localScale = Vector3.one * (2f / 640f);
-            ui.AddComponent<UIRoot>().activeHeight = 640;
-            Build.Child<Camera>("Camera", ui).orthographicSize = 1f;
+            GameObject ui = UIRoot();
             GameObject lockPrefab = EnginePlayer.BuildAsset(MenuLock);
 
-            // The pop-up of a new achievement: shown while its fade runs.
-            AchievementTips tips = Build.Child<AchievementTips>("AchievementTips", ui);
-            tips.gameObject.AddComponent<UIPanel>().alpha = 0f;
-            tips.m_BackgroundTweenAlpha = MenuFade(tips.gameObject, 1f, 0f, 3f);
-            tips.m_IconSprite = Build.Sprite("AchievementIcon", tips.gameObject);
-            tips.m_NameLabel = Build.Label("AchievementName", tips.gameObject);
-            tips.m_TextLabel = Build.Label("AchievementText", tips.gameObject);
-            UISprite flash = Build.Sprite("AchievementFlash", tips.gameObject, "flash");
-            flash.alpha = 0f;
-            tips.m_FlashTweenAlpha = MenuFade(flash.gameObject, 1f, 0f, 0.5f);
+            AchievementTips tips = AchievementTips(ui);
 
             RootSence root = Build.Child<RootSence>("RootSence", ui);
             root.m_AchievementTips = tips;
@@ -46,7 +33,7 @@ namespace Host
             MenuFloatingLabels("DecCoins", coinBar);
             UILabel gameCenter = Build.Label(RootSence.kGameCenterMessage, ui);
             gameCenter.alpha = 0f;
-            MenuFade(gameCenter.gameObject, 1f, 0f, 2f);
+            Build.Fade(gameCenter.gameObject, 1f, 0f, 2f);
 
             // Start screen: a tap on the cover leaves it.
             StartPage start = MenuPage<StartPage>(RootSence.kStartPage, ui);
@@ -75,7 +62,7 @@ namespace Host
             character.m_PayCharacterCoins = Build.Label("PayCharacterCoins", cp);
             UILabel expLabel = Build.Label("ExpLabel", cp);
             expLabel.alpha = 0f;
-            MenuFade(expLabel.gameObject, 1f, 0f, 1.5f, () => character.OnTweenEvent(expLabel.gameObject));
+            Build.Fade(expLabel.gameObject, 1f, 0f, 1.5f, () => character.OnTweenEvent(expLabel.gameObject));
             Build.Tween<TweenPosition>(expLabel.gameObject, 1.5f).to = new Vector3(0f, 60f, 0f);
             MenuButtons(cp, character.OnButtonClick, "PlayButton", "UnlcokCharacterBtn", "IntroductionButton",
                 "AchievementButton", "EmailButton", "OptionsButton", "OpenXLiveButton", "IOS_GameCenterButton", "GooglePlayButton");
@@ -101,7 +88,7 @@ namespace Host
             {
                 UISprite effect = Build.Sprite("effect", Build.Label("LevelDescription" + i, levels).gameObject, "effect");
                 effect.alpha = 0f;
-                MenuFade(effect.gameObject, 1f, 0f, 1f);
+                Build.Fade(effect.gameObject, 1f, 0f, 1f);
             }
             MenuPulse(Build.Button("CharacterLevelUpBtn", up, upgrade.OnButtonClick));
             Build.Button("UpgradeBack", up, upgrade.OnButtonClick);
@@ -150,20 +137,7 @@ namespace Host
             achievements.m_GridItem = EnginePlayer.BuildAsset(MenuAchievementItem);
             Build.Button("AchievementBack", ap, achievements.OnButtonClick);
 
-            // The store: shown by its panel's fade; the pay message fades in while billing answers.
-            StoreCanvas store = Build.Child<StoreCanvas>(Globe.s_StorePage, ui);
-            store.gameObject.AddComponent<UIPanel>().alpha = 0f;
-            MenuFade(store.gameObject, 0f, 1f, 0.3f);
-            for (int i = 0; i < 4; ++i)
-            {
-                Build.Label("Price" + i, Build.Button("Button_Commodity" + i, store.gameObject, store.OnButtonClick).gameObject);
-            }
-            UISprite pay = Build.Sprite("PayMessage", store.gameObject, "PayMessage");
-            pay.alpha = 0f;
-            UILabel payLabel = Build.Label("Label", pay.gameObject);
-            TweenAlpha payFade = MenuFade(pay.gameObject, 0f, 1f, 0.5f, store.OnPayMessageAlpha);
-            // NGUI fades child widgets with their parent's alpha; the stand-in's widgets do not.
-            EventDelegate.Add(payFade.onFinished, () => payLabel.alpha = pay.alpha);
+            StoreCanvas store = StorePage(ui);
             Build.Button("StoreClose", store.gameObject, g => store.TryHide());
         }
 
@@ -227,14 +201,6 @@ namespace Host
             return go;
         }
 
-        static TweenAlpha MenuFade(GameObject go, float from, float to, float duration, EventDelegate.Callback onFinished = null)
-        {
-            TweenAlpha tween = Build.Tween<TweenAlpha>(go, duration, onFinished);
-            tween.from = from;
-            tween.to = to;
-            return tween;
-        }
-
         /// <summary>The swelling of a button that can be afforded.</summary>
         static void MenuPulse(UIButton button)
         {
@@ -264,7 +230,7 @@ namespace Host
             for (int i = 0; i < 3; ++i)
             {
                 UILabel label = Build.Label(name + i, holder);
-                MenuFade(label.gameObject, 1f, 0f, 1f);
+                Build.Fade(label.gameObject, 1f, 0f, 1f);
                 Build.Tween<TweenPosition>(label.gameObject, 1f).to = new Vector3(0f, 40f, 0f);
             }
         }

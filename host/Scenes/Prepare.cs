@@ -10,11 +10,7 @@ namespace Host
 
         static void Prepare()
         {
-            GameObject root = Build.Obj("UI Root", null);
-            root.layer = LayerMask.NameToLayer("UI");
-            root.transform.localScale = Vector3.one * (2f / 640f);
-            root.AddComponent<UIRoot>().activeHeight = 640;
-            Build.Child<Camera>("Camera", root).orthographicSize = 1f;
+            GameObject root = UIRoot();
 
             // Everything that PrepareSenceControl looks up; its panel is shown by LoadData.
             SenceSystem.PrepareSenceControl control = Build.Child<SenceSystem.PrepareSenceControl>("PrepareSence", root);
@@ -23,9 +19,9 @@ namespace Host
             Build.Child<UITexture>("BG", Build.Obj("canvas_bg", ui));
             Build.Label("State_Coin", ui);
             Build.Label("State_Characters", ui);
-            PrepareDigits("State_Mission", "Mission_Digit", 3, ui);
-            PrepareDigits("State_Top_Mission", "TopMission_Digit", 3, ui);
-            PrepareDigits("State_Killeds", "Kills_Digit", 5, ui);
+            Build.Digits("State_Mission", "Mission_Digit", 3, ui);
+            Build.Digits("State_Top_Mission", "TopMission_Digit", 3, ui);
+            Build.Digits("State_Killeds", "Kills_Digit", 5, ui);
 
             // Child 0: the later mission's price; children 1-5: the next buff's price.
             GameObject prices = Build.Obj("State_BuffCoin", ui);
@@ -47,7 +43,7 @@ namespace Host
                 }
                 UISprite flash = Build.Sprite(name + "_Flash", icon.gameObject, "flash");
                 flash.alpha = 0f;
-                PrepareFade(flash.gameObject, 0.5f, 1f, 0f, null);
+                Build.Fade(flash.gameObject, 1f, 0f, 0.5f);
             }
 
             // The buff buttons in PayBuff order, each with its bought mark and next-level label.
@@ -74,41 +70,13 @@ namespace Host
             UILabel quit = Build.Label("PrepareSenceQuit", ui);
             quit.gameObject.AddComponent<SnakeSence.TutorialText>().m_SelfText = Common.Globe.GlobeInformation.PrepareSenceQuit;
             quit.alpha = 0f;
-            TweenAlpha hint = PrepareFade(quit.gameObject, 2f, 1f, 0f, null);
+            TweenAlpha hint = Build.Fade(quit.gameObject, 1f, 0f, 2f);
             hint.tweenFactor = 1f;
             hint.enabled = true;
 
-            // The store page that opens when coins are short.
-            GameObject store = Build.Obj(Common.Globe.s_StorePage, root);
-            Common.StoreCanvas canvas = store.AddComponent<Common.StoreCanvas>();
-            store.AddComponent<UIPanel>().alpha = 0f;
-            PrepareFade(store, 0.3f, 0f, 1f, null);
-            UISprite message = Build.Sprite("PayMessage", store, "PayMessage");
-            message.alpha = 0f;
-            TweenAlpha wait = PrepareFade(message.gameObject, 0.3f, 0f, 1f, canvas.OnPayMessageAlpha);
-            // NGUI fades child widgets with their parent's alpha; the stand-in's widgets do not.
-            UILabel waitLabel = Build.Label("Label", message.gameObject);
-            waitLabel.alpha = 0f;
-            EventDelegate.Add(wait.onFinished, () => waitLabel.alpha = message.alpha);
-            for (int i = 0; i < 4; ++i)
-            {
-                GameObject button = Build.Button("Button_Commodity" + i, store, canvas.OnButtonClick).gameObject;
-                Build.Label("Price", button);
-                Build.Sprite("Currency", button, "135");
-                Build.Sprite("Coins", button, "" + (137 + i));
-            }
-
-            // The achievement pop-up: shown at once, then fading out.
-            GameObject popup = Build.Obj("AchievementTips", root);
-            Common.AchievementTips tips = popup.AddComponent<Common.AchievementTips>();
-            popup.AddComponent<UIPanel>().alpha = 0f;
-            tips.m_BackgroundTweenAlpha = PrepareFade(popup, 3f, 1f, 0f, null);
-            tips.m_IconSprite = Build.Sprite("Achievement_Icon", popup);
-            tips.m_NameLabel = Build.Label("Achievement_Name", popup);
-            tips.m_TextLabel = Build.Label("Achievement_Text", popup);
-            UISprite shine = Build.Sprite("Achievement_Flash", popup, "flash");
-            shine.alpha = 0f;
-            tips.m_FlashTweenAlpha = PrepareFade(shine.gameObject, 0.5f, 1f, 0f, null);
+            // The store page that opens when coins are short, and the achievement pop-up.
+            StorePage(root);
+            Common.AchievementTips tips = AchievementTips(root);
             control.m_AchievementTips = tips;
         }
 
@@ -116,24 +84,6 @@ namespace Host
         {
             Build.Blank("sudu");
             Build.Blank("PrepareAppearAnimation");
-        }
-
-        /// <summary>A row of digit sprites, one a decimal place.</summary>
-        static void PrepareDigits(string name, string digit, int count, GameObject parent)
-        {
-            GameObject row = Build.Obj(name, parent);
-            for (int i = 0; i < count; ++i)
-            {
-                Build.Sprite(digit + i, row);
-            }
-        }
-
-        static TweenAlpha PrepareFade(GameObject go, float duration, float from, float to, EventDelegate.Callback onFinished)
-        {
-            TweenAlpha tween = Build.Tween<TweenAlpha>(go, duration, onFinished);
-            tween.from = from;
-            tween.to = to;
-            return tween;
         }
     }
 }

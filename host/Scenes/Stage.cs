@@ -25,9 +25,7 @@ namespace Host
         static SnakeSence.MainSence StageBuild(out GameObject ui)
         {
             // The interface comes first, so that its camera is the first one (StoreCanvas uses it).
-            ui = Build.Obj("UI Root", null);
-            ui.AddComponent<UIRoot>();
-            Build.Child<Camera>("Camera", ui).orthographicSize = 1f;
+            ui = UIRoot();
 
             // The rig that MainSence keeps above the leader, with the cameras it sizes, and the
             // roots that the stage's objects are put under.
@@ -56,14 +54,14 @@ namespace Host
                 {
                     Build.Sprite(buff + mark, level.gameObject, mark == "_Max" ? "max" : mark == "_Flash" ? "flash" : "pip").alpha = 0f;
                 }
-                StageFade(level.transform.GetChild(4).gameObject, 1f, 0f, 0.5f, null);
+                Build.Fade(level.transform.GetChild(4).gameObject, 1f, 0f, 0.5f);
             }
             Build.Label("StateCoin", hud);
             Build.Label("StatePart", hud);
-            Build.Tween<TweenPosition>(StageDigits("MissionDesc", "Mission", 3, hud), 0.3f).to = new Vector3(0f, -100f, 0f);
-            StageDigits("StateScore", "Score", 6, hud);
-            StageDigits("NumKills", "Kills", 4, hud);
-            Build.Tween<TweenScale>(StageDigits("StateCombo", "Combo", 3, hud), 0.3f).from = Vector3.one * 1.5f;
+            Build.Tween<TweenPosition>(Build.Digits("MissionDesc", "Mission", 3, hud), 0.3f).to = new Vector3(0f, -100f, 0f);
+            Build.Digits("StateScore", "Score", 6, hud);
+            Build.Digits("NumKills", "Kills", 4, hud);
+            Build.Tween<TweenScale>(Build.Digits("StateCombo", "Combo", 3, hud), 0.3f).from = Vector3.one * 1.5f;
             Build.Sprite("ComboFire", hud, "combo_fire");
             Build.Sprite("GameProgress", hud, "progress");
             Build.Sprite("PickUpEffect", hud, "pick_up");
@@ -75,7 +73,7 @@ namespace Host
                 UILabel label = Build.Label(buff, hud);
                 label.alpha = 0f;
                 BuffTips tips = label.gameObject.AddComponent<BuffTips>();
-                StageFade(label.gameObject, 1f, 0f, 1.5f, tips.Hide);
+                Build.Fade(label.gameObject, 1f, 0f, 1.5f, tips.Hide);
                 Build.Tween<TweenScale>(label.gameObject, 0.3f).from = Vector3.one * 0.5f;
             }
             GameObject misses = Build.Obj("MissTips", hud);
@@ -88,10 +86,10 @@ namespace Host
             {
                 UISprite icon = Build.Sprite(state, hud, state);
                 icon.alpha = 0f;
-                StageFade(icon.gameObject, 1f, 0f, 1f, null);
+                Build.Fade(icon.gameObject, 1f, 0f, 1f);
                 UISprite blink = Build.Sprite(state + "Icon", icon.gameObject, state + "Icon");
                 blink.alpha = 0f;
-                StageFade(blink.gameObject, 1f, 0f, 0.5f, null);
+                Build.Fade(blink.gameObject, 1f, 0f, 0.5f);
             }
             snake.m_DropCoins = StagePop("DropCoins", hud, "coin", true);
             snake.m_GetExp = StagePop("GetExp", hud, "exp", true);
@@ -118,8 +116,8 @@ namespace Host
             loser.m_TotalKills = Build.Label("LoserKills", board);
             loser.m_ExpLabel = Build.Label("LoserExp", board);
             loser.m_TipsLabel = Build.Label("LoserTips", board);
-            loser.m_TotalScore = StageDigits("LoserScore", "LoserScore", 6, board).transform;
-            loser.m_TopScore = StageDigits("LoserTopScore", "LoserTopScore", 6, board).transform;
+            loser.m_TotalScore = Build.Digits("LoserScore", "LoserScore", 6, board).transform;
+            loser.m_TopScore = Build.Digits("LoserTopScore", "LoserTopScore", 6, board).transform;
             loser.m_ReviveButton = Build.Button("ReviveButton", board, g => loser.DoRevive());
             loser.m_RaisedGold = Build.Label("ReviveCoins", loser.m_ReviveButton.gameObject);
             Build.Button("LoserExit", board, g => loser.OnExit());
@@ -143,30 +141,10 @@ namespace Host
             mask.m_TextureMask = mask.gameObject.AddComponent<UITexture>();
             sence.m_SenceMask = mask;
 
-            // The store that a revive short of coins opens.
-            StoreCanvas store = Build.Child<StoreCanvas>(Globe.s_StorePage, ui);
-            StagePanel(store.gameObject, null);
-            UISprite pay = Build.Sprite("PayMessage", store.gameObject, "PayMessage");
-            pay.alpha = 0f;
-            StageFade(pay.gameObject, 0f, 1f, 0.3f, store.OnPayMessageAlpha);
-            Build.Label("Label", pay.gameObject);
-            for (int i = 0; i < 4; ++i)
-            {
-                Build.Label("Price", Build.Button("Button_Commodity" + i, store.gameObject, store.OnButtonClick).gameObject);
-            }
+            // The store that a revive short of coins opens, and the achievement pop-up.
+            StoreCanvas store = StorePage(ui);
             Build.Button("StoreClose", store.gameObject, g => store.TryHide());
-
-            // The pop-up of a new achievement: shown at once, then fading out.
-            AchievementTips achievement = Build.Child<AchievementTips>("AchievementTips", ui);
-            achievement.gameObject.AddComponent<UIPanel>().alpha = 0f;
-            achievement.m_BackgroundTweenAlpha = StageFade(achievement.gameObject, 1f, 0f, 3f, null);
-            achievement.m_IconSprite = Build.Sprite("AchievementIcon", achievement.gameObject);
-            achievement.m_NameLabel = Build.Label("AchievementName", achievement.gameObject);
-            achievement.m_TextLabel = Build.Label("AchievementText", achievement.gameObject);
-            UISprite flash = Build.Sprite("AchievementFlash", achievement.gameObject, "flash");
-            flash.alpha = 0f;
-            achievement.m_FlashTweenAlpha = StageFade(flash.gameObject, 1f, 0f, 0.5f, null);
-            sence.m_AchievementTips = achievement;
+            sence.m_AchievementTips = AchievementTips(ui);
             return sence;
         }
 
@@ -314,29 +292,11 @@ namespace Host
         }
 
         /// <summary>A row of digit sprites, one a decimal place.</summary>
-        static GameObject StageDigits(string name, string digit, int count, GameObject parent)
-        {
-            GameObject row = Build.Obj(name, parent);
-            for (int i = 0; i < count; ++i)
-            {
-                Build.Sprite(digit + i, row);
-            }
-            return row;
-        }
-
-        static TweenAlpha StageFade(GameObject go, float from, float to, float duration, EventDelegate.Callback onFinished)
-        {
-            TweenAlpha tween = Build.Tween<TweenAlpha>(go, duration, onFinished);
-            tween.from = from;
-            tween.to = to;
-            return tween;
-        }
-
         /// <summary>A canvas hidden until its panel fades in.</summary>
         static void StagePanel(GameObject go, EventDelegate.Callback onFinished)
         {
             go.AddComponent<UIPanel>().alpha = 0f;
-            StageFade(go, 0f, 1f, 0.3f, onFinished);
+            Build.Fade(go, 0f, 1f, 0.3f, onFinished);
         }
 
         /// <summary>A number that pops up over the field and fades (DropCoins); hidden when faded.</summary>
@@ -344,7 +304,7 @@ namespace Host
         {
             DropCoins pop = Build.Child<DropCoins>(name, parent);
             pop.gameObject.AddComponent<UIPanel>().alpha = 0f;
-            StageFade(pop.gameObject, 1f, 0f, 1f, pop.Hide);
+            Build.Fade(pop.gameObject, 1f, 0f, 1f, pop.Hide);
             Build.Tween<TweenScale>(pop.gameObject, 0.2f).from = Vector3.one * 0.5f;
             Build.Sprite(name + "Icon", pop.gameObject, sprite);
             if (label)

@@ -77,7 +77,7 @@ namespace Host
         {
             UILabel label = TutorialText(parent, text);
             label.alpha = 0f;
-            return StageFade(label.gameObject, 0f, 1f, 0.3f, null);
+            return Build.Fade(label.gameObject, 0f, 1f, 0.3f);
         }
 
         /// <summary>A label that shows that text of the tables (its name: the text's, then "Text").</summary>
