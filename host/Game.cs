@@ -81,14 +81,14 @@ namespace Host
 
         /// <summary>
         /// Taps the shown object of that name as NGUI's camera would: it gets the OnClick message,
-        /// unless it is an inactive object or a disabled button.
+        /// unless it is a disabled button; an object that is not shown is not tapped.
         /// </summary>
         public static bool Tap(string name)
         {
             GameObject target = null;
             foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
             {
-                if (t.name == name && (target == null || (IsShown(t) && !IsShown(target.transform))))
+                if (t.name == name && IsShown(t))
                 {
                     target = t.gameObject;
                 }
@@ -149,15 +149,14 @@ namespace Host
                     text.Append("  " + widget.name + ": " + sprite.spriteName + "\n");
                 }
             }
-            // In a stage: each hunter and monster, where it stands on the grid.
+            // In a stage: each hunter and monster, where it stands on the grid; one with no terrain
+            // yet (a stray hero) by the terrain of the space it stands on.
             foreach (SnakeSence.Avatar avatar in UnityEngine.Object.FindObjectsOfType<SnakeSence.Avatar>())
             {
-                if (avatar.terrain != null)
-                {
-                    Vector3 at = avatar.transform.position;
-                    text.Append("  " + avatar.name.Replace("(Clone)", "") + ": hp " + Math.Ceiling(avatar.hp) + " at "
-                        + avatar.terrain.GetGridX(at) + "," + avatar.terrain.GetGridZ(at) + " " + avatar.direction + "\n");
-                }
+                SnakeSence.ChunkTerrain terrain = avatar.terrain ?? SnakeSence.MainSence.instance.space.m_TerrainChunk;
+                Vector3 at = avatar.transform.position;
+                text.Append("  " + avatar.name.Replace("(Clone)", "") + ": hp " + Math.Ceiling(avatar.hp) + " at "
+                    + terrain.GetGridX(at) + "," + terrain.GetGridZ(at) + " " + avatar.direction + "\n");
             }
             return text.ToString();
         }

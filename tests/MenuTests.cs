@@ -51,7 +51,7 @@ namespace Tests
         public void PlayGoesToThePrepareSceneUnlessTheHeroIsLocked()
         {
             Harness.Menu(1000);
-            Harness.Run("tap Hero3", "tap PlayButton", "wait 0.2");
+            Assert.Contains("nothing to tap: PlayButton", Harness.Run("tap Hero3", "tap PlayButton", "wait 0.2"));
             Assert.Equal("MainSence", Application.loadedLevelName);
             Harness.Run("tap Hero2", "tap PlayButton", "wait 0.2");
             Assert.Equal("PrepareSence", Application.loadedLevelName);
@@ -145,7 +145,7 @@ namespace Tests
             Harness.Run("tap OptionsButton", "wait 0.5", "tap MusicSlider", "tap SoundSlider", "tap SoundSlider");
             Assert.Equal(0.75f, Field<AudioSource>(SoundManager.Instance, "BGMusicAudio").volume);
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("SoundVolume"));
-            Harness.Run("tap Hero3", "tap UnlcokCharacterBtn", "tap OptionsButton", "tap OptionsRestore", "wait 0.5");
+            Harness.Run("tap OptionsBack", "wait 0.5", "tap Hero3", "tap UnlcokCharacterBtn", "tap OptionsButton", "tap OptionsRestore", "wait 0.5");
             Assert.Equal(1000, Data.coin);
             Assert.Equal(1, Data.hunterData[3].block);
             Assert.Contains("PlayerCoin: 1000", Show());
@@ -164,7 +164,7 @@ namespace Tests
             Assert.Contains("ProgressText: Achievements: 01/13", Show());
             Harness.Run("tap GetButton", "wait 0.5");
             Assert.Equal(1100, Data.coin);
-            Harness.Run("tap GetButton", "wait 0.5");
+            Assert.Contains("nothing to tap: GetButton", Harness.Run("tap GetButton", "wait 0.5"));
             Assert.Equal(1100, Data.coin);
         }
 

@@ -186,9 +186,14 @@ namespace Tests
             // The Swordsman alone: a kill ahead drops a hero left at home where the monster died.
             KillAhead(6);
             Assert.Equal(1, Shell.aloneCount);
-            Assert.Contains("StatePart: 1/3", Harness.Run("show"));
+            // It is shown where it waits, on the cell ahead where the monster died.
+            string screen = Harness.Run("show");
+            Assert.Contains("StatePart: 1/3", screen);
+            Seen stray = Avatars(screen).Single(a => !leader.name.StartsWith(a.Name));
+            Assert.True(stray.X == leader.gridX && stray.Z < leader.gridZ);
             Harness.Run("wait 1");
             Assert.Equal(2, Kinds(leader).Count);
+            Assert.StartsWith(stray.Name, leader.next.name);
             Assert.Equal(0, Shell.aloneCount);
             Assert.Contains("StatePart: 2/3", Harness.Run("show"));
             Assert.False(Data.missionData.isOneCharacter);
@@ -310,9 +315,11 @@ namespace Tests
             Assert.Equal(0, Data.hunterData[3].block);
             Assert.True(Data.achievementData.ContainsKey(8));
             // Continue: stage 3 with the Gunner in the team.
-            Harness.Run("tap ContinueButton");
+            // A second tap once the debut canvas has faded finds no button.
+            Assert.Contains("nothing to tap: ContinueButton", Harness.Run("tap ContinueButton", "wait 1", "tap ContinueButton"));
             Assert.True(Until(() => Running, 5));
             Assert.Equal(3, Shell.currentStage);
+            Assert.Equal(2, Data.maxMissionComplete);
             Assert.Equal(new[] { 1, 4 }, Kinds(Shell.player));
             Assert.Equal(new[] { 1, 4 }, Data.missionData.characterList);
         }
