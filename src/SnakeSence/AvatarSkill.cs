@@ -30,11 +30,8 @@ namespace SnakeSence
             public const int kHitSound = 5;
             public const int kLaunchSound = 6;
             public const int kTerrainEffect = 7;
-            public const int kNumber = 8;
         }
 
-        protected Avatar m_Owner;
-        protected int m_nIdentity;
         protected int m_nFlags;
         protected int m_nAttackPrefab;
         protected int m_nBulletPrefab;
@@ -45,10 +42,8 @@ namespace SnakeSence
         protected int m_nTerrainEffect;
         protected bool m_bLaunch = false;      // 正在释放: set by DoAttack, cleared by OnFinishAttack
 
-        protected AvatarSkill(Avatar owner, int nIdentity, int[] skillData)
+        protected AvatarSkill(int[] skillData)
         {
-            m_Owner = owner;
-            m_nIdentity = nIdentity;
             m_nFlags = skillData[Column.kFlags];
             m_nAttackPrefab = skillData[Column.kAttackPrefab];
             m_nBulletPrefab = skillData[Column.kBulletPrefab];
@@ -61,8 +56,7 @@ namespace SnakeSence
 
         /// <summary>
         /// Null when the table holds no row for nSkill: the avatar then has no skill and never
-        /// attacks (Avatar.Tick and OnAttackEnemy skip a null skill). A row with fewer than 8
-        /// values is a broken table and throws.
+        /// attacks (Avatar.Tick and OnAttackEnemy skip a null skill).
         /// </summary>
         public static AvatarSkill Create(Avatar owner, int nSkill)
         {
@@ -70,13 +64,7 @@ namespace SnakeSence
             {
                 return null;
             }
-            int[] skillData = Context.g_AvatarSkills[nSkill];
-            if (skillData == null || skillData.Length < Column.kNumber)
-            {
-                throw new System.ArgumentException("SnakeAvatarSkills row " + nSkill + " has "
-                    + (skillData == null ? 0 : skillData.Length) + " values, " + Column.kNumber + " are needed");
-            }
-            return new AvatarSkill(owner, nSkill, skillData);
+            return new AvatarSkill(Context.g_AvatarSkills[nSkill]);
         }
 
         public int flags

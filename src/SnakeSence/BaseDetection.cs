@@ -6,10 +6,10 @@ namespace SnakeSence
     /// <summary>
     /// 探测: finds the avatars of the other side around its owner on the owner's terrain. bPlayer
     /// names the side that looks: true (a player) looks for guards, false (a guard) for players;
-    /// Avatar.DoCure passes the opposite to find allies. The base class scans a square of nParam0
-    /// cells on each side of the owner's cell; ThreeDirection scans three lanes instead.
+    /// Avatar.DoCure passes the opposite to find allies. Each type sets the cells it scans
+    /// (ThreeDirection: three lanes).
     /// </summary>
-    public class BaseDetection
+    public abstract class BaseDetection
     {
         // AvatarAttributes column 1 holds the value.
         public enum Type
@@ -17,24 +17,15 @@ namespace SnakeSence
             ThreeDirection = 1,     // 三方向: ahead and to both sides (ThreeDirection.cs)
         }
 
-        protected Type m_Type;
         protected Avatar m_Owner;
-        protected int m_nParam0;
-        protected int m_nParam1;
         protected List<Avatar> m_FindAvatars = new List<Avatar>();
 
         public BaseDetection(Type type, Avatar owner, int nParam0, int nParam1)
         {
-            m_Type = type;
             m_Owner = owner;
-            m_nParam0 = nParam0;
-            m_nParam1 = nParam1;
         }
 
-        /// <summary>
-        /// Builds the detector of the given type; a type with no detector is a broken table row
-        /// and throws.
-        /// </summary>
+        /// <summary>Builds the detector of the given type; null for a type with no detector.</summary>
         public static BaseDetection Create(Type type, Avatar owner, int nParam0, int nParam1)
         {
             switch (type)
@@ -42,18 +33,10 @@ namespace SnakeSence
                 case Type.ThreeDirection:
                     return new ThreeDirection(owner, nParam0, nParam1);
             }
-            throw new System.ArgumentException("Unknown detection type " + (int)type, "type");
+            return null;
         }
 
-        public virtual bool IsFindEnemy(bool bPlayer)
-        {
-            if (m_Owner == null || m_Owner.terrain == null)
-            {
-                return false;
-            }
-            return IsFindEnemy(m_Owner.gridX - m_nParam0, m_Owner.gridX + m_nParam0 + 1,
-                m_Owner.gridZ - m_nParam0, m_Owner.gridZ + m_nParam0 + 1, bPlayer);
-        }
+        public abstract bool IsFindEnemy(bool bPlayer);
 
         /// <summary>
         /// Whether a living avatar of the other side stands in columns minX..maxX-1 and rows
@@ -90,24 +73,6 @@ namespace SnakeSence
         /// <summary>
         /// Appends the avatars of the other side in the detector's range; the list is not cleared.
         /// </summary>
-        public virtual void Scan(ref List<Avatar> avatars, bool bPlayer)
-        {
-            if (m_Owner == null || m_Owner.terrain == null)
-            {
-                return;
-            }
-            int minX = m_Owner.gridX - m_nParam0;
-            int maxX = m_Owner.gridX + m_nParam0 + 1;
-            int minZ = m_Owner.gridZ - m_nParam0;
-            int maxZ = m_Owner.gridZ + m_nParam0 + 1;
-            if (bPlayer)
-            {
-                m_Owner.terrain.GetGuardAvatar(ref avatars, minX, maxX, minZ, maxZ);
-            }
-            else
-            {
-                m_Owner.terrain.GetPlayerAvatar(ref avatars, minX, maxX, minZ, maxZ);
-            }
-        }
+        public abstract void Scan(ref List<Avatar> avatars, bool bPlayer);
     }
 }

@@ -45,17 +45,11 @@ namespace SnakeSence {
 			public const int kSearchEnemyParam1	= 6;
 			public const int kMoveStep			= 7;
 			public const int kNormalSkill		= 8;
-			public const int kPrefab			= 9;
 			public const int kDamageRatio		= 10;
-			public const int kAppear			= 14;
-			public const int kNotAppear			= 15;
 			public const int kAttackType		= 18;
 			public const int kBulletSpeed		= 19;
 			public const int kAttackEnemyParam	= 20;
 			public const int kAttackEnemyParam1	= 21;
-			public const int kSpace				= 22;
-			public const int kAppearCount		= 23;
-			public const int kMaxAlive			= 24;
 		}
 
 		// The head reconsiders its heading every kMinThinkTime to kMaxThinkTime seconds. On each

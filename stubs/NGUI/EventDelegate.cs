@@ -10,8 +10,6 @@ public class EventDelegate
 
     public EventDelegate(Callback call) { m_Callback = call; }
 
-    public bool isValid { get { return m_Callback != null; } }
-
     public bool Execute()
     {
         if (m_Callback == null) return false;

@@ -16,14 +16,10 @@ public class UICenterOnChild : MonoBehaviour
 
     public OnCenterCallback onCenter;
 
-    private GameObject m_Centered;
-    public GameObject centeredObject { get { return m_Centered; } }
-
     public void CenterOn(Transform target)
     {
         if (target == null) return;
-        m_Centered = target.gameObject;
-        if (onCenter != null) onCenter(m_Centered);
+        if (onCenter != null) onCenter(target.gameObject);
     }
 }
 

@@ -20,9 +20,6 @@ namespace UnityEngine
 
         public float speed { get; set; } = 1f;
 
-        // The state playing (the first one added until the code plays another).
-        public string currentState { get { return m_Current; } }
-
         // Host side: a state of `length` seconds whose events are (time, method) pairs sent to the
         // Animator's GameObject when the play time passes them.
         public void AddState(string name, float length, bool loop, params KeyValuePair<float, string>[] events) {

@@ -6,23 +6,21 @@ namespace UnityEngine
     // Frames run at the host's fixed step; deltaTime is scaled by timeScale, the unscaled values are not.
     public static class Time
     {
-        internal static double s_Time, s_Realtime;
+        internal static double s_Time;
 
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static float time { get { return (float)s_Time; } }
-        public static float realtimeSinceStartup { get { return (float)s_Realtime; } }
 
         internal static void Advance(float step) {
             unscaledDeltaTime = step;
             deltaTime = step * timeScale;
             s_Time += deltaTime;
-            s_Realtime += step;
         }
 
         internal static void Reset() {
-            s_Time = s_Realtime = 0.0;
+            s_Time = 0.0;
             deltaTime = unscaledDeltaTime = 0f;
             timeScale = 1f;
         }
