@@ -366,8 +366,8 @@ public class Globe
 	}
 	
 	public static void callAndroid( string methodName, string sParam ) {
-		AndroidJavaClass jc = new AndroidJavaClass( "com.unity3d.player.UnityPlayer" );
-		AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>( "currentActivity" );
+		using AndroidJavaClass jc = new AndroidJavaClass( "com.unity3d.player.UnityPlayer" );
+		using AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>( "currentActivity" );
 		// This needs the running Android activity to define a method with this name that takes one
 		// string argument.
 		jo.Call( methodName, sParam );

@@ -29,7 +29,7 @@ namespace Common {
                 name = name.Substring(index + 1);
             }
 
-            return m_AssetBundle.Load(name, type);
+            return m_AssetBundle != null ? m_AssetBundle.Load(name, type) : null;
         }
 
         protected System.Collections.IEnumerator LoadResources() {
@@ -37,10 +37,14 @@ namespace Common {
 
             yield return assetData;
 
-            byte[] bufferData = assetData.bytes;
-            AssetBundleCreateRequest assetRequest = AssetBundle.CreateFromMemory(bufferData);
-            yield return assetRequest;
-            m_AssetBundle = assetRequest.assetBundle;
+            // A failed download leaves no bundle: the loading still ends, and each resource loads as missing.
+            if (assetData.error == null) {
+                byte[] bufferData = assetData.bytes;
+                AssetBundleCreateRequest assetRequest = AssetBundle.CreateFromMemory(bufferData);
+                yield return assetRequest;
+                m_AssetBundle = assetRequest.assetBundle;
+            }
+            assetData.Dispose();
 
             yield return 0;
 

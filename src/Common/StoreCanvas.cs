@@ -262,7 +262,7 @@ namespace Common {
             get { return m_bShow; }
         }
 
-        public float getLocalHeight(float val) { return (Screen.width * val) / 1080f; }
+        public float getLocalHeight(float val) { return (Screen.height * val) / 1080f; }
 
         public float getLocalWidth(float val) { return (Screen.width * val) / 1794f; }
 

@@ -81,38 +81,47 @@ namespace SenceSystem
 			WWW assetData = new WWW(Common.Globe.kAssetsURL + "AvatarAttributes.dat");
 			yield return assetData;
 			Common.Globe.LoadData (assetData.bytes, ref Common.Globe.g_AvatarAttributes);
+			assetData.Dispose();
 			
 			assetData = new WWW(Common.Globe.kAssetsURL + "ItemData.dat");
 			yield return assetData;
 			Common.Globe.LoadData (assetData.bytes, ref Common.Globe.g_ItemData);
+			assetData.Dispose();
 			
 			assetData = new WWW(Common.Globe.kAssetsURL + "AuraData.dat");
 			yield return assetData;
 			Common.Globe.LoadData (assetData.bytes, ref Common.Globe.g_AuraData);
+			assetData.Dispose();
 
             assetData = new WWW(Common.Globe.kAssetsURL + "AchievementData.dat");
             yield return assetData;
             Common.Globe.LoadData(assetData.bytes, ref achievementData);
+            assetData.Dispose();
 
 			assetData = new WWW(Common.Globe.kAssetsURL + globeInformation);
 			yield return assetData;
 			Common.Globe.LoadData (assetData.bytes, ref Common.Globe.g_GlobeInformation);
+			assetData.Dispose();
 
 			assetData = new WWW(Common.Globe.kAssetsURL + characterInformation);
 			yield return assetData;
 			Common.Globe.LoadData (assetData.bytes, ref Common.Globe.g_CharacterInformation);
+			assetData.Dispose();
 			
 			assetData = new WWW(Common.Globe.kAssetsURL + auraInformation);
 			yield return assetData;
 			Common.Globe.LoadData (assetData.bytes, ref Common.Globe.g_AuraInformation);
+			assetData.Dispose();
 
             assetData = new WWW(Common.Globe.kAssetsURL + itemInformation);
             yield return assetData;
             Common.Globe.LoadData(assetData.bytes, ref Common.Globe.g_ItemInformation);
+            assetData.Dispose();
 
             assetData = new WWW(Common.Globe.kAssetsURL + achievementInformation);
             yield return assetData;
             Common.Globe.LoadData(assetData.bytes, ref Common.Globe.s_AchievementInformation);
+            assetData.Dispose();
             Common.Globe.LoadAchievementInfo(achievementData);
 
 			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/PlayerData")) as GameObject;

@@ -286,9 +286,7 @@ namespace SenceSystem
                     break;
 
                 case BuffCtrls.kAttackButton:
-				    // Attack buff always plays no sound, unlike the other buffs, even on success.
-				    btnSound = -1;
-				    PayBuff(0);
+				    btnSound = PayBuff(0) ? 56 : -1;
 				    break;
 
                 case BuffCtrls.kSpeedButton:

@@ -151,14 +151,14 @@ namespace SenceSystem
 				yield return 0;
 			}
 
-			m_ChilentShell = MainSence.instance.clientShell;
-
 			while (MainSence.instance.senceData == null) 
 			{
 				yield return 0;
 			}
 
 			m_SenceData = MainSence.instance.senceData;
+
+			m_ChilentShell = MainSence.instance.clientShell;
 
 			mainSence = MainSence.instance;
 		}
@@ -399,7 +399,7 @@ namespace SenceSystem
 			m_Combo.gameObject.SetActive( false );
 			m_ComboFire.gameObject.SetActive( false );
 
-			m_MissionBar.transform.position = m_MissionBar.from;
+			m_MissionBar.transform.localPosition = m_MissionBar.from;
 
 			if( m_GameProgress != null )
 			{

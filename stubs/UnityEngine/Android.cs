@@ -3,9 +3,12 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject
+    public class AndroidJavaObject : System.IDisposable
     {
         internal AndroidJavaObject() { }
+
+        // Holds no Java reference here, so there is nothing to release.
+        public void Dispose() { }
 
         public virtual FieldType GetStatic<FieldType>(string fieldName) { return default(FieldType); }
         public virtual void Call(string methodName, params object[] args) { }

@@ -110,7 +110,7 @@ namespace UnityEngine
     }
 
     // Reads local files at once: "file://PATH" and "jar:file://A!/B" (the file A/B).
-    public sealed class WWW
+    public sealed class WWW : IDisposable
     {
         public readonly byte[] bytes = new byte[0];
         public readonly string error;
@@ -134,6 +134,9 @@ namespace UnityEngine
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public bool isDone { get { return true; } }
+
+        // Holds no native request here, so there is nothing to release.
+        public void Dispose() { }
     }
 
     public static class Resources
