@@ -664,5 +664,17 @@ namespace Tests
             kept.hp = 0f;
             Assert.True(Until(() => Shell.guardAvatars.Any(g => g.identity == 1 && g.hp > 0f), 5));
         }
+
+        [Fact]
+        public void AFollowerKindWithoutItsPrefabIsSkippedAndMonstersKeepComing()
+        {
+            // 7 (an elite, never a follower) leads; 1, the only follower kind, has no prefab (model 99).
+            KeyValuePair<int, int[]> broken = Monster(1, -1, -1, 0, 0, 0);
+            broken.Value[9] = 99;
+            EnterWithMonsters(broken, Monster(7, -1, -1, 0, 0, 0, 3));
+            List<List<int>> teams = KillAll();
+            Assert.Equal(new[] { 9 }, teams.Last());
+            Assert.All(teams.Take(teams.Count - 1), t => Assert.Equal(new[] { 7 }, t));
+        }
     }
 }

@@ -775,7 +775,7 @@ namespace SnakeSence
                         avatarData = Context.g_MonsterAttributes[nIdentity];
                         
                         avatarObject = CreateAvatar( avatarData[9], "Z-Prefabs/avatar/Monsters/Monster" );
-                        GuardAvatar followAvatar = avatarObject.GetComponent<GuardAvatar>();
+                        GuardAvatar followAvatar = avatarObject != null ? avatarObject.GetComponent<GuardAvatar>() : null;
                         if ( followAvatar == null )
                         {
                             yield return 0;
