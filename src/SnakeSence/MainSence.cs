@@ -413,8 +413,7 @@ namespace SnakeSence
         }
 
         /// <summary>
-        /// Orders by z, then by x. Equal positions never return 0, which the comparer contract
-        /// expects for equal items.
+        /// Orders by z, then by x; equal positions compare as equal.
         /// </summary>
         public class SortSpriteComparer : IComparer<SortSprite>
         {
@@ -428,11 +427,11 @@ namespace SnakeSence
                 {
                     return -1;
                 }
-                if (left.transform.position.x >= right.transform.position.x)
+                if (left.transform.position.x > right.transform.position.x)
                 {
                     return 1;
                 }
-                return -1;
+                return left.transform.position.x < right.transform.position.x ? -1 : 0;
             }
         }
 
