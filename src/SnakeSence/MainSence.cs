@@ -322,18 +322,22 @@ namespace SnakeSence
             Context.LoadRescoures();
             
             // The three data files load in order, each waiting for its download before its bytes
-            // are parsed into Context.
+            // are parsed into Context; a failed download is not parsed, and each is released once
+            // read.
             WWW www = new WWW(Globe.kAssetsURL + "CheckpointData.dat");
             yield return www;
-            Globe.LoadData(www.bytes, ref Context.g_CheckpointData);
+            if (string.IsNullOrEmpty(www.error)) Globe.LoadData(www.bytes, ref Context.g_CheckpointData);
+            www.Dispose();
             
             www = new WWW(Globe.kAssetsURL + "MonsterAttributes.dat");
             yield return www;
-            Globe.LoadData(www.bytes, ref Context.g_MonsterAttributes);
+            if (string.IsNullOrEmpty(www.error)) Globe.LoadData(www.bytes, ref Context.g_MonsterAttributes);
+            www.Dispose();
 
             www = new WWW(Globe.kAssetsURL + "SnakeAvatarSkills.dat");
             yield return www;
-            Globe.LoadData(www.bytes, ref Context.g_AvatarSkills);
+            if (string.IsNullOrEmpty(www.error)) Globe.LoadData(www.bytes, ref Context.g_AvatarSkills);
+            www.Dispose();
 
             yield return 0;
             Object objEnemyTipPrefab = RezManager.instance.LoadResource("Z-Prefabs/item/EnemyTips", typeof(GameObject));

@@ -134,6 +134,7 @@ namespace UnityEngine
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
         public bool isDone { get { return true; } }
+        public void Dispose() { }
     }
 
     public static class Resources
