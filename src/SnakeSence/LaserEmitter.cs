@@ -75,9 +75,9 @@ namespace SnakeSence
 
         private void Start()
         {
-            // Start runs after Init, so these values overwrite what Init set; the width restarts
-            // at 1 and the texture ratio is only set again below.
-            m_fLaserWidth = 1.0f;
+            // Start runs after Init, so these values overwrite what Init set; the width stays at
+            // 0 and the texture ratio is only set again below.
+            m_fLaserWidth = 0.0f;
             m_fTexcoordOffset = 0.0f;
             m_fTextureRatio = 0.0f;
 
