@@ -322,18 +322,22 @@ namespace SnakeSence
             Context.LoadRescoures();
             
             // The three data files load in order, each waiting for its download before its bytes
-            // are parsed into Context.
+            // are parsed into Context; a failed download is not parsed, and each is released once
+            // read.
             WWW www = new WWW(Globe.kAssetsURL + "CheckpointData.dat");
             yield return www;
-            Globe.LoadData(www.bytes, ref Context.g_CheckpointData);
+            if (string.IsNullOrEmpty(www.error)) Globe.LoadData(www.bytes, ref Context.g_CheckpointData);
+            www.Dispose();
             
             www = new WWW(Globe.kAssetsURL + "MonsterAttributes.dat");
             yield return www;
-            Globe.LoadData(www.bytes, ref Context.g_MonsterAttributes);
+            if (string.IsNullOrEmpty(www.error)) Globe.LoadData(www.bytes, ref Context.g_MonsterAttributes);
+            www.Dispose();
 
             www = new WWW(Globe.kAssetsURL + "SnakeAvatarSkills.dat");
             yield return www;
-            Globe.LoadData(www.bytes, ref Context.g_AvatarSkills);
+            if (string.IsNullOrEmpty(www.error)) Globe.LoadData(www.bytes, ref Context.g_AvatarSkills);
+            www.Dispose();
 
             yield return 0;
             Object objEnemyTipPrefab = RezManager.instance.LoadResource("Z-Prefabs/item/EnemyTips", typeof(GameObject));
@@ -413,8 +417,7 @@ namespace SnakeSence
         }
 
         /// <summary>
-        /// Orders by z, then by x. Equal positions never return 0, which the comparer contract
-        /// expects for equal items.
+        /// Orders by z, then by x; equal positions compare as equal.
         /// </summary>
         public class SortSpriteComparer : IComparer<SortSprite>
         {
@@ -428,11 +431,11 @@ namespace SnakeSence
                 {
                     return -1;
                 }
-                if (left.transform.position.x >= right.transform.position.x)
+                if (left.transform.position.x > right.transform.position.x)
                 {
                     return 1;
                 }
-                return -1;
+                return left.transform.position.x < right.transform.position.x ? -1 : 0;
             }
         }
 
