@@ -24,8 +24,12 @@ namespace Tests
             string folder = Begin();
             Harness.Run("tap IntroductionButton", "wait 2", "tap SenceIntroductionButton", "wait 3", "swipe right", "wait 3",
                 "swipe down", "wait 3", "tap AttackTipsButton", "wait 4", "tap AttackEnhancementButton", "wait 4");
-            string end = Harness.Run("show");
-            Assert.Contains("GoodJobText: Good job!", end);
+            // "Good job!" comes first on its own; the end board only after its button.
+            string goodJob = Harness.Run("show");
+            Assert.Contains("GoodJobText: Good job!", goodJob);
+            Assert.DoesNotContain("EndTutorialText", goodJob);
+            string end = Harness.Run("tap GoodJobButton", "wait 1", "show");
+            Assert.DoesNotContain("GoodJobText", end);
             Assert.Contains("EndTutorialText: The tutorial is over.", end);
             // Both stray heroes were picked up: the one on the way and the monster's drop.
             Assert.Contains("character2:", end);

@@ -18,17 +18,15 @@ namespace Host
 
             // Dialogs: the end of a dialog's tween marks it shown; its button plays the tween back,
             // whose end goes on to the next step (OnNextTutorial).
-            canvas.m_IntroductionScale = TutorialDialog<TweenScale>("Introduction", canvas, g => canvas.CloseIntroduction(), null,
+            canvas.m_IntroductionScale = TutorialDialog<TweenScale>("Introduction", canvas, g => canvas.CloseIntroduction(),
                 Info.IntroductionArray, Info.IntroductionOperation, Info.IntroductionGrowArray);
-            canvas.m_SenceIntroductionAlpha = TutorialDialog<TweenAlpha>("SenceIntroduction", canvas, g => canvas.CloseSenceIntroduction(), null,
+            canvas.m_SenceIntroductionAlpha = TutorialDialog<TweenAlpha>("SenceIntroduction", canvas, g => canvas.CloseSenceIntroduction(),
                 Info.AvoidWalls, Info.IntroductionWalls);
-            canvas.m_AttackTipsAlpha = TutorialDialog<TweenAlpha>("AttackTips", canvas, g => canvas.HideAttackTips(), null, Info.AttackTips);
+            canvas.m_AttackTipsAlpha = TutorialDialog<TweenAlpha>("AttackTips", canvas, g => canvas.HideAttackTips(), Info.AttackTips);
             // Found by the canvas itself under this name.
-            TutorialDialog<TweenAlpha>("AttackEnhancement", canvas, g => canvas.HideAttackEnhancement(), null, Info.AttackEnhancement);
-            // The end board: "Good job!" fades in on it once it has grown, and goes with it.
-            canvas.m_EndTutorialScale = TutorialDialog<TweenScale>("EndTutorial", canvas, g => { canvas.HideGoodJob(); canvas.HideEndTutorial(); },
-                canvas.ShowGoodJob, Info.EndTutorial, Info.EndTutorial_0);
-            canvas.m_GoodJobAlpha = TutorialPrompt(canvas.m_EndTutorialScale.gameObject, Info.GoodJob);
+            TutorialDialog<TweenAlpha>("AttackEnhancement", canvas, g => canvas.HideAttackEnhancement(), Info.AttackEnhancement);
+            canvas.m_GoodJobAlpha = TutorialDialog<TweenAlpha>("GoodJob", canvas, g => canvas.HideGoodJob(), Info.GoodJob);
+            canvas.m_EndTutorialScale = TutorialDialog<TweenScale>("EndTutorial", canvas, g => canvas.HideEndTutorial(), Info.EndTutorial, Info.EndTutorial_0);
 
             // Swipe prompts: shown and closed by the code as the swipe comes, no step of their own.
             canvas.m_SwipeRightAlpha = TutorialPrompt(canvas.gameObject, Info.SwipeRight);
@@ -40,9 +38,9 @@ namespace Host
         /// <summary>
         /// A dialog: a panel with its texts, grown in (a board of no size is not seen) or faded in
         /// by its tween, and its button. It is seen, and its button there to tap, from the end of
-        /// its opening to the end of its closing; onOpened runs at each end before OnNextTutorial.
+        /// its opening to the end of its closing.
         /// </summary>
-        static T TutorialDialog<T>(string name, TutorialCanvas canvas, UIEventListener.VoidDelegate onClick, EventDelegate.Callback onOpened, params Info[] texts) where T : UITweener
+        static T TutorialDialog<T>(string name, TutorialCanvas canvas, UIEventListener.VoidDelegate onClick, params Info[] texts) where T : UITweener
         {
             GameObject board = Build.Obj(name, canvas.gameObject);
             UIPanel panel = board.AddComponent<UIPanel>();
@@ -67,7 +65,6 @@ namespace Host
             {
                 board.transform.localScale = (tween as TweenScale).from = Vector3.zero;
             }
-            EventDelegate.Add(tween.onFinished, onOpened);
             EventDelegate.Add(tween.onFinished, canvas.OnNextTutorial);
             return tween;
         }

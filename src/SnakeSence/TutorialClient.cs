@@ -287,9 +287,9 @@ namespace SnakeSence {
                 case Step.ContinueForward_1:
                     m_PlayerAvatar.Tick(fTime);
                     if (m_nLastGridZ - m_PlayerAvatar.gridZ >= 20) {
-                        m_Step = Step.EndTutorial;
+                        m_Step = Step.GoodJob;
                         if (m_TutorialCanvas != null) {
-                            m_TutorialCanvas.ShowEndTutorial();
+                            m_TutorialCanvas.ShowGoodJob();
                         }
                     }
                     break;
