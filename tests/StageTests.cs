@@ -664,5 +664,54 @@ namespace Tests
             kept.hp = 0f;
             Assert.True(Until(() => Shell.guardAvatars.Any(g => g.identity == 1 && g.hp > 0f), 5));
         }
+    
+
+        [Fact]
+        public void ANewRecordKeepsTheBestStageAndScoreThatTheRunDidNotBeat()
+        {
+            Harness.Menu(3000);
+            // Stage 2 cleared before: the best stage so far is 3.
+            Data.maxMissionComplete = 2;
+            Harness.Run("tap Hero0", "tap PlayButton", "wait 0.2", "tap Button_Play");
+            Assert.True(Until(() => Running, 5));
+            Func<string> fall = () =>
+            {
+                Shell.player.hp = 0f;
+                Assert.True(Until(() => Shown("ReviveCoins"), 8));
+                return Harness.Run("wait 1", "show");
+            };
+            // A kill, then the fall at stage 1: a new best score, not a new best stage.
+            AnyGuard().hp = 0f;
+            Harness.Run("wait 0.1");
+            Assert.Contains("NewRecord: new_record", fall());
+            // Revived into stage 2 with no more score: neither record is beaten.
+            Harness.Run("tap ReviveButton", "wait 0.2", "tap Button_Mission", "tap Button_Play");
+            Assert.True(Until(() => Running, 5));
+            Assert.Equal(2, Shell.currentStage);
+            Assert.DoesNotContain("NewRecord", fall());
+        }
+
+        [Fact]
+        public void ALeaderRunningIntoItsOwnLineCutsTheStruckHeroLooseThoughItWearsNoAura()
+        {
+            Harness.Menu(3000);
+            Harness.Run("tap Hero0", "tap PlayButton", "wait 0.2", "tap Button_AddHunter", "tap Button_AddHunter");
+            // The Knight and the Gunner walk last; the Gunner's row has no colour, so no aura.
+            Data.missionData.characterList.AddRange(new[] { 5, 4 });
+            Globe.g_AvatarAttributes[4][11] = 0;
+            Harness.Run("tap Button_Play");
+            Assert.True(Until(() => Running, 5));
+            Avatar gunner = Chain(Shell.player).Last();
+            // A tight turn back: the leader crosses the column that its tail still walks.
+            Harness.Run("wait 2.5", "swipe right", "wait 0.3", "swipe up", "wait 0.3", "swipe left", "wait 0.6");
+            Assert.Equal(new[] { 1, 2, 3, 5 }, Kinds(Shell.player));
+            Assert.Equal(1, Shell.aloneCount);
+            Assert.NotNull(gunner.transform.Find("xuanyun(Clone)"));
+            // Its stun ends: it waits to be picked up again.
+            Hold(Shell.player);
+            Harness.Run("wait 7");
+            Assert.Null(gunner.transform.Find("xuanyun(Clone)"));
+            Assert.NotNull(gunner.transform.Find("HeroTips(Clone)"));
+        }
     }
 }

@@ -193,8 +193,8 @@ namespace SnakeSence {
                 m_NewRecord.alpha = 1.0f;
                 var tween = m_NewRecord.GetComponent<TweenScale>();
                 tween.PlayForward();
-                data.missionData.topStage = MainSence.instance.clientShell.currentStage;
-                senceData.topScore = senceData.totalScore;
+                data.missionData.topStage = Mathf.Max( data.missionData.topStage, MainSence.instance.clientShell.currentStage );
+                senceData.topScore = Mathf.Max( senceData.topScore, senceData.totalScore );
                 if( SoundManager.Instance != null ) {
                     SoundManager.Instance.PlaySound( "s83" );
                 }

@@ -169,8 +169,11 @@ namespace SnakeSence
 				if (this.m_fHitHaloTime <= 0f)
 				{
 					this.m_bHitHalo = false;
-					this.m_AvatarBuff.transform.localPosition = Vector3.zero;
-					this.m_AvatarBuff.SetActive(true);
+					if (this.m_AvatarBuff != null)
+					{
+						this.m_AvatarBuff.transform.localPosition = Vector3.zero;
+						this.m_AvatarBuff.SetActive(true);
+					}
 					if (this.m_HitHalo != null)
 					{
 						UnityEngine.Object.Destroy(this.m_HitHalo);
@@ -296,7 +299,7 @@ namespace SnakeSence
 					PlayerData.instance.missionData.isSecurityTeam = false;
 				}
 			}
-			else if ((this.m_nFlags & 1 | 64) != 0)
+			else if ((this.m_nFlags & 64) != 0)
 			{
 				MainSence.instance.snakeCanvas.ShowMissTips(base.transform.position);
 			}
@@ -367,7 +370,10 @@ namespace SnakeSence
 			this.m_fHitHaloTime = 5f;
 			this.m_Prev = (this.m_Next = null);
 			this.m_DestinationData.Clear();
-			this.m_AvatarBuff.SetActive(false);
+			if (this.m_AvatarBuff != null)
+			{
+				this.m_AvatarBuff.SetActive(false);
+			}
 			this.m_HitHalo = (UnityEngine.Object.Instantiate(Context.s_HitHaloPrefab) as GameObject);
 			if (this.m_HitHalo != null)
 			{
