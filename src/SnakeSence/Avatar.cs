@@ -238,9 +238,7 @@ namespace SnakeSence {
 				if (ava.m_fDebuffTime < fTime) {
 					ava.m_fDebuffTime = fTime;
 					ava.m_fDebuffAlpha = ava.m_fDebuffTime * 0.3f;
-					// The call runs on this unit, not on ava, so only this unit's effect alpha is
-					// reset.
-					UpdateDebuffAlpha(1f);
+					ava.UpdateDebuffAlpha(1f);
 				}
 				if (ava.m_DebuffEffect == null) {
 					ava.m_DebuffEffect = Instantiate(Context.s_DebuffPrefab[(int)debuff]) as GameObject;
@@ -766,9 +764,7 @@ namespace SnakeSence {
 							break;
 						}
 						else {
-							if (m_DestinationData.Count > 1) {
-								m_fSpeedMultiples = 2f;
-							}
+							m_fSpeedMultiples = m_DestinationData.Count > 1 ? 2f : 1f;
 							SendDestination(m_nGridX, m_nGridZ);
 						}
 					}

@@ -45,6 +45,7 @@ namespace SnakeSence {
             Time.timeScale = 1.0f;
             m_TweenAlpha.PlayReverse();
             Common.PlatformInterface.ShowBillboard( 0 );
+            Common.PlatformInterface.HideBillboard( 1 );
             if( SoundManager.Instance != null ) {
                 SoundManager.Instance.PlaySound( "s56" );
             }
