@@ -58,8 +58,7 @@ public class SoundManager : MonoBehaviour {
 
 	private static float MusicVolume
 	{
-		// Reads with no default, so an unsaved volume reads as 0.
-		get{ _musicVolume = PlayerPrefs.GetFloat("MusicVolume"); return _musicVolume; }
+		get{ _musicVolume = PlayerPrefs.GetFloat("MusicVolume", 1f); return _musicVolume; }
 		set
 		{
 			if (_musicVolume != value)
@@ -72,7 +71,7 @@ public class SoundManager : MonoBehaviour {
 	
 	private static float SoundVolume
 	{
-		get{ _soundVolume = PlayerPrefs.GetFloat("SoundVolume"); return _soundVolume; }
+		get{ _soundVolume = PlayerPrefs.GetFloat("SoundVolume", 1f); return _soundVolume; }
 		set
 		{
 			if (_soundVolume != value)
@@ -164,8 +163,8 @@ public class SoundManager : MonoBehaviour {
             //播放
             BGMusicAudio.Play();
         }
-        // Applies the cached mute flag even when the clip failed to load.
-        BGMusicAudio.mute = (musicMute == 1) ? true : false;
+        // Applies the saved mute flag even when the clip failed to load.
+        BGMusicAudio.mute = (MusicMute == 1) ? true : false;
     }
 
 	//暂停背景音乐
@@ -190,9 +189,7 @@ public class SoundManager : MonoBehaviour {
 	//背景音乐开关
 	public void MuteMusic(bool mute)
 	{
-		// Sets only the field; the saved setting is not changed, since the MusicMute setter is not
-		// used.
-		musicMute = (mute) ? 1 : 0;
+		MusicMute = (mute) ? 1 : 0;
 		BGMusicAudio.mute = mute;
 	}
 
@@ -227,7 +224,7 @@ public class SoundManager : MonoBehaviour {
 
         soundSource.volume = volume * globalVolumeScale;
         soundSource.pitch = pitch;
-        soundSource.mute = (soundMute == 1) ? true : false;
+        soundSource.mute = (SoundMute == 1) ? true : false;
 
         AudioClip clip = null;
         if (!m_AudioMap.ContainsKey(soundName))
@@ -256,7 +253,7 @@ public class SoundManager : MonoBehaviour {
 	public void MuteSound(bool mute)
 	{
 		// Applies to existing sources now and to new ones through PlaySound.
-		soundMute = (mute) ? 1 : 0;
+		SoundMute = (mute) ? 1 : 0;
 		foreach (AudioSource audio in SoundAudios)
 		{
 			audio.mute = mute;
@@ -272,9 +269,13 @@ public class SoundManager : MonoBehaviour {
 		{
 			for (int i = 0; i < clips.Length; i++)
 			{
-				Destroy(clips[i]);
+				if (clips[i] != BGMusicAudio)
+				{
+					Destroy(clips[i]);
+				}
 			}
 		}
+		SoundAudios.Clear();
 	}
     #endregion
 }

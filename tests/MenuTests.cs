@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using Common;
 using MainSence;
@@ -154,6 +155,34 @@ namespace Tests
             Assert.Contains("MusicVolume: 75%", Show());
             Harness.Run("tap OptionsTutorial", "wait 0.2");
             Assert.Equal(Globe.s_TutorialSence, Application.loadedLevelName);
+        }
+
+        static AudioSource Music { get { return Field<AudioSource>(SoundManager.Instance, "BGMusicAudio"); } }
+
+        [Fact]
+        public void MutingIsKeptOverARestartAndClearingTheSoundsSparesTheMusic()
+        {
+            // Music and sound left muted by an earlier run start muted.
+            string folder = Harness.Menu(1000);
+            PlayerPrefs.SetInt("musicMute", 1);
+            PlayerPrefs.SetInt("soundMute", 1);
+            Harness.Start(folder);
+            Harness.Run("tap Cover", "wait 0.5", "tap CoinButton", "wait 0.5");
+            Assert.True(Music.mute);
+            Assert.All(SoundManager.Instance.gameObject.GetComponents<AudioSource>(), s => Assert.True(s.mute));
+            // Unmuted, they stay so after a restart.
+            SoundManager.Instance.MuteMusic(false);
+            SoundManager.Instance.MuteSound(false);
+            Harness.Start(folder);
+            Harness.Run("tap Cover", "wait 0.5", "tap CoinButton", "wait 0.5");
+            Assert.All(SoundManager.Instance.gameObject.GetComponents<AudioSource>(), s => Assert.False(s.mute));
+            // Clearing the sound sources keeps the music's and leaves no dead one in the pool.
+            SoundManager.Instance.ClearClip();
+            Harness.Run("back", "wait 0.5", "tap CoinButton", "wait 0.5");
+            Application.LoadLevel(Globe.s_MainSence);
+            Harness.Run("wait 1");
+            Assert.True(Music != null);
+            Assert.All(Field<List<AudioSource>>(SoundManager.Instance, "SoundAudios"), s => Assert.True(s != null));
         }
 
         [Fact]
