@@ -198,7 +198,7 @@ public class PlayerData : MonoBehaviour
 
     public const int        kCurrentVersion = 102;
 
-	protected readonly string kPathURL = Application.persistentDataPath + "/HunterData.dat";
+	protected string kPathURL { get { return Application.persistentDataPath + "/HunterData.dat"; } }
 
     protected bool          m_bLoadOver = false;
     protected int           m_nVersion = 0;
