@@ -278,6 +278,26 @@ namespace Tests
         }
 
         [Fact]
+        public void TheShellAndAttackSpeedLastAsLongAsTheirOwnShopLevelsSay()
+        {
+            Harness.Menu(10000);
+            Harness.Run("tap ShopButton", "wait 0.5", "tap Item7", "tap ShopUpgrade", "tap ShopUpgrade",
+                "tap Item8", "tap ShopUpgrade", "tap ShopUpgrade", "back");
+            Harness.Run("tap Hero0", "tap PlayButton", "wait 0.2", "tap Button_Play");
+            Assert.True(Until(() => Running, 5));
+            Avatar leader = Shell.player;
+            Hold(leader);
+            leader.hp = 1000f;
+            Harness.Run("wait 0.1");
+            // Level 3 of each: 10 seconds, not the coins item's 5 (6 of game time take 8).
+            Drop(ItemBase.ItemType.kShell, leader.transform.position);
+            Drop(ItemBase.ItemType.kAttackSpeed, leader.transform.position);
+            Harness.Run("wait 8");
+            Assert.NotEqual(0, leader.flags & Avatar.Flag.kImmuneDamage);
+            Assert.Equal(0.7f, Run.attackInterval, 3);
+        }
+
+        [Fact]
         public void ClearingTheKillsLeadsThroughThePickUpToTheNextSpaceWhereALockedHeroDebuts()
         {
             Enter(1000);

@@ -41,7 +41,7 @@ namespace ItemSystem
         private float m_fCureRange = new int();         // 治療加總量
         private int m_fCureNubmers = new int();         // 治療人數
         private int m_fExpValues = new int();           // 經驗值
-        private int m_fIceBoomCoolingTime = new int();  // IceBoom冷卻時間
+        private float m_fIceBoomCoolingTime = new int();  // IceBoom冷卻時間
         private int m_fIceBoomNumbers = new int();      // IceBoom可冰凍人數
 
         //金幣數量設定
@@ -143,9 +143,8 @@ namespace ItemSystem
             m_CDProps = new float[CommonRescource.Context.ItemNumber];
             for (int i = 0; i < m_CDProps.Length; i++)
             {
-                // Table cooldowns are in milliseconds and this is integer division, so 2500
-                // becomes 2 seconds.
-                m_CDProps[i] = Common.Globe.g_ItemData[i * CommonRescource.Context.TotalStat + playerData.itemData[i].level + 1][7] / 1000;
+                // Table cooldowns are in milliseconds, so 2500 becomes 2.5 seconds.
+                m_CDProps[i] = Common.Globe.g_ItemData[i * CommonRescource.Context.TotalStat + playerData.itemData[i].level + 1][7] / 1000f;
                 m_CDLists[i] = 0.0f;
             }
 
@@ -171,7 +170,7 @@ namespace ItemSystem
             // 磁鐵道具
             stat = Common.Globe.g_ItemData[index * CommonRescource.Context.TotalStat + playerData.itemData[index].level + 1];
             m_fAbsorbTotalTime = 5.0f;  // 磁鐵效果時間
-            m_fAbsorbSpeed = 0.1f;      // 吸收速度
+            m_fAbsorbSpeed = 6.0f;      // 吸收速度 (a second; 0.1 a frame at 60 fps)
             m_fAbsorbRadius = 0.6f * stat[2];
             index += 1;
 
@@ -182,8 +181,8 @@ namespace ItemSystem
 
             // 冰凍道具
             stat = Common.Globe.g_ItemData[index * CommonRescource.Context.TotalStat + playerData.itemData[index].level + 1];
-            // This is integer division as well, so the freeze time is truncated to whole seconds.
-            m_fIceBoomCoolingTime = stat[2] / 1000;
+            // Milliseconds as well, so 4500 freezes for 4.5 seconds.
+            m_fIceBoomCoolingTime = stat[2] / 1000f;
             m_fIceBoomNumbers = stat[4];
             index += 1;
 
@@ -392,8 +391,7 @@ namespace ItemSystem
 
         /// <summary>
         /// Magnet pull. Active items inside the square of half-width m_fAbsorbRadius move
-        /// m_fAbsorbSpeed units per frame, scaled by timeScale rather than deltaTime, so the pull
-        /// speed depends on frame rate.
+        /// m_fAbsorbSpeed units per second of game time, whatever the frame rate.
         /// </summary>
         private void UpdatePosition()//更新位置
         {
@@ -413,7 +411,7 @@ namespace ItemSystem
                         m_ItemList[i].position.z < m_Leader.position.z + m_fAbsorbRadius &&
                         m_ItemList[i].position.z > m_Leader.position.z - m_fAbsorbRadius)
                     {
-                        m_ItemList[i].position = Vector3.MoveTowards(m_ItemList[i].position, m_Leader.position, m_fAbsorbSpeed * Time.timeScale);
+                        m_ItemList[i].position = Vector3.MoveTowards(m_ItemList[i].position, m_Leader.position, m_fAbsorbSpeed * Time.deltaTime);
                     }
                 }
             }
@@ -432,8 +430,7 @@ namespace ItemSystem
 
         /// <summary>
         /// Weighted pick: the cumulative sums are compared with rand drawn from [0, m_TotalRate).
-        /// Slots at zero or below are skipped. Because the test is &lt;=, rand equal to a boundary
-        /// falls into the earlier slot.
+        /// Slots at zero or below are skipped. Each slot takes as many draws as its rate.
         /// </summary>
         protected override void CreateItem(Vector3 _pos)//創造道具(Title中觸發掉落)
         {
@@ -445,7 +442,7 @@ namespace ItemSystem
                 if (m_DropItemRate[i] <= 0) continue;
 
                 rateCount += m_DropItemRate[i];
-                if (rand <= rateCount)
+                if (rand < rateCount)
                 {
                     itemType = i;
                     break;
@@ -478,7 +475,7 @@ namespace ItemSystem
         {
             // 拿道具效果
             EffectType shellEffect = EffectType.LastAtAll;
-            EffectType effect = EffectType.kCoinEffect;
+            EffectType effect = EffectType.LastAtAll;
             switch (_type)
             {
                 case ItemBase.ItemType.kHp:                 // 恢復血量
