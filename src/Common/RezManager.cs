@@ -38,7 +38,7 @@ namespace Common {
             yield return assetData;
 
             // A failed download leaves no bundle: the loading still ends, and each resource loads as missing.
-            if (assetData.error == null) {
+            if (string.IsNullOrEmpty(assetData.error)) {
                 byte[] bufferData = assetData.bytes;
                 AssetBundleCreateRequest assetRequest = AssetBundle.CreateFromMemory(bufferData);
                 yield return assetRequest;
