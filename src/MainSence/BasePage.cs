@@ -16,7 +16,7 @@ namespace MainSence
 
         public virtual void Show()
         {
-            transform.localPosition = Vector3.one;
+            transform.localPosition = Vector3.zero;
         }
 
         public virtual void Hide()

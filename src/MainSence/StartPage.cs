@@ -27,7 +27,7 @@ namespace MainSence
 		public override void Show()
 		{
 			GetComponent< UIPanel >().alpha = 1;
-			transform.localPosition = Vector3.one;
+			transform.localPosition = Vector3.zero;
 		}
 
 		/// <summary>
