@@ -39,7 +39,7 @@ public class Globe
 		public const int kUpgrade = 2;
 		public const int kLock = 3;
 	};
-	public struct AuarInformation {
+	public struct AuraInformation {
 		public const int kName = 0;
 		public const int kDesc = 1;
 	};
