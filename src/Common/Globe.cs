@@ -579,17 +579,17 @@ public class DestinationTrack : MovementTrack
 	}
 	
 	protected Vector3 m_Start, m_End;
-	protected float m_fRunngTime, m_fDuration;
+	protected float m_fRunningTime, m_fDuration;
 
 	public override void Tick( float fTime ) {
 		if( !m_bRunning ) {
 			return;
 		}
 		
-		m_fRunngTime += fTime;
+		m_fRunningTime += fTime;
 		// A zero duration gives an infinite or NaN ratio. Infinity passes the check below and
 		// finishes at once, but NaN does not.
-		float fRatio = m_fRunngTime / m_fDuration;
+		float fRatio = m_fRunningTime / m_fDuration;
 		
 		if (fRatio >= 1.0f) {
 			fRatio = 1.0f;
@@ -611,7 +611,7 @@ public class DestinationTrack : MovementTrack
 		m_Start = start;
 		m_End = end;
 		m_fDuration = fDuration;
-		m_fRunngTime = 0;
+		m_fRunningTime = 0;
 	}
 };
 
