@@ -852,11 +852,11 @@ public class BumpTrack : MovementTrack
 			// Scales time into half-shakes: each shake is one trip out and one trip back. With 2
 			// shakes and a ratio of 0.3, the value becomes 1.2, which lands on the return leg.
 			fLerp *= m_nShakeCount << 1;
-			int nInfix = (int)fLerp;
+			int nHalfShakes = (int)fLerp;
 			// Drops whole out-and-back pairs and keeps a value in [0, 2). Values up to 1 go from
 			// origin to destination, values above 1 come back. A ratio of 1.2 becomes 0.2 past the
 			// destination, heading home.
-			fLerp -= ( nInfix % 2 == 0 ? nInfix : nInfix - 1 );
+			fLerp -= ( nHalfShakes % 2 == 0 ? nHalfShakes : nHalfShakes - 1 );
 			if( fLerp <= 1.0f ) {
 				m_Owner.transform.position = Vector3.Lerp( m_vOrigin, m_vDestination, fLerp );
 			} else {
