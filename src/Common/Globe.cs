@@ -675,11 +675,11 @@ public class ParabolaTrack : MovementTrack
 		// Travel along the forward vector is linear. The sine adds an arc along up that is zero at
 		// both ends and reaches the torque at the midpoint. Up is not normalised, so its length
 		// scales the height.
-		m_Owner.transform.position = m_Start + fLerp * m_Forward + Mathf.Sin( fLerp * 3.1415927f ) * m_fTorque * m_Up;
+		m_Owner.transform.position = m_Start + fLerp * m_Forward + Mathf.Sin( fLerp * Mathf.PI ) * m_fTorque * m_Up;
 	}
 
 	public void Lerp( float fLerp ) {
-		m_Owner.transform.position = m_Start + fLerp * m_Forward + Mathf.Sin( fLerp * 3.1415927f ) * m_fTorque * m_Up;
+		m_Owner.transform.position = m_Start + fLerp * m_Forward + Mathf.Sin( fLerp * Mathf.PI ) * m_fTorque * m_Up;
 	}
 	
 	public void Run( Vector3 start, Vector3 end, Vector3 upDirection, float fTorque, float fDuration ) {
@@ -912,7 +912,7 @@ public class SpringVarTrack
 				// This is a damped cosine. At x = 0 the offset is 0.5 along the direction, and
 				// every unit of x is half a cosine period. With 2 cycles at 1 second, x = 2,
 				// giving 0.5·e^-0.5·cos(2π) ≈ 0.30.
-				float fVar = 0.5f * Mathf.Exp( -0.25f * fX ) * Mathf.Cos( 3.1415927f * fX );
+				float fVar = 0.5f * Mathf.Exp( -0.25f * fX ) * Mathf.Cos( Mathf.PI * fX );
 				m_vFinal = m_vOrigin + fVar * m_vDirection;
 			}
 		}
