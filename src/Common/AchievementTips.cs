@@ -36,16 +36,16 @@ namespace Common {
             m_bTweenAlpha = false;
             m_AchievementList = new List<int>();
             // Copies the keys first because the loop changes entries of achievementData.
-            List<int> list = new List<int>(PlayerData.instance.achievementData.Keys);
-            for (int i = 0; i < list.Count; ++i) {
+            List<int> achievementKeys = new List<int>(PlayerData.instance.achievementData.Keys);
+            for (int i = 0; i < achievementKeys.Count; ++i) {
                 // State 0 means not yet shown and is queued; state 1 means shown but not reported
                 // and is reported again here; 2 means reported.
-                if (PlayerData.instance.achievementData[list[i]].state == 0) {
-                    m_AchievementList.Add(list[i]);
+                if (PlayerData.instance.achievementData[achievementKeys[i]].state == 0) {
+                    m_AchievementList.Add(achievementKeys[i]);
                 }
-                else if (PlayerData.instance.achievementData[list[i]].state == 1) {
-                    if (PlatformInterface.ReportAchievement(PlayerData.instance.achievementData[list[i]].code)) {
-                        PlayerData.instance.achievementData[list[i]].state = 2;
+                else if (PlayerData.instance.achievementData[achievementKeys[i]].state == 1) {
+                    if (PlatformInterface.ReportAchievement(PlayerData.instance.achievementData[achievementKeys[i]].code)) {
+                        PlayerData.instance.achievementData[achievementKeys[i]].state = 2;
                     }
                 }
             }
@@ -66,21 +66,21 @@ namespace Common {
                 }
                 PlayerData.instance.SaveData();
                 m_AchievementList.RemoveAt(0);
-                List<int> list = new List<int>(Globe.g_Achievements.Keys);
-                for (int i = 0; i < list.Count; ++i) {
-                    bool flag = false;
-                    Dictionary<int, Globe.AchievementInfo> dicAchievements = Globe.g_Achievements[list[i]];
-                    List<int> list1 = new List<int>(dicAchievements.Keys);
-                    for (int j = 0; j < list1.Count; ++j) {
-                        if (list1[j] == nIdentity) {
-                            m_NameLabel.text = Globe.s_AchievementInformation[list1[j]][0];
+                List<int> typeList = new List<int>(Globe.g_Achievements.Keys);
+                for (int i = 0; i < typeList.Count; ++i) {
+                    bool bFound = false;
+                    Dictionary<int, Globe.AchievementInfo> dicAchievements = Globe.g_Achievements[typeList[i]];
+                    List<int> identityList = new List<int>(dicAchievements.Keys);
+                    for (int j = 0; j < identityList.Count; ++j) {
+                        if (identityList[j] == nIdentity) {
+                            m_NameLabel.text = Globe.s_AchievementInformation[identityList[j]][0];
                             // Sprite names are the icon numbers written as text.
-                            m_IconSprite.spriteName = "" + dicAchievements[list1[j]].icon;
-                            flag = true;
+                            m_IconSprite.spriteName = "" + dicAchievements[identityList[j]].icon;
+                            bFound = true;
                             break;
                         }
                     }
-                    if (flag) break;
+                    if (bFound) break;
                 }
 
                 m_BackgroundTweenAlpha.tweenFactor = 0.0f;
