@@ -40,12 +40,12 @@ namespace Common {
             for (int i = 0; i < achievementKeys.Count; ++i) {
                 // State 0 means not yet shown and is queued; state 1 means shown but not reported
                 // and is reported again here; 2 means reported.
-                if (PlayerData.instance.achievementData[achievementKeys[i]].state == 0) {
+                if (PlayerData.instance.achievementData[achievementKeys[i]].state == Globe.AchievementState.kDisplay) {
                     m_AchievementList.Add(achievementKeys[i]);
                 }
-                else if (PlayerData.instance.achievementData[achievementKeys[i]].state == 1) {
+                else if (PlayerData.instance.achievementData[achievementKeys[i]].state == Globe.AchievementState.kSubmit) {
                     if (PlatformInterface.ReportAchievement(PlayerData.instance.achievementData[achievementKeys[i]].code)) {
-                        PlayerData.instance.achievementData[achievementKeys[i]].state = 2;
+                        PlayerData.instance.achievementData[achievementKeys[i]].state = Globe.AchievementState.kPublishing;
                     }
                 }
             }
@@ -60,9 +60,9 @@ namespace Common {
 
                 int nIdentity = m_AchievementList[0];
                 // Stored as 1 before the report, so a failed report is retried on the next Start.
-                PlayerData.instance.achievementData[nIdentity].state = 1;
+                PlayerData.instance.achievementData[nIdentity].state = Globe.AchievementState.kSubmit;
                 if (PlatformInterface.ReportAchievement(PlayerData.instance.achievementData[nIdentity].code)) {
-                    PlayerData.instance.achievementData[nIdentity].state = 2;
+                    PlayerData.instance.achievementData[nIdentity].state = Globe.AchievementState.kPublishing;
                 }
                 PlayerData.instance.SaveData();
                 m_AchievementList.RemoveAt(0);
