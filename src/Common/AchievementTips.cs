@@ -49,7 +49,7 @@ namespace Common {
                     }
                 }
             }
-            m_TextLabel.text = Globe.g_GlobeInformation[18][0];
+            m_TextLabel.text = Globe.g_GlobeInformation[(int)Globe.GlobeInformation.AchievementCongratulations][0];
         }
 
         private void Update() {
