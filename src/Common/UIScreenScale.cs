@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Common {
     public class UIScreenScale : MonoBehaviour {
         void Awake() {
-            float fRealCutWidth = Screen.height / Globe.s_fDefaultResolutionHeight;
-            float fRealWidth = Globe.s_fDefaultResolutionWidth * fRealCutWidth;
+            float fHeightScale = Screen.height / Globe.s_fDefaultResolutionHeight;
+            float fRealWidth = Globe.s_fDefaultResolutionWidth * fHeightScale;
             if (fRealWidth > Screen.width) {
                 transform.localScale = transform.localScale * (Screen.width / fRealWidth);
             }
