@@ -127,7 +127,7 @@ namespace ItemSystem
             // What remains is split in half. With 30 left, slot 6 (kCoinBig) gets 15 and the
             // no-drop slot keeps 15, and slot 6's table value is overwritten. Integer division
             // drops the odd unit.
-            m_DropItemRate[6] = m_DropItemRate[m_DropItemRate.Length - 1] / 2;    // 一般金幣
+            m_DropItemRate[(int)ItemType.kCoinBig] = m_DropItemRate[m_DropItemRate.Length - 1] / 2;    // 一般金幣
             m_DropItemRate[m_DropItemRate.Length - 1] = m_DropItemRate[m_DropItemRate.Length - 1] / 2;    // 小金幣
             // The total can differ from 100 after the split, so CreateItem draws against this sum
             // instead.
@@ -654,7 +654,7 @@ namespace ItemSystem
                         {
                             // Type 5 is excluded from the bomb. Others inside the square of
                             // half-width m_fBombRadius get hp set to 0.
-                            if (m_ClientShell.guardAvatars[i].type == 5) continue;  // 若是大魔王 則略過
+                            if (m_ClientShell.guardAvatars[i].type == SnakeSence.Avatar.Type.kBoss) continue;  // 若是大魔王 則略過
 
                             // 若是非大魔王
                             if (m_ClientShell.guardAvatars[i].transform.position.x > m_Leader.position.x - m_fBombRadius &&
