@@ -481,7 +481,7 @@ namespace ItemSystem
                 case ItemBase.ItemType.kHp:                 // 恢復血量
                     shellEffect = EffectType.kHpEffect;
                     effect = EffectType.kHpParticle;
-                    PlaySound(kGold);
+                    PlaySound(ItemSoundParameter.kHp);
                     break;
                 case ItemBase.ItemType.kCoinBig:                // 吸收           
                 case ItemBase.ItemType.kCoinSmall:                // 吸收
