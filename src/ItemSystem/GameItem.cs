@@ -467,7 +467,7 @@ namespace ItemSystem
             else
             {
                 //隨機掉落大金幣或小金幣
-                InstantiateItem((ItemType)(UnityEngine.Random.Range(0, 2) == 0 ? ItemType.kCoinBig : ItemType.kCoinSmall), _pos);
+                InstantiateItem(UnityEngine.Random.Range(0, 2) == 0 ? ItemType.kCoinBig : ItemType.kCoinSmall, _pos);
             }
         }
 
