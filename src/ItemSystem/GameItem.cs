@@ -674,10 +674,10 @@ namespace ItemSystem
                         if (circle != null)
                         {
                             // The circle is scaled to the full diameter, twice the radius.
-                            float temp = 2 * m_fBombRadius;
+                            float diameter = 2 * m_fBombRadius;
                             circle.transform.parent = m_MainSence.m_EffectObjects;
                             circle.transform.position = m_Leader.transform.position;
-                            circle.transform.localScale = new Vector3(temp, temp, temp);
+                            circle.transform.localScale = new Vector3(diameter, diameter, diameter);
                         }
 
                         // 生成一個炸彈特效
