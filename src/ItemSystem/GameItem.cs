@@ -39,7 +39,7 @@ namespace ItemSystem
         private float m_AbsorbTime = -1;
 
         private float m_fCureRange = new int();         // 治療加總量
-        private int m_fCureNubmers = new int();         // 治療人數
+        private int m_fCureNumbers = new int();         // 治療人數
         private int m_fExpValues = new int();           // 經驗值
         private float m_fIceBoomCoolingTime = new int();  // IceBoom冷卻時間
         private int m_fIceBoomNumbers = new int();      // IceBoom可冰凍人數
@@ -158,7 +158,7 @@ namespace ItemSystem
             // 回血道具
             stat = Common.Globe.g_ItemData[index * CommonRescource.Context.TotalStat + playerData.itemData[index].level + 1];
             m_fCureRange = 0.01f * stat[2];
-            m_fCureNubmers = stat[4];
+            m_fCureNumbers = stat[4];
             index += 1;
 
             // 經驗道具
@@ -606,10 +606,10 @@ namespace ItemSystem
                 case ItemType.kHp:      //回血共有幾人
                     {
                         SnakeSence.Avatar pAvatar = m_ClientShell.player;
-                        // Heals along the player's linked chain, up to m_fCureNubmers members.
+                        // Heals along the player's linked chain, up to m_fCureNumbers members.
                         // m_fCureRange is a fraction of max HP, for example table value 30 gives
                         // 0.30.
-                        while (pAvatar != null && count < m_fCureNubmers)
+                        while (pAvatar != null && count < m_fCureNumbers)
                         {
                             pAvatar.OnCure(pAvatar.maxHp * m_fCureRange, -1);
                             pAvatar = pAvatar.next;
