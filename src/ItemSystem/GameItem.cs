@@ -104,7 +104,7 @@ namespace ItemSystem
             SetPropsData();
 
             // 搜尋目標
-            StartCoroutine(SeachTarget());
+            StartCoroutine(SearchTarget());
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace ItemSystem
         /// m_Ready stays false until then, so LateUpdate does nothing before the references are
         /// set.
         /// </summary>
-        IEnumerator SeachTarget()//搜尋對象
+        IEnumerator SearchTarget()//搜尋對象
         {
             while (SnakeSence.MainSence.instance == null)
             {
@@ -279,7 +279,7 @@ namespace ItemSystem
             }
 
             //Begain seaching for other target.
-            StartCoroutine(SeachTarget());
+            StartCoroutine(SearchTarget());
         }
 
 
