@@ -263,15 +263,15 @@ public class SoundManager : MonoBehaviour {
 	//销毁所有音效组件
 	public void ClearClip()
 	{
-		AudioSource[] clips;
-		clips = this.gameObject.GetComponents<AudioSource>();
-		if (clips.Length > 0)
+		AudioSource[] sources;
+		sources = this.gameObject.GetComponents<AudioSource>();
+		if (sources.Length > 0)
 		{
-			for (int i = 0; i < clips.Length; i++)
+			for (int i = 0; i < sources.Length; i++)
 			{
-				if (clips[i] != BGMusicAudio)
+				if (sources[i] != BGMusicAudio)
 				{
-					Destroy(clips[i]);
+					Destroy(sources[i]);
 				}
 			}
 		}
