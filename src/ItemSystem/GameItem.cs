@@ -39,7 +39,7 @@ namespace ItemSystem
         private float m_AbsorbTime = -1;
 
         private float m_fCureRange = new int();         // 治療加總量
-        private int m_fCureNubmers = new int();         // 治療人數
+        private int m_fCureNumbers = new int();         // 治療人數
         private int m_fExpValues = new int();           // 經驗值
         private float m_fIceBoomCoolingTime = new int();  // IceBoom冷卻時間
         private int m_fIceBoomNumbers = new int();      // IceBoom可冰凍人數
@@ -104,7 +104,7 @@ namespace ItemSystem
             SetPropsData();
 
             // 搜尋目標
-            StartCoroutine(SeachTarget());
+            StartCoroutine(SearchTarget());
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace ItemSystem
             // What remains is split in half. With 30 left, slot 6 (kCoinBig) gets 15 and the
             // no-drop slot keeps 15, and slot 6's table value is overwritten. Integer division
             // drops the odd unit.
-            m_DropItemRate[6] = m_DropItemRate[m_DropItemRate.Length - 1] / 2;    // 一般金幣
+            m_DropItemRate[(int)ItemType.kCoinBig] = m_DropItemRate[m_DropItemRate.Length - 1] / 2;    // 一般金幣
             m_DropItemRate[m_DropItemRate.Length - 1] = m_DropItemRate[m_DropItemRate.Length - 1] / 2;    // 小金幣
             // The total can differ from 100 after the split, so CreateItem draws against this sum
             // instead.
@@ -158,7 +158,7 @@ namespace ItemSystem
             // 回血道具
             stat = Common.Globe.g_ItemData[index * CommonRescource.Context.TotalStat + playerData.itemData[index].level + 1];
             m_fCureRange = 0.01f * stat[2];
-            m_fCureNubmers = stat[4];
+            m_fCureNumbers = stat[4];
             index += 1;
 
             // 經驗道具
@@ -206,7 +206,7 @@ namespace ItemSystem
         /// m_Ready stays false until then, so LateUpdate does nothing before the references are
         /// set.
         /// </summary>
-        IEnumerator SeachTarget()//搜尋對象
+        IEnumerator SearchTarget()//搜尋對象
         {
             while (SnakeSence.MainSence.instance == null)
             {
@@ -279,7 +279,7 @@ namespace ItemSystem
             }
 
             //Begain seaching for other target.
-            StartCoroutine(SeachTarget());
+            StartCoroutine(SearchTarget());
         }
 
 
@@ -467,7 +467,7 @@ namespace ItemSystem
             else
             {
                 //隨機掉落大金幣或小金幣
-                InstantiateItem((ItemType)(UnityEngine.Random.Range(0, 2) == 0 ? ItemType.kCoinBig : ItemType.kCoinSmall), _pos);
+                InstantiateItem(UnityEngine.Random.Range(0, 2) == 0 ? ItemType.kCoinBig : ItemType.kCoinSmall, _pos);
             }
         }
 
@@ -481,7 +481,7 @@ namespace ItemSystem
                 case ItemBase.ItemType.kHp:                 // 恢復血量
                     shellEffect = EffectType.kHpEffect;
                     effect = EffectType.kHpParticle;
-                    PlaySound(kGold);
+                    PlaySound(ItemSoundParameter.kHp);
                     break;
                 case ItemBase.ItemType.kCoinBig:                // 吸收           
                 case ItemBase.ItemType.kCoinSmall:                // 吸收
@@ -606,10 +606,10 @@ namespace ItemSystem
                 case ItemType.kHp:      //回血共有幾人
                     {
                         SnakeSence.Avatar pAvatar = m_ClientShell.player;
-                        // Heals along the player's linked chain, up to m_fCureNubmers members.
+                        // Heals along the player's linked chain, up to m_fCureNumbers members.
                         // m_fCureRange is a fraction of max HP, for example table value 30 gives
                         // 0.30.
-                        while (pAvatar != null && count < m_fCureNubmers)
+                        while (pAvatar != null && count < m_fCureNumbers)
                         {
                             pAvatar.OnCure(pAvatar.maxHp * m_fCureRange, -1);
                             pAvatar = pAvatar.next;
@@ -654,7 +654,7 @@ namespace ItemSystem
                         {
                             // Type 5 is excluded from the bomb. Others inside the square of
                             // half-width m_fBombRadius get hp set to 0.
-                            if (m_ClientShell.guardAvatars[i].type == 5) continue;  // 若是大魔王 則略過
+                            if (m_ClientShell.guardAvatars[i].type == SnakeSence.Avatar.Type.kBoss) continue;  // 若是大魔王 則略過
 
                             // 若是非大魔王
                             if (m_ClientShell.guardAvatars[i].transform.position.x > m_Leader.position.x - m_fBombRadius &&
@@ -674,10 +674,10 @@ namespace ItemSystem
                         if (circle != null)
                         {
                             // The circle is scaled to the full diameter, twice the radius.
-                            float temp = 2 * m_fBombRadius;
+                            float diameter = 2 * m_fBombRadius;
                             circle.transform.parent = m_MainSence.m_EffectObjects;
                             circle.transform.position = m_Leader.transform.position;
-                            circle.transform.localScale = new Vector3(temp, temp, temp);
+                            circle.transform.localScale = new Vector3(diameter, diameter, diameter);
                         }
 
                         // 生成一個炸彈特效
