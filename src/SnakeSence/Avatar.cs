@@ -443,11 +443,11 @@ namespace SnakeSence {
 		protected void CreateHitEffect(int nEffect) {
 			// The numbers 256, 512 and 768 select object pools in MainSence. The key given to
 			// AnimationOwner must use the same offset so the object returns to its own pool.
-			GameObject effectObject = MainSence.GetSenceObject(256, nEffect);
+			GameObject effectObject = MainSence.GetSenceObject(Context.kHitEffectMark, nEffect);
 			if (effectObject != null) {
 				AnimationOwner ao = effectObject.GetComponent(typeof(AnimationOwner)) as AnimationOwner;
 				if (ao != null) {
-					ao.key = 256 + nEffect;
+					ao.key = Context.kHitEffectMark + nEffect;
 					ao.destroyMethod = MainSence.DestroySenceObject;
 					ao.Init(gameObject);
 				}
@@ -871,11 +871,11 @@ namespace SnakeSence {
 			attackData.attack = CalculationAttack();
 			DoAttackAvatars(attackData);
 			
-			GameObject hitObject = MainSence.GetSenceObject(256, m_AvatarSkill.hitEffect);
+			GameObject hitObject = MainSence.GetSenceObject(Context.kHitEffectMark, m_AvatarSkill.hitEffect);
 			if (hitObject != null) {
 				AnimationOwner ao = hitObject.GetComponent(typeof(AnimationOwner)) as AnimationOwner;
 				if (ao != null) {
-					ao.key = 256 + m_AvatarSkill.hitEffect;
+					ao.key = Context.kHitEffectMark + m_AvatarSkill.hitEffect;
 					ao.destroyMethod = MainSence.DestroySenceObject;
 					ao.Init(gameObject);
 				}
@@ -909,7 +909,7 @@ namespace SnakeSence {
 			}
 			
 			Avatar enemy = enemys[UnityEngine.Random.Range(0, enemys.Count)];
-			GameObject bulletObj = MainSence.GetSenceObject(512, m_AvatarSkill.bulletPrefab);
+			GameObject bulletObj = MainSence.GetSenceObject(Context.kBulletMark, m_AvatarSkill.bulletPrefab);
 			if (bulletObj == null) {
 				return;
 			}
@@ -950,7 +950,7 @@ namespace SnakeSence {
 			if (m_bPlayer && fSpeed > 0f) {
 				fSpeed += 0.1f * MainSence.instance.clientShell.playerCount;
 			}
-			bullet.Create(512 + m_AvatarSkill.bulletPrefab, srcPos, tarPos, fSpeed, m_nAttackType, m_nAttackRange, attackData, m_bPlayer);
+			bullet.Create(Context.kBulletMark + m_AvatarSkill.bulletPrefab, srcPos, tarPos, fSpeed, m_nAttackType, m_nAttackRange, attackData, m_bPlayer);
 			
 			if (m_AvatarSkill.launchSound != 0 && SoundManager.Instance != null) {
 				if (m_AvatarSkill.launchSound < 10) {
@@ -1131,7 +1131,7 @@ namespace SnakeSence {
 		protected void DoAttack() {
 			int nIdentity = m_AvatarSkill.attackPrefab;
 			if (nIdentity != -1) {
-				m_AttackEffect = MainSence.GetSenceObject(0, m_AvatarSkill.attackPrefab);
+				m_AttackEffect = MainSence.GetSenceObject(Context.kAttackEffectMark, m_AvatarSkill.attackPrefab);
 				if (m_AttackEffect == null) {				
 					return;
 				}
@@ -1290,7 +1290,7 @@ namespace SnakeSence {
 		protected virtual void Die() {
 			m_bDie = true;
 			LaunchDeathSkill();
-			GameObject hitObject = MainSence.GetSenceObject(768, 0);
+			GameObject hitObject = MainSence.GetSenceObject(Context.kDieEffectMark, 0);
 			if (hitObject != null) {	
 				hitObject.transform.parent = MainSence.instance.m_EffectObjects;
 				hitObject.transform.position = transform.position;
