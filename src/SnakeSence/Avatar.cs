@@ -1168,12 +1168,12 @@ namespace SnakeSence {
 			// Attack type 1 hits one random target. Type 2 splits the attack evenly across all
 			// targets. Type 3 hits every target for full damage.
 			switch (m_nAttackType) {
-			case 1:
+			case Context.AttackType.kSingle:
 				int nIndex = UnityEngine.Random.Range(0, avatarList.Count);
 				avatarList[nIndex].Injury(attackData);
 				break;
 				
-			case 2:
+			case Context.AttackType.kShared:
 				float attackValue = CalculationAttack();
 				attackData.attack = attackValue / avatarList.Count;
 				for (int index = 0; index < avatarList.Count; index++) {
@@ -1181,7 +1181,7 @@ namespace SnakeSence {
 				}
 				break;
 			
-			case 3:
+			case Context.AttackType.kGroup:
 				for (int index = 0; index < avatarList.Count; index++) {
 					avatarList[index].Injury(attackData);
 				}
