@@ -132,7 +132,7 @@ namespace SnakeSence {
 				return;
 			}
 			UpdateHitPoints(fTime);
-			UpdateSpirteColor(fTime);
+			UpdateSpriteColor(fTime);
 			UpdateDebuff(fTime);
 			
 			if ((m_nFlags & Flag.kImmuneDamage) != 0) {
@@ -475,7 +475,7 @@ namespace SnakeSence {
 			m_HitPoints.renderer.material.SetVector("g_BaseColor", color);
 		}
 
-		protected void UpdateSpirteColor(float fTime) {
+		protected void UpdateSpriteColor(float fTime) {
 			// A follower stays invisible until it receives its first waypoint and starts moving.
 			if ((m_nFlags & Flag.kFollow) != 0 && m_State == State.EnterSence) {
 				SetColor(new Vector4(1f, 1f, 1f, 0f));
