@@ -576,28 +576,28 @@ namespace SnakeSence {
 				// drifted 0.2 or more from the centre of its cell. If the grid lookup fails, the
 				// position is clamped to the edge cell in the direction of travel.
 				Vector3 offset = transform.position + fTime * m_vDirection * CalculationSpeed();
-				ChunkTerrain.Grid gridStar = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
+				ChunkTerrain.Grid currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
 				bool bOutExamine = false;
-				if (gridStar == null) {
+				if (currentGrid == null) {
 					if (m_Direction == Globe.Direction.Left) {
-						gridStar = m_ChunkTerrain.GetGrid(0, m_nGridZ);
+						currentGrid = m_ChunkTerrain.GetGrid(0, m_nGridZ);
 					}
 					else if (m_Direction == Globe.Direction.Right) {
-						gridStar = m_ChunkTerrain.GetGrid(m_ChunkTerrain.m_GridX - 1, m_nGridZ);
+						currentGrid = m_ChunkTerrain.GetGrid(m_ChunkTerrain.m_GridX - 1, m_nGridZ);
 					}
 					else if (m_Direction == Globe.Direction.Forward) {
-						gridStar = m_ChunkTerrain.GetGrid(m_nGridX, 0);
+						currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, 0);
 					}
 					else if (m_Direction == Globe.Direction.Backward) {
-						gridStar = m_ChunkTerrain.GetGrid(m_nGridX, m_ChunkTerrain.m_GridZ - 1);
+						currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, m_ChunkTerrain.m_GridZ - 1);
 					}
-					transform.position = gridStar.position;
-					offset = gridStar.position;
+					transform.position = currentGrid.position;
+					offset = currentGrid.position;
 					bOutExamine = true;
 				}
 				else {
-					float diffX = offset.x - gridStar.position.x;
-					float diffZ = offset.z - gridStar.position.z;
+					float diffX = offset.x - currentGrid.position.x;
+					float diffZ = offset.z - currentGrid.position.z;
 					if (Mathf.Abs(diffX) >= 0.2f || Mathf.Abs(diffZ) >= 0.2f) {
 						bOutExamine = true;
 					}
@@ -606,23 +606,23 @@ namespace SnakeSence {
 				if (bOutExamine) {
 					UpdateTerrainGrid();
 					TestCollision();
-					gridStar = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
+					currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
 					
 					// Turns, obstacles and a blocked forward cell all snap the unit onto the
 					// centre of its cell so it lines up with the grid before it changes state.
 					if (m_NextDirection != Globe.Direction.Unknown && m_Direction != m_NextDirection) {
 						m_State = State.Standby;
-						transform.position = new Vector3(gridStar.position.x, offset.y, gridStar.position.z);
+						transform.position = new Vector3(currentGrid.position.x, offset.y, currentGrid.position.z);
 						break;
 					}
 					else if (TestObstacle()) {
 						m_State = State.Standby;
-						transform.position = new Vector3(gridStar.position.x, offset.y, gridStar.position.z);
+						transform.position = new Vector3(currentGrid.position.x, offset.y, currentGrid.position.z);
 						OnProcessObstacle();
 						break;
 					}
 					else if (!TestForward()) {
-						transform.position = new Vector3(gridStar.position.x, offset.y, gridStar.position.z);
+						transform.position = new Vector3(currentGrid.position.x, offset.y, currentGrid.position.z);
 						break;
 					}
 					else {
@@ -1034,13 +1034,13 @@ namespace SnakeSence {
 			if (m_ChunkTerrain == null) {
 				return true;
 			}
-			List<ChunkTerrain.Grid> gridsToStair = new List<ChunkTerrain.Grid>();
-			GetMoveToGrids(ref gridsToStair);
-			if (gridsToStair.Count == 0) {
+			List<ChunkTerrain.Grid> moveToGrids = new List<ChunkTerrain.Grid>();
+			GetMoveToGrids(ref moveToGrids);
+			if (moveToGrids.Count == 0) {
 				return true;
 			}
-			for (int nIndex = 0; nIndex < gridsToStair.Count; nIndex++) {
-				if (gridsToStair[nIndex].obstacle) {
+			for (int nIndex = 0; nIndex < moveToGrids.Count; nIndex++) {
+				if (moveToGrids[nIndex].obstacle) {
 					return true;
 				}
 			}
