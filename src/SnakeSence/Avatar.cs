@@ -636,43 +636,43 @@ namespace SnakeSence {
 						int incrSize = m_nGridX - m_nLastGridX;
 						int incrSizeZ = m_nGridZ - m_nLastGridZ;
 						if (Mathf.Abs(incrSize) >= 3 || Mathf.Abs(incrSizeZ) >= 3) {
-							int remainderCount;
+							int nWaypointGrid;
 							switch (m_Direction) {
 							case Globe.Direction.Left:
-								remainderCount = m_nLastGridX;
-								for(incrSize = remainderCount - m_nGridX; incrSize > 4; incrSize -= 3) {
-									remainderCount -= 3;
-									SendDestination(remainderCount, m_nLastGridZ);
+								nWaypointGrid = m_nLastGridX;
+								for(incrSize = nWaypointGrid - m_nGridX; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid -= 3;
+									SendDestination(nWaypointGrid, m_nLastGridZ);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
 								}
 								break;
 							case Globe.Direction.Right:
-								remainderCount = m_nLastGridX;
-								for(incrSize = m_nGridX - remainderCount; incrSize > 4; incrSize -= 3) {
-									remainderCount += 3;
-									SendDestination(remainderCount, m_nLastGridZ);
+								nWaypointGrid = m_nLastGridX;
+								for(incrSize = m_nGridX - nWaypointGrid; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid += 3;
+									SendDestination(nWaypointGrid, m_nLastGridZ);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
 								}
 								break;
 							case Globe.Direction.Forward:
-								remainderCount = m_nLastGridZ;
-								for(incrSize = remainderCount - m_nGridZ; incrSize > 4; incrSize -= 3) {
-									remainderCount -= 3;
-									SendDestination(m_nLastGridX, remainderCount);
+								nWaypointGrid = m_nLastGridZ;
+								for(incrSize = nWaypointGrid - m_nGridZ; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid -= 3;
+									SendDestination(m_nLastGridX, nWaypointGrid);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
 								}
 								break;
 							case Globe.Direction.Backward:
-								remainderCount = m_nLastGridZ;
-								for(incrSize = m_nGridZ - remainderCount; incrSize > 4; incrSize -= 3) {
-									remainderCount += 3;
-									SendDestination(m_nLastGridX, remainderCount);
+								nWaypointGrid = m_nLastGridZ;
+								for(incrSize = m_nGridZ - nWaypointGrid; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid += 3;
+									SendDestination(m_nLastGridX, nWaypointGrid);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
