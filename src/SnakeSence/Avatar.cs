@@ -1129,8 +1129,7 @@ namespace SnakeSence {
 		/// until OnFinishAttack. An attack without one fires a bullet and finishes immediately.
 		/// </summary>
 		protected void DoAttack() {
-			int nIdentity = m_AvatarSkill.attackPrefab;
-			if (nIdentity != -1) {
+			if (m_AvatarSkill.attackPrefab != -1) {
 				m_AttackEffect = MainSence.GetSenceObject(Context.kAttackEffectMark, m_AvatarSkill.attackPrefab);
 				if (m_AttackEffect == null) {				
 					return;
@@ -1314,9 +1313,7 @@ namespace SnakeSence {
 					SendDestination(m_nGridX, m_nGridZ);
 					for (int index = 0; index < m_DestinationData.Count; index++) {
 						Avatar.DestinationData destData = m_DestinationData[index];
-						int nDestGridX = destData.nDestGridX;
-						destData = m_DestinationData[index];
-						SendDestination(nDestGridX, destData.nDestGridZ);
+						SendDestination(destData.nDestGridX, destData.nDestGridZ);
 					}
 					m_DestinationData = null;
 					follow.m_Prev = m_Prev;
