@@ -97,7 +97,7 @@ namespace SnakeSence
 					this.m_AvatarBuff.transform.localRotation = Quaternion.identity;
 					// The aura shows at once for a lone hero, or for the chain end carrying flag
 					// 0x1; otherwise UpdateBuffObjects decides later.
-					if ((this.m_nFlags & 0x4) != 0 || (this.m_Next == null && (this.m_nFlags & 0x1) != 0))
+					if ((this.m_nFlags & Flag.kAlone) != 0 || (this.m_Next == null && (this.m_nFlags & Flag.kLeader) != 0))
 					{
 						this.m_AvatarBuff.transform.localPosition = Vector3.zero;
 						this.m_AvatarBuff.SetActive(true);
@@ -108,7 +108,7 @@ namespace SnakeSence
 					}
 				}
 			}
-			if ((this.m_nFlags & 0x4) != 0 && Context.s_CharacterTipsPrefab != null)
+			if ((this.m_nFlags & Flag.kAlone) != 0 && Context.s_CharacterTipsPrefab != null)
 			{
 				this.CreateCharacterTips();
 			}
@@ -120,7 +120,7 @@ namespace SnakeSence
 		/// </summary>
 		public override void Tick(float fTime)
 		{
-			if ((this.m_nFlags & 0x4) != 0)
+			if ((this.m_nFlags & Flag.kAlone) != 0)
 			{
 				this.UpdateAlone(fTime);
 			}
@@ -269,21 +269,21 @@ namespace SnakeSence
 		/// </summary>
 		public override void Injury(AttackSystem.Data data)
 		{
-			if ((this.m_nFlags & 16) != 0)
+			if ((this.m_nFlags & Flag.kImmuneAttack) != 0)
 			{
 				return;
 			}
 			base.Injury(data);
-			if (this.m_fHitPoints > 0f && (this.m_nFlags & 1) != 0)
+			if (this.m_fHitPoints > 0f && (this.m_nFlags & Flag.kLeader) != 0)
 			{
-				this.m_nFlags |= 16;
+				this.m_nFlags |= Flag.kImmuneAttack;
 				this.m_fImmuneAttackTime = 3f;
 			}
 			if (this.m_fHitPoints <= 0f)
 			{
 				PlayerData.instance.missionData.isSecurityTeam = false;
 			}
-			if ((this.m_nFlags & 64) != 0)
+			if ((this.m_nFlags & Flag.kImmuneDamage) != 0)
 			{
 				MainSence.instance.snakeCanvas.ShowMissTips(base.transform.position);
 			}
@@ -291,7 +291,7 @@ namespace SnakeSence
 		
 		public override void CollisionInjury(float fAttack)
 		{
-			if ((this.m_nFlags & 32) == 0)
+			if ((this.m_nFlags & Flag.kImmuneCollision) == 0)
 			{
 				base.CollisionInjury(fAttack);
 				if (this.m_fHitPoints <= 0f)
@@ -299,7 +299,7 @@ namespace SnakeSence
 					PlayerData.instance.missionData.isSecurityTeam = false;
 				}
 			}
-			else if ((this.m_nFlags & 64) != 0)
+			else if ((this.m_nFlags & Flag.kImmuneDamage) != 0)
 			{
 				MainSence.instance.snakeCanvas.ShowMissTips(base.transform.position);
 			}
@@ -466,7 +466,7 @@ namespace SnakeSence
 		/// </summary>
 		protected override void TestCollision()
 		{
-			if ((this.m_nFlags & 32) != 0 || MainSence.instance.clientShell.state != IClientShell.State.Running)
+			if ((this.m_nFlags & Flag.kImmuneCollision) != 0 || MainSence.instance.clientShell.state != IClientShell.State.Running)
 			{
 				return;
 			}
@@ -489,7 +489,7 @@ namespace SnakeSence
 						// The member right behind us overlaps by design and is not a collision.
 						if (playerAvatar != this.m_Next)
 						{
-							if (playerAvatar.hp > 0f && (playerAvatar.flags & 32) == 0)
+							if (playerAvatar.hp > 0f && (playerAvatar.flags & Flag.kImmuneCollision) == 0)
 							{
 								playerAvatar.CollisionHalo();
 								MainSence.instance.PlayShakeCamera(0.2f * this.m_vDirection, 18f, 0.3f);
@@ -501,7 +501,7 @@ namespace SnakeSence
 				for (int j = 0; j < boundList[i].guardAvatar.Count; j++)
 				{
 					Avatar avatar = boundList[i].guardAvatar[j];
-					if (avatar.hp > 0f && (avatar.flags & 8) == 0)
+					if (avatar.hp > 0f && (avatar.flags & Flag.kLeisure) == 0)
 					{
 						// Guards strike with their full max HP; the guard is hurt back only if
 						// this member survives.
@@ -534,7 +534,7 @@ namespace SnakeSence
 			int nBuffCurrentLevel = MainSence.instance.senceData.GetBuffLevel(nBuffColorIndex);
 			
 			// Clears flag 0x4, the lone-hero state.
-			this.m_nFlags &= -5;
+			this.m_nFlags &= ~Flag.kAlone;
 			followAvatar.AddFollow(this);
 			base.transform.parent = MainSence.instance.m_AvataMap;
 			
@@ -567,7 +567,7 @@ namespace SnakeSence
 			// Debuffs slow the head (flag 1) and members with at most 2 queued turns; members
 			// further behind ignore debuffs so they can catch up.
 			float fDebuffEffect = ((this.m_Debuff == Context.Debuff.Unknown) ? 1f : MainSence.instance.m_DebuffEffect[(int)this.m_Debuff]);
-			if ((this.m_nFlags & 1) != 0)
+			if ((this.m_nFlags & Flag.kLeader) != 0)
 			{
 				return this.m_fSpeedMultiples * MainSence.instance.senceData.speed * fDebuffEffect;
 			}
@@ -687,7 +687,7 @@ namespace SnakeSence
 			}
 			case IClientShell.DifficultyModes.Normal:
 			{
-				if ((this.m_nFlags & 64) == 0)
+				if ((this.m_nFlags & Flag.kImmuneDamage) == 0)
 				{
 					// HP may go negative here; the bar value is clamped at zero.
 					this.m_fHitPoints -= 0.3f * this.m_fMaxHitPoints;
@@ -707,13 +707,13 @@ namespace SnakeSence
 			}
 			case IClientShell.DifficultyModes.Hard:
 			{
-				if ((this.m_nFlags & 64) == 0)
+				if ((this.m_nFlags & Flag.kImmuneDamage) == 0)
 				{
 					this.m_fHitPoints = 0f;
 				}
 				else
 				{
-					this.m_nFlags &= -65;
+					this.m_nFlags &= ~Flag.kImmuneDamage;
 					this.DoTurn();
 				}
 				break;
