@@ -134,27 +134,27 @@ namespace SnakeSence
 		{
 			base.Load(nIdentity, avatarData);
 
-			this.m_nType = avatarData[0];
+			this.m_nType = avatarData[Parameter.kType];
 			// Table values are fixed-point: 150 here gives a 1.5 damage ratio.
-			this.m_fDamageRatio = 0.01f * (float)avatarData[10];
-			this.m_nBuffColor = avatarData[11];
-			this.m_nAttackType = avatarData[18];
-			this.m_nAttackRange = avatarData[20];
-			this.m_fBulletSpeed = 0.1f * (float)avatarData[19];
-			this.m_fHitPoints = 1f * (float)avatarData[2];
+			this.m_fDamageRatio = 0.01f * (float)avatarData[Parameter.kDamageRatio];
+			this.m_nBuffColor = avatarData[Parameter.kBuffColor];
+			this.m_nAttackType = avatarData[Parameter.kAttackType];
+			this.m_nAttackRange = avatarData[Parameter.kAttackEnemyParam];
+			this.m_fBulletSpeed = 0.1f * (float)avatarData[Parameter.kBulletSpeed];
+			this.m_fHitPoints = 1f * (float)avatarData[Parameter.kHitPoints];
 			this.m_fMaxHitPoints = m_fHitPoints;
-			this.m_fAttack = 1f * (float)avatarData[3];
+			this.m_fAttack = 1f * (float)avatarData[Parameter.kAttack];
 			// Stored in milliseconds, so 800 becomes 0.8 seconds; cooling starts full so the first
 			// attack waits one interval.
-			this.m_fAttackInterval = 0.001f * (float)avatarData[4];
+			this.m_fAttackInterval = 0.001f * (float)avatarData[Parameter.kAttackInterval];
 			this.m_fCoolingTime = this.m_fAttackInterval;
 			// Tenths of a unit, so 25 gives speed 2.5.
-			this.m_fSpeed = 0.1f * (float)avatarData[7];
-			this.m_AvatarSkill = AvatarSkill.Create(this, avatarData[8]);
+			this.m_fSpeed = 0.1f * (float)avatarData[Parameter.kMoveStep];
+			this.m_AvatarSkill = AvatarSkill.Create(this, avatarData[Parameter.kNormalSkill]);
 			// Search uses slots 5 and 6, attack uses 20 and 21, both with the detection type from
 			// slot 1.
-			this.m_SearchEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[1], this, avatarData[5], avatarData[6]);
-			this.m_AttackEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[1], this, avatarData[20], avatarData[21]);
+			this.m_SearchEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[Parameter.kDetectionType], this, avatarData[Parameter.kSearchEnemyParam], avatarData[6]);
+			this.m_AttackEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[Parameter.kDetectionType], this, avatarData[Parameter.kAttackEnemyParam], avatarData[21]);
 		}
 		
 		/// <summary>
