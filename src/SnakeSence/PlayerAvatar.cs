@@ -136,20 +136,20 @@ namespace SnakeSence
 
 			this.m_nType = avatarData[Parameter.kType];
 			// Table values are fixed-point: 150 here gives a 1.5 damage ratio.
-			this.m_fDamageRatio = 0.01f * (float)avatarData[Parameter.kDamageRatio];
+			this.m_fDamageRatio = 0.01f * avatarData[Parameter.kDamageRatio];
 			this.m_nBuffColor = avatarData[Parameter.kBuffColor];
 			this.m_nAttackType = avatarData[Parameter.kAttackType];
 			this.m_nAttackRange = avatarData[Parameter.kAttackEnemyParam];
-			this.m_fBulletSpeed = 0.1f * (float)avatarData[Parameter.kBulletSpeed];
-			this.m_fHitPoints = 1f * (float)avatarData[Parameter.kHitPoints];
+			this.m_fBulletSpeed = 0.1f * avatarData[Parameter.kBulletSpeed];
+			this.m_fHitPoints = 1f * avatarData[Parameter.kHitPoints];
 			this.m_fMaxHitPoints = m_fHitPoints;
-			this.m_fAttack = 1f * (float)avatarData[Parameter.kAttack];
+			this.m_fAttack = 1f * avatarData[Parameter.kAttack];
 			// Stored in milliseconds, so 800 becomes 0.8 seconds; cooling starts full so the first
 			// attack waits one interval.
-			this.m_fAttackInterval = 0.001f * (float)avatarData[Parameter.kAttackInterval];
+			this.m_fAttackInterval = 0.001f * avatarData[Parameter.kAttackInterval];
 			this.m_fCoolingTime = this.m_fAttackInterval;
 			// Tenths of a unit, so 25 gives speed 2.5.
-			this.m_fSpeed = 0.1f * (float)avatarData[Parameter.kMoveStep];
+			this.m_fSpeed = 0.1f * avatarData[Parameter.kMoveStep];
 			this.m_AvatarSkill = AvatarSkill.Create(this, avatarData[Parameter.kNormalSkill]);
 			// Search uses slots 5 and 6, attack uses 20 and 21, both with the detection type from
 			// slot 1.
