@@ -245,7 +245,7 @@ namespace SnakeSence
 		public override void StartupDebuff(Context.Debuff debuff, float fTime)
 		{
 			// Buff index 4 being active makes the whole chain ignore debuffs.
-			if (MainSence.instance.senceData.IsActiveBuff(4))
+			if (MainSence.instance.senceData.IsActiveBuff(BonusSystem.kSpeed))
 			{
 				return;
 			}
@@ -367,7 +367,7 @@ namespace SnakeSence
 			this.m_Direction = Globe.Direction.Unknown;
 			this.m_NextDirection = Globe.Direction.Unknown;
 			this.m_bHitHalo = true;
-			this.m_fHitHaloTime = 5f;
+			this.m_fHitHaloTime = kHitHaloTime;
 			this.m_Prev = (this.m_Next = null);
 			this.m_DestinationData.Clear();
 			if (this.m_AvatarBuff != null)
@@ -381,7 +381,7 @@ namespace SnakeSence
 				this.m_HitHalo.transform.localPosition = Vector3.zero;
 			}
 			this.ClearDebuff();
-			this.SetAction(Globe.s_DirectionAction[1]);
+			this.SetAction(Globe.s_DirectionAction[(int)Globe.Direction.Forward]);
 			this.SetColor(new Vector4(1f, 1f, 1f, 1f));
 			// Leaving the space comes after unlinking, so UpdateCharacters counts the shortened
 			// chain.
