@@ -35,7 +35,7 @@ namespace SnakeSence
         public Texture2D m_MainTexture;
 
         // 是否暂停
-        protected bool m_bPuase;
+        protected bool m_bPause;
 
         // 当前生存时间
         protected float m_fLifeTime;
@@ -70,7 +70,7 @@ namespace SnakeSence
 
         public LaserEmitter()
         {
-            m_bPuase = false;
+            m_bPause = false;
         }
 
         private void Start()
@@ -146,7 +146,7 @@ namespace SnakeSence
 
         private void Update()
         {
-            if (!m_bPuase)
+            if (!m_bPause)
             {
                 // Counts down from m_MaxLifeTime set in Init; on expiry the attack is finished
                 // before the object is destroyed, and nothing else runs that frame.
@@ -242,12 +242,12 @@ namespace SnakeSence
         /// </summary>
         private void OnPlayerGame()
         {
-            m_bPuase = false;
+            m_bPause = false;
         }
         
         private void OnPauseGame()
         {
-            m_bPuase = true;
+            m_bPause = true;
         }
 
         protected void TestLaserWidth()
