@@ -104,7 +104,7 @@ namespace SnakeSence
             VertexColor[3] = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 
             // Two triangles 0-1-3 and 3-1-2 cover the quad; this order sets which face is front.
-            int[] normalIndixes = { 0, 1, 3, 3, 1, 2 };
+            int[] triangleIndices = { 0, 1, 3, 3, 1, 2 };
 
             // The mesh arrays are set up once here; later updates only replace vertices and uv, so
             // the array length of four must stay fixed.
@@ -113,7 +113,7 @@ namespace SnakeSence
             m_MeshFilter.mesh.uv = m_VertexTexcoord;
             m_MeshFilter.mesh.colors = VertexColor;
             m_MeshFilter.mesh.normals = normals;
-            m_MeshFilter.mesh.triangles = normalIndixes;
+            m_MeshFilter.mesh.triangles = triangleIndices;
             m_MeshFilter.mesh.RecalculateBounds();
 
             if (m_MeshRenderer == null)
