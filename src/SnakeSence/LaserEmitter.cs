@@ -265,7 +265,7 @@ namespace SnakeSence
 
                 // Grid cells are 0.2 world units apart, so the search reaches as many cells as the
                 // beam currently covers; e.g. width 1.0 gives 5 cells.
-                int hurtRange = (int)(m_fLaserWidth / 0.2f);
+                int hurtRange = (int)(m_fLaserWidth / Context.kGridSpacing);
 
                 List<Avatar> avatarList = new List<Avatar>();
 
@@ -323,7 +323,7 @@ namespace SnakeSence
                                 // gridX 20, target at 12 gives 0.2 * (20 - 12 - 2) = 1.2. This
                                 // overrides the growth from Update every frame while a target
                                 // exists.
-                                m_fLaserWidth = 0.2f * (avatar.gridX - TargetAvatar.gridX - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (avatar.gridX - TargetAvatar.gridX - 2);
                             }
 
                             hitEffOffset.x = -m_fLaserWidth;
@@ -366,7 +366,7 @@ namespace SnakeSence
 
                             if (TargetAvatar != null)
                             {
-                                m_fLaserWidth = 0.2f * (TargetAvatar.gridX - avatar.gridX - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (TargetAvatar.gridX - avatar.gridX - 2);
                             }
 
                             hitEffOffset.x = m_fLaserWidth;
@@ -410,7 +410,7 @@ namespace SnakeSence
 
                             if (TargetAvatar != null)
                             {
-                                m_fLaserWidth = 0.2f * (avatar.gridZ - TargetAvatar.gridZ - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (avatar.gridZ - TargetAvatar.gridZ - 2);
                             }
 
                             hitEffOffset.z = -m_fLaserWidth;
@@ -454,7 +454,7 @@ namespace SnakeSence
 
                             if (TargetAvatar != null)
                             {
-                                m_fLaserWidth = 0.2f * (TargetAvatar.gridZ - avatar.gridZ - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (TargetAvatar.gridZ - avatar.gridZ - 2);
                             }
 
                             hitEffOffset.z = m_fLaserWidth;
