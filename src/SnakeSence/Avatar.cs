@@ -1289,10 +1289,10 @@ namespace SnakeSence {
 		protected virtual void Die() {
 			m_bDie = true;
 			LaunchDeathSkill();
-			GameObject hitObject = MainSence.GetSenceObject(Context.kDieEffectMark, 0);
-			if (hitObject != null) {	
-				hitObject.transform.parent = MainSence.instance.m_EffectObjects;
-				hitObject.transform.position = transform.position;
+			GameObject dieObject = MainSence.GetSenceObject(Context.kDieEffectMark, 0);
+			if (dieObject != null) {	
+				dieObject.transform.parent = MainSence.instance.m_EffectObjects;
+				dieObject.transform.position = transform.position;
 			}
 			
 			// Death of a chain member. A leader kills every follower first; Die() on a follower
