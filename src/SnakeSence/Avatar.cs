@@ -108,7 +108,7 @@ namespace SnakeSence {
 			m_vDirection = Vector3.zero;
 			m_nLeftGrid = 1;
 			// With m_nLeftGrid = 1 this gives m_nRightGrid = 1, a footprint three cells wide.
-			m_nRightGrid = 3 - (m_nLeftGrid + 1);
+			m_nRightGrid = Context.kHorizontalGrid - (m_nLeftGrid + 1);
 			m_nVerticalGrid = 2;
 			m_vBounding.x = 0.3f;
 			m_vBounding.y = 0.3f;
@@ -132,7 +132,7 @@ namespace SnakeSence {
 				return;
 			}
 			UpdateHitPoints(fTime);
-			UpdateSpirteColor(fTime);
+			UpdateSpriteColor(fTime);
 			UpdateDebuff(fTime);
 			
 			if ((m_nFlags & Flag.kImmuneDamage) != 0) {
@@ -443,11 +443,11 @@ namespace SnakeSence {
 		protected void CreateHitEffect(int nEffect) {
 			// The numbers 256, 512 and 768 select object pools in MainSence. The key given to
 			// AnimationOwner must use the same offset so the object returns to its own pool.
-			GameObject effectObject = MainSence.GetSenceObject(256, nEffect);
+			GameObject effectObject = MainSence.GetSenceObject(Context.kHitEffectMark, nEffect);
 			if (effectObject != null) {
 				AnimationOwner ao = effectObject.GetComponent(typeof(AnimationOwner)) as AnimationOwner;
 				if (ao != null) {
-					ao.key = 256 + nEffect;
+					ao.key = Context.kHitEffectMark + nEffect;
 					ao.destroyMethod = MainSence.DestroySenceObject;
 					ao.Init(gameObject);
 				}
@@ -475,7 +475,7 @@ namespace SnakeSence {
 			m_HitPoints.renderer.material.SetVector("g_BaseColor", color);
 		}
 
-		protected void UpdateSpirteColor(float fTime) {
+		protected void UpdateSpriteColor(float fTime) {
 			// A follower stays invisible until it receives its first waypoint and starts moving.
 			if ((m_nFlags & Flag.kFollow) != 0 && m_State == State.EnterSence) {
 				SetColor(new Vector4(1f, 1f, 1f, 0f));
@@ -576,28 +576,28 @@ namespace SnakeSence {
 				// drifted 0.2 or more from the centre of its cell. If the grid lookup fails, the
 				// position is clamped to the edge cell in the direction of travel.
 				Vector3 offset = transform.position + fTime * m_vDirection * CalculationSpeed();
-				ChunkTerrain.Grid gridStar = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
+				ChunkTerrain.Grid currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
 				bool bOutExamine = false;
-				if (gridStar == null) {
+				if (currentGrid == null) {
 					if (m_Direction == Globe.Direction.Left) {
-						gridStar = m_ChunkTerrain.GetGrid(0, m_nGridZ);
+						currentGrid = m_ChunkTerrain.GetGrid(0, m_nGridZ);
 					}
 					else if (m_Direction == Globe.Direction.Right) {
-						gridStar = m_ChunkTerrain.GetGrid(m_ChunkTerrain.m_GridX - 1, m_nGridZ);
+						currentGrid = m_ChunkTerrain.GetGrid(m_ChunkTerrain.m_GridX - 1, m_nGridZ);
 					}
 					else if (m_Direction == Globe.Direction.Forward) {
-						gridStar = m_ChunkTerrain.GetGrid(m_nGridX, 0);
+						currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, 0);
 					}
 					else if (m_Direction == Globe.Direction.Backward) {
-						gridStar = m_ChunkTerrain.GetGrid(m_nGridX, m_ChunkTerrain.m_GridZ - 1);
+						currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, m_ChunkTerrain.m_GridZ - 1);
 					}
-					transform.position = gridStar.position;
-					offset = gridStar.position;
+					transform.position = currentGrid.position;
+					offset = currentGrid.position;
 					bOutExamine = true;
 				}
 				else {
-					float diffX = offset.x - gridStar.position.x;
-					float diffZ = offset.z - gridStar.position.z;
+					float diffX = offset.x - currentGrid.position.x;
+					float diffZ = offset.z - currentGrid.position.z;
 					if (Mathf.Abs(diffX) >= 0.2f || Mathf.Abs(diffZ) >= 0.2f) {
 						bOutExamine = true;
 					}
@@ -606,23 +606,23 @@ namespace SnakeSence {
 				if (bOutExamine) {
 					UpdateTerrainGrid();
 					TestCollision();
-					gridStar = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
+					currentGrid = m_ChunkTerrain.GetGrid(m_nGridX, m_nGridZ);
 					
 					// Turns, obstacles and a blocked forward cell all snap the unit onto the
 					// centre of its cell so it lines up with the grid before it changes state.
 					if (m_NextDirection != Globe.Direction.Unknown && m_Direction != m_NextDirection) {
 						m_State = State.Standby;
-						transform.position = new Vector3(gridStar.position.x, offset.y, gridStar.position.z);
+						transform.position = new Vector3(currentGrid.position.x, offset.y, currentGrid.position.z);
 						break;
 					}
 					else if (TestObstacle()) {
 						m_State = State.Standby;
-						transform.position = new Vector3(gridStar.position.x, offset.y, gridStar.position.z);
+						transform.position = new Vector3(currentGrid.position.x, offset.y, currentGrid.position.z);
 						OnProcessObstacle();
 						break;
 					}
 					else if (!TestForward()) {
-						transform.position = new Vector3(gridStar.position.x, offset.y, gridStar.position.z);
+						transform.position = new Vector3(currentGrid.position.x, offset.y, currentGrid.position.z);
 						break;
 					}
 					else {
@@ -636,43 +636,43 @@ namespace SnakeSence {
 						int incrSize = m_nGridX - m_nLastGridX;
 						int incrSizeZ = m_nGridZ - m_nLastGridZ;
 						if (Mathf.Abs(incrSize) >= 3 || Mathf.Abs(incrSizeZ) >= 3) {
-							int remainderCount;
+							int nWaypointGrid;
 							switch (m_Direction) {
 							case Globe.Direction.Left:
-								remainderCount = m_nLastGridX;
-								for(incrSize = remainderCount - m_nGridX; incrSize > 4; incrSize -= 3) {
-									remainderCount -= 3;
-									SendDestination(remainderCount, m_nLastGridZ);
+								nWaypointGrid = m_nLastGridX;
+								for(incrSize = nWaypointGrid - m_nGridX; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid -= 3;
+									SendDestination(nWaypointGrid, m_nLastGridZ);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
 								}
 								break;
 							case Globe.Direction.Right:
-								remainderCount = m_nLastGridX;
-								for(incrSize = m_nGridX - remainderCount; incrSize > 4; incrSize -= 3) {
-									remainderCount += 3;
-									SendDestination(remainderCount, m_nLastGridZ);
+								nWaypointGrid = m_nLastGridX;
+								for(incrSize = m_nGridX - nWaypointGrid; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid += 3;
+									SendDestination(nWaypointGrid, m_nLastGridZ);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
 								}
 								break;
 							case Globe.Direction.Forward:
-								remainderCount = m_nLastGridZ;
-								for(incrSize = remainderCount - m_nGridZ; incrSize > 4; incrSize -= 3) {
-									remainderCount -= 3;
-									SendDestination(m_nLastGridX, remainderCount);
+								nWaypointGrid = m_nLastGridZ;
+								for(incrSize = nWaypointGrid - m_nGridZ; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid -= 3;
+									SendDestination(m_nLastGridX, nWaypointGrid);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
 								}
 								break;
 							case Globe.Direction.Backward:
-								remainderCount = m_nLastGridZ;
-								for(incrSize = m_nGridZ - remainderCount; incrSize > 4; incrSize -= 3) {
-									remainderCount += 3;
-									SendDestination(m_nLastGridX, remainderCount);
+								nWaypointGrid = m_nLastGridZ;
+								for(incrSize = m_nGridZ - nWaypointGrid; incrSize > 4; incrSize -= 3) {
+									nWaypointGrid += 3;
+									SendDestination(m_nLastGridX, nWaypointGrid);
 								}
 								if (incrSize != 0) {
 									SendDestination(m_nGridX, m_nGridZ);
@@ -871,11 +871,11 @@ namespace SnakeSence {
 			attackData.attack = CalculationAttack();
 			DoAttackAvatars(attackData);
 			
-			GameObject hitObject = MainSence.GetSenceObject(256, m_AvatarSkill.hitEffect);
+			GameObject hitObject = MainSence.GetSenceObject(Context.kHitEffectMark, m_AvatarSkill.hitEffect);
 			if (hitObject != null) {
 				AnimationOwner ao = hitObject.GetComponent(typeof(AnimationOwner)) as AnimationOwner;
 				if (ao != null) {
-					ao.key = 256 + m_AvatarSkill.hitEffect;
+					ao.key = Context.kHitEffectMark + m_AvatarSkill.hitEffect;
 					ao.destroyMethod = MainSence.DestroySenceObject;
 					ao.Init(gameObject);
 				}
@@ -909,7 +909,7 @@ namespace SnakeSence {
 			}
 			
 			Avatar enemy = enemys[UnityEngine.Random.Range(0, enemys.Count)];
-			GameObject bulletObj = MainSence.GetSenceObject(512, m_AvatarSkill.bulletPrefab);
+			GameObject bulletObj = MainSence.GetSenceObject(Context.kBulletMark, m_AvatarSkill.bulletPrefab);
 			if (bulletObj == null) {
 				return;
 			}
@@ -950,7 +950,7 @@ namespace SnakeSence {
 			if (m_bPlayer && fSpeed > 0f) {
 				fSpeed += 0.1f * MainSence.instance.clientShell.playerCount;
 			}
-			bullet.Create(512 + m_AvatarSkill.bulletPrefab, srcPos, tarPos, fSpeed, m_nAttackType, m_nAttackRange, attackData, m_bPlayer);
+			bullet.Create(Context.kBulletMark + m_AvatarSkill.bulletPrefab, srcPos, tarPos, fSpeed, m_nAttackType, m_nAttackRange, attackData, m_bPlayer);
 			
 			if (m_AvatarSkill.launchSound != 0 && SoundManager.Instance != null) {
 				if (m_AvatarSkill.launchSound < 10) {
@@ -1034,13 +1034,13 @@ namespace SnakeSence {
 			if (m_ChunkTerrain == null) {
 				return true;
 			}
-			List<ChunkTerrain.Grid> gridsToStair = new List<ChunkTerrain.Grid>();
-			GetMoveToGrids(ref gridsToStair);
-			if (gridsToStair.Count == 0) {
+			List<ChunkTerrain.Grid> moveToGrids = new List<ChunkTerrain.Grid>();
+			GetMoveToGrids(ref moveToGrids);
+			if (moveToGrids.Count == 0) {
 				return true;
 			}
-			for (int nIndex = 0; nIndex < gridsToStair.Count; nIndex++) {
-				if (gridsToStair[nIndex].obstacle) {
+			for (int nIndex = 0; nIndex < moveToGrids.Count; nIndex++) {
+				if (moveToGrids[nIndex].obstacle) {
 					return true;
 				}
 			}
@@ -1129,9 +1129,8 @@ namespace SnakeSence {
 		/// until OnFinishAttack. An attack without one fires a bullet and finishes immediately.
 		/// </summary>
 		protected void DoAttack() {
-			int nIdentity = m_AvatarSkill.attackPrefab;
-			if (nIdentity != -1) {
-				m_AttackEffect = MainSence.GetSenceObject(0, m_AvatarSkill.attackPrefab);
+			if (m_AvatarSkill.attackPrefab != -1) {
+				m_AttackEffect = MainSence.GetSenceObject(Context.kAttackEffectMark, m_AvatarSkill.attackPrefab);
 				if (m_AttackEffect == null) {				
 					return;
 				}
@@ -1168,12 +1167,12 @@ namespace SnakeSence {
 			// Attack type 1 hits one random target. Type 2 splits the attack evenly across all
 			// targets. Type 3 hits every target for full damage.
 			switch (m_nAttackType) {
-			case 1:
+			case Context.AttackType.kSingle:
 				int nIndex = UnityEngine.Random.Range(0, avatarList.Count);
 				avatarList[nIndex].Injury(attackData);
 				break;
 				
-			case 2:
+			case Context.AttackType.kShared:
 				float attackValue = CalculationAttack();
 				attackData.attack = attackValue / avatarList.Count;
 				for (int index = 0; index < avatarList.Count; index++) {
@@ -1181,7 +1180,7 @@ namespace SnakeSence {
 				}
 				break;
 			
-			case 3:
+			case Context.AttackType.kGroup:
 				for (int index = 0; index < avatarList.Count; index++) {
 					avatarList[index].Injury(attackData);
 				}
@@ -1290,10 +1289,10 @@ namespace SnakeSence {
 		protected virtual void Die() {
 			m_bDie = true;
 			LaunchDeathSkill();
-			GameObject hitObject = MainSence.GetSenceObject(768, 0);
-			if (hitObject != null) {	
-				hitObject.transform.parent = MainSence.instance.m_EffectObjects;
-				hitObject.transform.position = transform.position;
+			GameObject dieObject = MainSence.GetSenceObject(Context.kDieEffectMark, 0);
+			if (dieObject != null) {	
+				dieObject.transform.parent = MainSence.instance.m_EffectObjects;
+				dieObject.transform.position = transform.position;
 			}
 			
 			// Death of a chain member. A leader kills every follower first; Die() on a follower
@@ -1314,9 +1313,7 @@ namespace SnakeSence {
 					SendDestination(m_nGridX, m_nGridZ);
 					for (int index = 0; index < m_DestinationData.Count; index++) {
 						Avatar.DestinationData destData = m_DestinationData[index];
-						int nDestGridX = destData.nDestGridX;
-						destData = m_DestinationData[index];
-						SendDestination(nDestGridX, destData.nDestGridZ);
+						SendDestination(destData.nDestGridX, destData.nDestGridZ);
 					}
 					m_DestinationData = null;
 					follow.m_Prev = m_Prev;

@@ -35,7 +35,7 @@ namespace SnakeSence
         public Texture2D m_MainTexture;
 
         // 是否暂停
-        protected bool m_bPuase;
+        protected bool m_bPause;
 
         // 当前生存时间
         protected float m_fLifeTime;
@@ -70,7 +70,7 @@ namespace SnakeSence
 
         public LaserEmitter()
         {
-            m_bPuase = false;
+            m_bPause = false;
         }
 
         private void Start()
@@ -104,7 +104,7 @@ namespace SnakeSence
             VertexColor[3] = new Color(1.0f, 1.0f, 1.0f, 1.0f);
 
             // Two triangles 0-1-3 and 3-1-2 cover the quad; this order sets which face is front.
-            int[] normalIndixes = { 0, 1, 3, 3, 1, 2 };
+            int[] triangleIndices = { 0, 1, 3, 3, 1, 2 };
 
             // The mesh arrays are set up once here; later updates only replace vertices and uv, so
             // the array length of four must stay fixed.
@@ -113,7 +113,7 @@ namespace SnakeSence
             m_MeshFilter.mesh.uv = m_VertexTexcoord;
             m_MeshFilter.mesh.colors = VertexColor;
             m_MeshFilter.mesh.normals = normals;
-            m_MeshFilter.mesh.triangles = normalIndixes;
+            m_MeshFilter.mesh.triangles = triangleIndices;
             m_MeshFilter.mesh.RecalculateBounds();
 
             if (m_MeshRenderer == null)
@@ -146,7 +146,7 @@ namespace SnakeSence
 
         private void Update()
         {
-            if (!m_bPuase)
+            if (!m_bPause)
             {
                 // Counts down from m_MaxLifeTime set in Init; on expiry the attack is finished
                 // before the object is destroyed, and nothing else runs that frame.
@@ -242,12 +242,12 @@ namespace SnakeSence
         /// </summary>
         private void OnPlayerGame()
         {
-            m_bPuase = false;
+            m_bPause = false;
         }
         
         private void OnPauseGame()
         {
-            m_bPuase = true;
+            m_bPause = true;
         }
 
         protected void TestLaserWidth()
@@ -265,7 +265,7 @@ namespace SnakeSence
 
                 // Grid cells are 0.2 world units apart, so the search reaches as many cells as the
                 // beam currently covers; e.g. width 1.0 gives 5 cells.
-                int hurtRange = (int)(m_fLaserWidth / 0.2f);
+                int hurtRange = (int)(m_fLaserWidth / Context.kGridSpacing);
 
                 List<Avatar> avatarList = new List<Avatar>();
 
@@ -323,7 +323,7 @@ namespace SnakeSence
                                 // gridX 20, target at 12 gives 0.2 * (20 - 12 - 2) = 1.2. This
                                 // overrides the growth from Update every frame while a target
                                 // exists.
-                                m_fLaserWidth = 0.2f * (avatar.gridX - TargetAvatar.gridX - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (avatar.gridX - TargetAvatar.gridX - 2);
                             }
 
                             hitEffOffset.x = -m_fLaserWidth;
@@ -366,7 +366,7 @@ namespace SnakeSence
 
                             if (TargetAvatar != null)
                             {
-                                m_fLaserWidth = 0.2f * (TargetAvatar.gridX - avatar.gridX - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (TargetAvatar.gridX - avatar.gridX - 2);
                             }
 
                             hitEffOffset.x = m_fLaserWidth;
@@ -410,7 +410,7 @@ namespace SnakeSence
 
                             if (TargetAvatar != null)
                             {
-                                m_fLaserWidth = 0.2f * (avatar.gridZ - TargetAvatar.gridZ - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (avatar.gridZ - TargetAvatar.gridZ - 2);
                             }
 
                             hitEffOffset.z = -m_fLaserWidth;
@@ -454,7 +454,7 @@ namespace SnakeSence
 
                             if (TargetAvatar != null)
                             {
-                                m_fLaserWidth = 0.2f * (TargetAvatar.gridZ - avatar.gridZ - 2);
+                                m_fLaserWidth = Context.kGridSpacing * (TargetAvatar.gridZ - avatar.gridZ - 2);
                             }
 
                             hitEffOffset.z = m_fLaserWidth;

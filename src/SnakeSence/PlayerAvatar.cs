@@ -97,7 +97,7 @@ namespace SnakeSence
 					this.m_AvatarBuff.transform.localRotation = Quaternion.identity;
 					// The aura shows at once for a lone hero, or for the chain end carrying flag
 					// 0x1; otherwise UpdateBuffObjects decides later.
-					if ((this.m_nFlags & 0x4) != 0 || (this.m_Next == null && (this.m_nFlags & 0x1) != 0))
+					if ((this.m_nFlags & Flag.kAlone) != 0 || (this.m_Next == null && (this.m_nFlags & Flag.kLeader) != 0))
 					{
 						this.m_AvatarBuff.transform.localPosition = Vector3.zero;
 						this.m_AvatarBuff.SetActive(true);
@@ -108,7 +108,7 @@ namespace SnakeSence
 					}
 				}
 			}
-			if ((this.m_nFlags & 0x4) != 0 && Context.s_CharacterTipsPrefab != null)
+			if ((this.m_nFlags & Flag.kAlone) != 0 && Context.s_CharacterTipsPrefab != null)
 			{
 				this.CreateCharacterTips();
 			}
@@ -120,7 +120,7 @@ namespace SnakeSence
 		/// </summary>
 		public override void Tick(float fTime)
 		{
-			if ((this.m_nFlags & 0x4) != 0)
+			if ((this.m_nFlags & Flag.kAlone) != 0)
 			{
 				this.UpdateAlone(fTime);
 			}
@@ -134,27 +134,27 @@ namespace SnakeSence
 		{
 			base.Load(nIdentity, avatarData);
 
-			this.m_nType = avatarData[0];
+			this.m_nType = avatarData[Parameter.kType];
 			// Table values are fixed-point: 150 here gives a 1.5 damage ratio.
-			this.m_fDamageRatio = 0.01f * (float)avatarData[10];
-			this.m_nBuffColor = avatarData[11];
-			this.m_nAttackType = avatarData[18];
-			this.m_nAttackRange = avatarData[20];
-			this.m_fBulletSpeed = 0.1f * (float)avatarData[19];
-			this.m_fHitPoints = 1f * (float)avatarData[2];
+			this.m_fDamageRatio = 0.01f * avatarData[Parameter.kDamageRatio];
+			this.m_nBuffColor = avatarData[Parameter.kBuffColor];
+			this.m_nAttackType = avatarData[Parameter.kAttackType];
+			this.m_nAttackRange = avatarData[Parameter.kAttackEnemyParam];
+			this.m_fBulletSpeed = 0.1f * avatarData[Parameter.kBulletSpeed];
+			this.m_fHitPoints = 1f * avatarData[Parameter.kHitPoints];
 			this.m_fMaxHitPoints = m_fHitPoints;
-			this.m_fAttack = 1f * (float)avatarData[3];
+			this.m_fAttack = 1f * avatarData[Parameter.kAttack];
 			// Stored in milliseconds, so 800 becomes 0.8 seconds; cooling starts full so the first
 			// attack waits one interval.
-			this.m_fAttackInterval = 0.001f * (float)avatarData[4];
+			this.m_fAttackInterval = 0.001f * avatarData[Parameter.kAttackInterval];
 			this.m_fCoolingTime = this.m_fAttackInterval;
 			// Tenths of a unit, so 25 gives speed 2.5.
-			this.m_fSpeed = 0.1f * (float)avatarData[7];
-			this.m_AvatarSkill = AvatarSkill.Create(this, avatarData[8]);
+			this.m_fSpeed = 0.1f * avatarData[Parameter.kMoveStep];
+			this.m_AvatarSkill = AvatarSkill.Create(this, avatarData[Parameter.kNormalSkill]);
 			// Search uses slots 5 and 6, attack uses 20 and 21, both with the detection type from
 			// slot 1.
-			this.m_SearchEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[1], this, avatarData[5], avatarData[6]);
-			this.m_AttackEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[1], this, avatarData[20], avatarData[21]);
+			this.m_SearchEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[Parameter.kDetectionType], this, avatarData[Parameter.kSearchEnemyParam], avatarData[6]);
+			this.m_AttackEnemy = BaseDetection.Create((BaseDetection.Type)avatarData[Parameter.kDetectionType], this, avatarData[Parameter.kAttackEnemyParam], avatarData[21]);
 		}
 		
 		/// <summary>
@@ -245,7 +245,7 @@ namespace SnakeSence
 		public override void StartupDebuff(Context.Debuff debuff, float fTime)
 		{
 			// Buff index 4 being active makes the whole chain ignore debuffs.
-			if (MainSence.instance.senceData.IsActiveBuff(4))
+			if (MainSence.instance.senceData.IsActiveBuff(BonusSystem.kSpeed))
 			{
 				return;
 			}
@@ -269,21 +269,21 @@ namespace SnakeSence
 		/// </summary>
 		public override void Injury(AttackSystem.Data data)
 		{
-			if ((this.m_nFlags & 16) != 0)
+			if ((this.m_nFlags & Flag.kImmuneAttack) != 0)
 			{
 				return;
 			}
 			base.Injury(data);
-			if (this.m_fHitPoints > 0f && (this.m_nFlags & 1) != 0)
+			if (this.m_fHitPoints > 0f && (this.m_nFlags & Flag.kLeader) != 0)
 			{
-				this.m_nFlags |= 16;
+				this.m_nFlags |= Flag.kImmuneAttack;
 				this.m_fImmuneAttackTime = 3f;
 			}
 			if (this.m_fHitPoints <= 0f)
 			{
 				PlayerData.instance.missionData.isSecurityTeam = false;
 			}
-			if ((this.m_nFlags & 64) != 0)
+			if ((this.m_nFlags & Flag.kImmuneDamage) != 0)
 			{
 				MainSence.instance.snakeCanvas.ShowMissTips(base.transform.position);
 			}
@@ -291,7 +291,7 @@ namespace SnakeSence
 		
 		public override void CollisionInjury(float fAttack)
 		{
-			if ((this.m_nFlags & 32) == 0)
+			if ((this.m_nFlags & Flag.kImmuneCollision) == 0)
 			{
 				base.CollisionInjury(fAttack);
 				if (this.m_fHitPoints <= 0f)
@@ -299,7 +299,7 @@ namespace SnakeSence
 					PlayerData.instance.missionData.isSecurityTeam = false;
 				}
 			}
-			else if ((this.m_nFlags & 64) != 0)
+			else if ((this.m_nFlags & Flag.kImmuneDamage) != 0)
 			{
 				MainSence.instance.snakeCanvas.ShowMissTips(base.transform.position);
 			}
@@ -367,7 +367,7 @@ namespace SnakeSence
 			this.m_Direction = Globe.Direction.Unknown;
 			this.m_NextDirection = Globe.Direction.Unknown;
 			this.m_bHitHalo = true;
-			this.m_fHitHaloTime = 5f;
+			this.m_fHitHaloTime = kHitHaloTime;
 			this.m_Prev = (this.m_Next = null);
 			this.m_DestinationData.Clear();
 			if (this.m_AvatarBuff != null)
@@ -381,7 +381,7 @@ namespace SnakeSence
 				this.m_HitHalo.transform.localPosition = Vector3.zero;
 			}
 			this.ClearDebuff();
-			this.SetAction(Globe.s_DirectionAction[1]);
+			this.SetAction(Globe.s_DirectionAction[(int)Globe.Direction.Forward]);
 			this.SetColor(new Vector4(1f, 1f, 1f, 1f));
 			// Leaving the space comes after unlinking, so UpdateCharacters counts the shortened
 			// chain.
@@ -466,7 +466,7 @@ namespace SnakeSence
 		/// </summary>
 		protected override void TestCollision()
 		{
-			if ((this.m_nFlags & 32) != 0 || MainSence.instance.clientShell.state != IClientShell.State.Running)
+			if ((this.m_nFlags & Flag.kImmuneCollision) != 0 || MainSence.instance.clientShell.state != IClientShell.State.Running)
 			{
 				return;
 			}
@@ -489,7 +489,7 @@ namespace SnakeSence
 						// The member right behind us overlaps by design and is not a collision.
 						if (playerAvatar != this.m_Next)
 						{
-							if (playerAvatar.hp > 0f && (playerAvatar.flags & 32) == 0)
+							if (playerAvatar.hp > 0f && (playerAvatar.flags & Flag.kImmuneCollision) == 0)
 							{
 								playerAvatar.CollisionHalo();
 								MainSence.instance.PlayShakeCamera(0.2f * this.m_vDirection, 18f, 0.3f);
@@ -501,7 +501,7 @@ namespace SnakeSence
 				for (int j = 0; j < boundList[i].guardAvatar.Count; j++)
 				{
 					Avatar avatar = boundList[i].guardAvatar[j];
-					if (avatar.hp > 0f && (avatar.flags & 8) == 0)
+					if (avatar.hp > 0f && (avatar.flags & Flag.kLeisure) == 0)
 					{
 						// Guards strike with their full max HP; the guard is hurt back only if
 						// this member survives.
@@ -534,7 +534,7 @@ namespace SnakeSence
 			int nBuffCurrentLevel = MainSence.instance.senceData.GetBuffLevel(nBuffColorIndex);
 			
 			// Clears flag 0x4, the lone-hero state.
-			this.m_nFlags &= -5;
+			this.m_nFlags &= ~Flag.kAlone;
 			followAvatar.AddFollow(this);
 			base.transform.parent = MainSence.instance.m_AvataMap;
 			
@@ -567,7 +567,7 @@ namespace SnakeSence
 			// Debuffs slow the head (flag 1) and members with at most 2 queued turns; members
 			// further behind ignore debuffs so they can catch up.
 			float fDebuffEffect = ((this.m_Debuff == Context.Debuff.Unknown) ? 1f : MainSence.instance.m_DebuffEffect[(int)this.m_Debuff]);
-			if ((this.m_nFlags & 1) != 0)
+			if ((this.m_nFlags & Flag.kLeader) != 0)
 			{
 				return this.m_fSpeedMultiples * MainSence.instance.senceData.speed * fDebuffEffect;
 			}
@@ -687,7 +687,7 @@ namespace SnakeSence
 			}
 			case IClientShell.DifficultyModes.Normal:
 			{
-				if ((this.m_nFlags & 64) == 0)
+				if ((this.m_nFlags & Flag.kImmuneDamage) == 0)
 				{
 					// HP may go negative here; the bar value is clamped at zero.
 					this.m_fHitPoints -= 0.3f * this.m_fMaxHitPoints;
@@ -707,13 +707,13 @@ namespace SnakeSence
 			}
 			case IClientShell.DifficultyModes.Hard:
 			{
-				if ((this.m_nFlags & 64) == 0)
+				if ((this.m_nFlags & Flag.kImmuneDamage) == 0)
 				{
 					this.m_fHitPoints = 0f;
 				}
 				else
 				{
-					this.m_nFlags &= -65;
+					this.m_nFlags &= ~Flag.kImmuneDamage;
 					this.DoTurn();
 				}
 				break;
