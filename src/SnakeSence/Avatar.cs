@@ -108,7 +108,7 @@ namespace SnakeSence {
 			m_vDirection = Vector3.zero;
 			m_nLeftGrid = 1;
 			// With m_nLeftGrid = 1 this gives m_nRightGrid = 1, a footprint three cells wide.
-			m_nRightGrid = Context.kHorizontalGrid - (m_nLeftGrid + 1);
+			m_nRightGrid = 3 - (m_nLeftGrid + 1);
 			m_nVerticalGrid = 2;
 			m_vBounding.x = 0.3f;
 			m_vBounding.y = 0.3f;
