@@ -438,23 +438,23 @@ namespace SnakeSence
             // stageData[4].
             int nTimes = m_nCurrentStage - m_nCurrentStageKey;
             
-            m_nClearanceArray       = stageData[2] + nTimes * stageData[4];
-            m_nMaxSenceGuards       = stageData[3] + nTimes * stageData[5];
+            m_nClearanceArray       = stageData[Context.StageParameter.kBaseClearanceArray] + nTimes * stageData[Context.StageParameter.kIncClearanceArray];
+            m_nMaxSenceGuards       = stageData[Context.StageParameter.kBaseMaxSenceGuards] + nTimes * stageData[Context.StageParameter.kIncMaxSenceGuards];
             // The on-field cap never exceeds what the terrain chunk allows.
-            if ( stageData[13] > MainSence.instance.space.m_TerrainChunk.m_MaxGuards ) 
+            if ( stageData[Context.StageParameter.kMaxSenceArray] > MainSence.instance.space.m_TerrainChunk.m_MaxGuards ) 
                 m_nMaxSenceArray    = MainSence.instance.space.m_TerrainChunk.m_MaxGuards;
             else
-                m_nMaxSenceArray    = stageData[13];
+                m_nMaxSenceArray    = stageData[Context.StageParameter.kMaxSenceArray];
             // Table times are in milliseconds and become seconds here. The HP column at 418 is a
             // percentage, so 0.01 turns 150 into 1.5.
-            m_fBaseRefreshTime      = 0.001f * ( stageData[6] - nTimes * stageData[7] );
-            m_fDecRefreshTime       = 0.001f * stageData[16]; // 间隔减少量
-            m_fMinRefreshTime       = 0.001f * stageData[8];
-            m_nMaxCharacters        = stageData[9];
-            m_nMaxAloneCharacters   = stageData[10];
-            m_nBaseCharacterRate    = stageData[14];
-            m_nIncCharacterRate     = stageData[15];
-            m_fGuardHP              = 0.01f * ( stageData[11] + nTimes * stageData[12] );
+            m_fBaseRefreshTime      = 0.001f * ( stageData[Context.StageParameter.kBaseRefreshTime] - nTimes * stageData[Context.StageParameter.kDecRefreshTime] );
+            m_fDecRefreshTime       = 0.001f * stageData[Context.StageParameter.kStageDecRefreshTime]; // 间隔减少量
+            m_fMinRefreshTime       = 0.001f * stageData[Context.StageParameter.kMinRefreshTime];
+            m_nMaxCharacters        = stageData[Context.StageParameter.kMaxCharacters];
+            m_nMaxAloneCharacters   = stageData[Context.StageParameter.kAloneCharacter];
+            m_nBaseCharacterRate    = stageData[Context.StageParameter.kBaseCharacterRate];
+            m_nIncCharacterRate     = stageData[Context.StageParameter.kIncCharacterRate];
+            m_fGuardHP              = 0.01f * ( stageData[Context.StageParameter.kGuardHitPoint] + nTimes * stageData[Context.StageParameter.kIncGuardHitPoint] );
             
             // 从关卡中获取怪物列表
             m_BossGuards.Clear();
