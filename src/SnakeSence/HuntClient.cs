@@ -139,7 +139,7 @@ namespace SnakeSence
                         m_AloneAvatars[i].Tick( fTime );
                         // Entries whose flags have bit 4 cleared are taken off the list. Only the
                         // list entry goes; the object is not destroyed here.
-                        if ( ( m_AloneAvatars[i].flags & 4 ) != 0 )
+                        if ( ( m_AloneAvatars[i].flags & Avatar.Flag.kAlone ) != 0 )
                         {
                             i++;
                         }
@@ -201,7 +201,7 @@ namespace SnakeSence
                 for ( int i = 0; i < m_AloneAvatars.Count; )
                 {
                     m_AloneAvatars[i].Tick( fTime );
-                    if ( ( m_AloneAvatars[i].flags & 4 ) != 0 )
+                    if ( ( m_AloneAvatars[i].flags & Avatar.Flag.kAlone ) != 0 )
                     {
                         i++;
                     }
@@ -469,7 +469,7 @@ namespace SnakeSence
                 if ( monsterData[15] != -1 && m_nCurrentStage >= monsterData[15] ) continue; // 结束时间
                 if ( monsterData[22] != MainSence.instance.spaceIdentity ) continue; // 场景
                 
-                if ( monsterData[0] == 5 ) // boss
+                if ( monsterData[GuardAvatar.Parameter.kType] == Avatar.Type.kBoss ) // boss
                 {
                     m_BossGuards.Add( keysMonsters[i] );
                 }
@@ -495,7 +495,7 @@ namespace SnakeSence
             for ( int i = 0; i < m_AppearGuards.Count; i++ )
             {
                 int[] monsterData = Context.g_MonsterAttributes[ m_AppearGuards[i] ];
-                if ( monsterData[0] == 3 || monsterData[0] == 4 ) continue;
+                if ( monsterData[GuardAvatar.Parameter.kType] == Avatar.Type.kElite || monsterData[GuardAvatar.Parameter.kType] == Avatar.Type.kLeader ) continue;
                 
                 m_EntourageGuards.Add( m_AppearGuards[i] );
             }
@@ -513,7 +513,7 @@ namespace SnakeSence
                 {
                     int[] characterData = Common.Globe.g_AvatarAttributes[ keysCharacters[i] ];
                     // A character with 0 in column 14 has no debut stage.
-                    if ( characterData[14] == 0 )continue;
+                    if ( characterData[PlayerAvatar.Parameter.kAppear] == 0 )continue;
                     
                     // 这里检查是否已解锁订阅
                     bool bUnsubscribed = false;
@@ -528,7 +528,7 @@ namespace SnakeSence
                     }
                     if ( bUnsubscribed )
                     {
-                        if ( characterData[14] == m_nCurrentStage )
+                        if ( characterData[PlayerAvatar.Parameter.kAppear] == m_nCurrentStage )
                         {
                             m_nDebutCharacter = keysCharacters[i];
                         }
@@ -537,10 +537,10 @@ namespace SnakeSence
                             // t_check keeps the smallest debut stage above the current one. For
                             // example, on stage 5 with candidates at 7 and 9, the next debut is
                             // the one at 7.
-                            if ( characterData[14] > m_nCurrentStage && characterData[14] < t_check )
+                            if ( characterData[PlayerAvatar.Parameter.kAppear] > m_nCurrentStage && characterData[PlayerAvatar.Parameter.kAppear] < t_check )
                             {
                                 m_nNextDebutCharacter = keysCharacters[i];
-                                t_check = characterData[14];
+                                t_check = characterData[PlayerAvatar.Parameter.kAppear];
                             }
                         }
                     }
@@ -687,7 +687,7 @@ namespace SnakeSence
             }
             
             guardAvatar.Load( nIdentity, avatarData );
-            guardAvatar.flags   |= 1;
+            guardAvatar.flags   |= Avatar.Flag.kLeader;
             guardAvatar.state   = Avatar.State.EnterSence;
             guardAvatar.terrain = MainSence.instance.space.m_TerrainChunk;
             guardAvatar.OnEnterSpace( vBornPosition );
@@ -728,7 +728,7 @@ namespace SnakeSence
                 }
             }
             
-            if ( avatarData[0] != 5 && avatarData[0] != 4 && m_EntourageGuards.Count != 0 )
+            if ( avatarData[GuardAvatar.Parameter.kType] != Avatar.Type.kBoss && avatarData[GuardAvatar.Parameter.kType] != Avatar.Type.kLeader && m_EntourageGuards.Count != 0 )
             {
                 // This is the number of leaders still needed after this one. The followers allowed
                 // (nMaxRandom) are what remains of the m_nCountGuards budget beyond them. For
