@@ -268,13 +268,13 @@ namespace SnakeSence
             // full for the next run.
             m_CharacterStore.Clear();
             
-            Avatar a = m_PlayerAvatar;
-            while( a != null )
+            Avatar avatar = m_PlayerAvatar;
+            while( avatar != null )
             {
-                m_CharacterStore.Add( a.identity );
-                a.hp = a.maxHp;
+                m_CharacterStore.Add( avatar.identity );
+                avatar.hp = avatar.maxHp;
                 
-                a = a.next;
+                avatar = avatar.next;
             }
             
             // With a debut character, this method shows the debut canvas and does not call
@@ -296,30 +296,30 @@ namespace SnakeSence
                 }
         
                 // 添加存储的角色中不存在的
-                bool isRemove = true;
+                bool isMissing = true;
                 // The debut character is added to each list only when missing, so neither list
                 // gets a duplicate.
                 for( int i = 0; i < m_CharacterStore.Count; i ++ )
                 {
                     if( m_CharacterStore[i] == m_nDebutCharacter)
                     {
-                        isRemove = false;
+                        isMissing = false;
                         break;
                     }
                 }
-                if ( isRemove ) m_CharacterStore.Add( m_nDebutCharacter );
+                if ( isMissing ) m_CharacterStore.Add( m_nDebutCharacter );
                 
                 // 添加下一局携带角色中不存在的
-                isRemove = true;
+                isMissing = true;
                 for( int i = 0; i < m_PlayerCharacters.Count; i ++ )
                 {
                     if( m_PlayerCharacters[i] == m_nDebutCharacter)
                     {
-                        isRemove = false;
+                        isMissing = false;
                         break;
                     }
                 }
-                if ( isRemove ) m_PlayerCharacters.Add( m_nDebutCharacter );
+                if ( isMissing ) m_PlayerCharacters.Add( m_nDebutCharacter );
                 
                 data.missionData.characterList.Add( m_nDebutCharacter ); // 记录自动添加的
                 data.missionData.ReCalculate();
@@ -372,14 +372,14 @@ namespace SnakeSence
             
             if ( m_PlayerAvatar != null )
             {
-                Avatar a = m_PlayerAvatar;
-                while( a!= null)
+                Avatar avatar = m_PlayerAvatar;
+                while( avatar!= null)
                 {
-                    a.OnExitSpace();
+                    avatar.OnExitSpace();
                     
-                    GameObject.Destroy( a.gameObject );
+                    GameObject.Destroy( avatar.gameObject );
                     
-                    a = a.next;
+                    avatar = avatar.next;
                 }
                 m_PlayerAvatar = null;
             }
@@ -485,9 +485,9 @@ namespace SnakeSence
                 }
                 if ( monsterData[24] != 0 && !m_MonsterInfo.ContainsKey( keysMonsters[i] ) )
                 {
-                    MonsterInfo t = new MonsterInfo();
-                    t.max = monsterData[24];
-                    m_MonsterInfo.Add( keysMonsters[i], t );
+                    MonsterInfo info = new MonsterInfo();
+                    info.max = monsterData[24];
+                    m_MonsterInfo.Add( keysMonsters[i], info );
                 }
             }
             // 过滤小怪跟随的
@@ -501,7 +501,7 @@ namespace SnakeSence
             }
             
             // 获取 上一个和下一个 出新角色的位置
-            int t_check = int.MaxValue;
+            int nNextDebutStage = int.MaxValue;
             m_nDebutCharacter       = 0;
             m_nNextDebutCharacter   = 0;
             // A new character debuts only on a stage beyond the best completed one, so replaying
@@ -534,13 +534,13 @@ namespace SnakeSence
                         }
                         else
                         {
-                            // t_check keeps the smallest debut stage above the current one. For
+                            // nNextDebutStage keeps the smallest debut stage above the current one. For
                             // example, on stage 5 with candidates at 7 and 9, the next debut is
                             // the one at 7.
-                            if ( characterData[PlayerAvatar.Parameter.kAppear] > m_nCurrentStage && characterData[PlayerAvatar.Parameter.kAppear] < t_check )
+                            if ( characterData[PlayerAvatar.Parameter.kAppear] > m_nCurrentStage && characterData[PlayerAvatar.Parameter.kAppear] < nNextDebutStage )
                             {
                                 m_nNextDebutCharacter = keysCharacters[i];
-                                t_check = characterData[PlayerAvatar.Parameter.kAppear];
+                                nNextDebutStage = characterData[PlayerAvatar.Parameter.kAppear];
                             }
                         }
                     }
@@ -564,10 +564,10 @@ namespace SnakeSence
             // 玩家出生传送门
             if ( m_PlayerAvatar != null )
             {
-                int row     = m_PlayerAvatar.gridX;
+                int nGridX  = m_PlayerAvatar.gridX;
                 // The portal is placed four grid cells along z from the player's cell.
-                int col     = m_PlayerAvatar.gridZ + 4;
-                ChunkTerrain.Grid grid = MainSence.instance.space.m_TerrainChunk.GetGrid( row, col );
+                int nGridZ  = m_PlayerAvatar.gridZ + 4;
+                ChunkTerrain.Grid grid = MainSence.instance.space.m_TerrainChunk.GetGrid( nGridX, nGridZ );
                 
                 UnityEngine.Object pObject = Common.RezManager.instance.LoadResource( kPortalPrefab, typeof (GameObject) );
                 GameObject gameObject = UnityEngine.Object.Instantiate( pObject ) as GameObject;
@@ -581,16 +581,16 @@ namespace SnakeSence
             {
                 // Recruits are drawn from the pool until the store reaches the mission minimum.
                 // Each draw removes the character so it cannot be drawn twice.
-                int t = PlayerData.instance.missionData.minCharacters - this.m_CharacterStore.Count;
-                for ( int i = 0; i < t; i ++ )
+                int nMissing = PlayerData.instance.missionData.minCharacters - this.m_CharacterStore.Count;
+                for ( int i = 0; i < nMissing; i ++ )
                 {
-                    int t_character    = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
-                    int n_character    = m_AloneCharacters[t_character];
+                    int nIndex         = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
+                    int nCharacter     = m_AloneCharacters[nIndex];
                     
-                    m_AloneCharacters.RemoveAt( t_character );
+                    m_AloneCharacters.RemoveAt( nIndex );
                     m_nAloneCharacters --;
                     
-                    Avatar avatar = CreateAloneCharacter( n_character );
+                    Avatar avatar = CreateAloneCharacter( nCharacter );
                     if ( avatar != null )
                     {
                         avatar.transform.parent     = MainSence.instance.m_DropObjects;
@@ -867,13 +867,13 @@ namespace SnakeSence
             // 从容器中获取角色并删除
             if ( m_AloneCharacters.Count != 0 )
             {
-                int t_character    = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
-                int n_character    = m_AloneCharacters[t_character];
+                int nIndex         = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
+                int nCharacter     = m_AloneCharacters[nIndex];
             
-                m_AloneCharacters.RemoveAt( t_character );
+                m_AloneCharacters.RemoveAt( nIndex );
                 m_nAloneCharacters --;
                 
-                Avatar avatar = CreateAloneCharacter( n_character );
+                Avatar avatar = CreateAloneCharacter( nCharacter );
                 if ( avatar != null )
                 {
                     avatar.transform.parent     = MainSence.instance.m_DropObjects;
