@@ -131,9 +131,9 @@ public class IClientShell
         if (m_PlayerAvatar != null) {
             // The player team is a linked chain through next; each node leaves the space before
             // its GameObject is destroyed.
-            for (Avatar N = m_PlayerAvatar; N != null; N = N.next) {
-                N.OnExitSpace();
-                GameObject.Destroy(N.gameObject);
+            for (Avatar avatar = m_PlayerAvatar; avatar != null; avatar = avatar.next) {
+                avatar.OnExitSpace();
+                GameObject.Destroy(avatar.gameObject);
             }
             m_PlayerAvatar = null;
         }
@@ -141,9 +141,9 @@ public class IClientShell
         //销毁守卫
         for(int i = 0; i < m_GuardAvatars.Count; i++) {
             //销毁当前整条的avatar
-            for (Avatar N = m_GuardAvatars[i]; N != null; N = N.next) {
-                N.OnExitSpace();
-                GameObject.Destroy(N.gameObject);
+            for (Avatar avatar = m_GuardAvatars[i]; avatar != null; avatar = avatar.next) {
+                avatar.OnExitSpace();
+                GameObject.Destroy(avatar.gameObject);
             }
             //清空整条avatar头部
             m_GuardAvatars[i] = null;
@@ -355,11 +355,11 @@ public class IClientShell
             float fDragDistanceSquare = Input.touchCount == 0 ? kMinDistanceSquare : kMinDragDistanceSquare;
             if (len2 > fDragDistanceSquare) {
                 vMouseDir.Normalize();
-                float N = Vector3.Dot(vMouseDir, new Vector3(1.0f, 0.0f, 0.0f));
+                float fCos = Vector3.Dot(vMouseDir, new Vector3(1.0f, 0.0f, 0.0f));
                 // Acos only yields 0..180, so the sign of y is applied next to get a signed angle
                 // in -180..180; y of exactly 0 counts as negative, which only matters at 0 and
                 // 180.
-                float angle = Mathf.Acos(N) * 180 / Mathf.PI;
+                float angle = Mathf.Acos(fCos) * 180 / Mathf.PI;
                 if (vMouseDir.y <= 0) {
                     angle = angle * -1;
                 }
