@@ -186,7 +186,7 @@ public class IClientShell
         --m_nPlayerCharacters;              //先减去
         // Assigned rather than OR-ed, so every other flag bit is cleared; 4 is the same bit that
         // CreateAloneCharacter sets with 1 << 2.
-        avatar.flags = 4;
+        avatar.flags = Avatar.Flag.kAlone;
         m_AloneAvatars.Add(avatar);
 
         if (SoundManager.Instance != null)
@@ -250,7 +250,7 @@ public class IClientShell
         }
 
         // initial avatar state
-        m_PlayerAvatar.flags |= 1;
+        m_PlayerAvatar.flags |= Avatar.Flag.kLeader;
         m_PlayerAvatar.state = Avatar.State.EnterSence;
         m_PlayerAvatar.terrain = MainSence.instance.space.m_TerrainChunk;
         m_PlayerAvatar.OnEnterSpace(vPosition);
@@ -319,15 +319,15 @@ public class IClientShell
         for (int i = 0; i < nLevel; i++)
         {
             //获取下个角色id，for循环依次获取类似3,2,1等级角色
-            if (attributes[12] == 0)
+            if (attributes[PlayerAvatar.Parameter.kNextLevel] == 0)
             {
                 break;
             }
-            attributes = Globe.g_AvatarAttributes[attributes[12]];
+            attributes = Globe.g_AvatarAttributes[attributes[PlayerAvatar.Parameter.kNextLevel]];
         }
 
         // create avatar
-        GameObject go = CreateAvatar(attributes[9], "Z-Prefabs/avatar/Characters/character");
+        GameObject go = CreateAvatar(attributes[PlayerAvatar.Parameter.kPrefab], "Z-Prefabs/avatar/Characters/character");
         if (go == null) {
             return null;
         }
