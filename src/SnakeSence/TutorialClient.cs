@@ -112,7 +112,7 @@ namespace SnakeSence {
                     for (int i = 0; i < m_AloneAvatars.Count;) {
                         m_AloneAvatars[i].Tick(fTime);
                         // Avatars without flag bit 4 are dropped from the list after their tick.
-                        if ((m_AloneAvatars[i].flags & 4) != 0) {
+                        if ((m_AloneAvatars[i].flags & Avatar.Flag.kAlone) != 0) {
                             ++i;
                         }
                         else {
@@ -350,7 +350,7 @@ namespace SnakeSence {
             avatar.Load(nCharacterID, information);
             // One hit point so a single attack kills it; flag bit 1 is set along with it.
             avatar.hp = 1;
-            avatar.flags |= 1;
+            avatar.flags |= Avatar.Flag.kLeader;
             // The guard stays in EnterSence until NextTutorial leaves AttackTips and resets its
             // state.
             avatar.state = Avatar.State.EnterSence;
