@@ -59,7 +59,7 @@ namespace SnakeSence
 			// Slot 9 of the attribute row is the prefab number, so Debut9 would be loaded for
 			// value 9.
 			int[] attributeData = Globe.g_AvatarAttributes[this.m_nDebutCharacter];
-			this.m_DebutCharacter = this.CreateAvatar(attributeData[9]);
+			this.m_DebutCharacter = this.CreateAvatar(attributeData[PlayerAvatar.Parameter.kPrefab]);
 			if (this.m_DebutCharacter != null)
 			{
 				this.m_DebutCharacter.transform.parent = ((this.m_NewCharacter != null) ? this.m_NewCharacter : base.transform);
@@ -69,7 +69,7 @@ namespace SnakeSence
 			if (this.m_nNextDebutCharacter != 0)
 			{
 				attributeData = Globe.g_AvatarAttributes[this.m_nNextDebutCharacter];
-				this.m_NextDebutCharacter = this.CreateAvatar(attributeData[9]);
+				this.m_NextDebutCharacter = this.CreateAvatar(attributeData[PlayerAvatar.Parameter.kPrefab]);
 				if (this.m_NextDebutCharacter != null)
 				{
 					this.m_NextDebutCharacter.transform.parent = ((this.m_NextCharacter != null) ? this.m_NextCharacter : base.transform);
@@ -146,17 +146,17 @@ namespace SnakeSence
 						if (Globe.s_CurrentLanguage == Globe.Language.Chinese)
 						{
 							// Slot 14 is the stage at which the next hero appears.
-							this.m_NextCharacterDesc.text = "下一個英雄:" + sCharcterName + "\n將在第" + attributeData[14] + "關解鎖";
+							this.m_NextCharacterDesc.text = "下一個英雄:" + sCharcterName + "\n將在第" + attributeData[PlayerAvatar.Parameter.kAppear] + "關解鎖";
 							this.m_NextCharacterDesc.spacingX = 5;
 						}
 						else if (Globe.s_CurrentLanguage == Globe.Language.ChineseSimplified)
 						{
-							this.m_NextCharacterDesc.text = "下一个英雄:" + sCharcterName + "\n将在第" + attributeData[14] + "关解锁";
+							this.m_NextCharacterDesc.text = "下一个英雄:" + sCharcterName + "\n将在第" + attributeData[PlayerAvatar.Parameter.kAppear] + "关解锁";
 							this.m_NextCharacterDesc.spacingX = 5;
 						}
 						else
 						{
-							this.m_NextCharacterDesc.text = "Next Hero:" + sCharcterName + "\nStage " + attributeData[14] + " to unlock";
+							this.m_NextCharacterDesc.text = "Next Hero:" + sCharcterName + "\nStage " + attributeData[PlayerAvatar.Parameter.kAppear] + " to unlock";
 							this.m_NextCharacterDesc.spacingX = 1;
 						}
 						this.m_NextCharacterDesc.gameObject.SetActive(true);
