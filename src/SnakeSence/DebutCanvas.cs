@@ -141,22 +141,22 @@ namespace SnakeSence
 				{
 					if (this.m_NextCharacterDesc != null)
 					{
-						string sCharcterName = Globe.g_CharacterInformation[this.m_nNextDebutCharacter][0];
+						string sCharacterName = Globe.g_CharacterInformation[this.m_nNextDebutCharacter][0];
 						int[] attributeData = Globe.g_AvatarAttributes[this.m_nNextDebutCharacter];
 						if (Globe.s_CurrentLanguage == Globe.Language.Chinese)
 						{
 							// Slot 14 is the stage at which the next hero appears.
-							this.m_NextCharacterDesc.text = "下一個英雄:" + sCharcterName + "\n將在第" + attributeData[PlayerAvatar.Parameter.kAppear] + "關解鎖";
+							this.m_NextCharacterDesc.text = "下一個英雄:" + sCharacterName + "\n將在第" + attributeData[PlayerAvatar.Parameter.kAppear] + "關解鎖";
 							this.m_NextCharacterDesc.spacingX = 5;
 						}
 						else if (Globe.s_CurrentLanguage == Globe.Language.ChineseSimplified)
 						{
-							this.m_NextCharacterDesc.text = "下一个英雄:" + sCharcterName + "\n将在第" + attributeData[PlayerAvatar.Parameter.kAppear] + "关解锁";
+							this.m_NextCharacterDesc.text = "下一个英雄:" + sCharacterName + "\n将在第" + attributeData[PlayerAvatar.Parameter.kAppear] + "关解锁";
 							this.m_NextCharacterDesc.spacingX = 5;
 						}
 						else
 						{
-							this.m_NextCharacterDesc.text = "Next Hero:" + sCharcterName + "\nStage " + attributeData[PlayerAvatar.Parameter.kAppear] + " to unlock";
+							this.m_NextCharacterDesc.text = "Next Hero:" + sCharacterName + "\nStage " + attributeData[PlayerAvatar.Parameter.kAppear] + " to unlock";
 							this.m_NextCharacterDesc.spacingX = 1;
 						}
 						this.m_NextCharacterDesc.gameObject.SetActive(true);
