@@ -496,7 +496,7 @@ namespace SnakeSence
             Dictionary<int, List<GameObject>> sceneObjects = MainSence.instance.m_ObjectList;
             switch (nMark)
             {
-                case 0:
+                case Context.kAttackEffectMark:
                     {
                         if (nIndex >=0 && nIndex < Context.s_AttackEffectPrefab.Length && Context.s_AttackEffectPrefab[nIndex])
                         {
@@ -519,7 +519,7 @@ namespace SnakeSence
                         }
                     }
                     break;
-                case 256:
+                case Context.kHitEffectMark:
                     {
                         // Hit effects count toward the per-window budget; attack effects and
                         // bullets do not.
@@ -546,7 +546,7 @@ namespace SnakeSence
                         }
                     }
                     break;
-                case 512:
+                case Context.kBulletMark:
 					{
 						if (nIndex >= 0 && nIndex < Context.s_BulletPrefab.Length && Context.s_BulletPrefab[nIndex])
 						{
@@ -564,14 +564,14 @@ namespace SnakeSence
 						}
 					}
                     break;
-                case 768:
+                case Context.kDieEffectMark:
                     {
                         if (MainSence.instance.m_nNumEffect >= kMaxNumEffect || Context.s_DiePrefab == null)
                         {
                             break;
                         }
 
-                        int key = 768;
+                        int key = Context.kDieEffectMark;
                         if (sceneObjects.ContainsKey(key) && sceneObjects[key].Count > 0)
                         {
                             goObject = sceneObjects[key][0];
