@@ -384,7 +384,7 @@ namespace SnakeSence
                 m_AchievementTips.isRunning = true;
             }
             PlayerData playerData = PlayerData.instance;
-            playerData.CheckAchievement(11, playerData.numPayBuff, AddAchievementTips, false);
+            playerData.CheckAchievement(Globe.AchievementType.kPayBuff, playerData.numPayBuff, AddAchievementTips, false);
 
             // Clearing this flag releases Update and lets the waiting ChunkSpace go on.
             m_bLoading = false;
