@@ -335,8 +335,8 @@ namespace SnakeSence
                 int currentStage = MainSence.instance.clientShell.currentStage;
                 // Boss rewards scale with the stage number, for example 400 coins and 200 exp on
                 // stage 2.
-                nCoins = currentStage * 200;
-                nExp = currentStage * 100;
+                nCoins = currentStage * Common.Globe.kBossGold;
+                nExp = currentStage * Common.Globe.kBossExp;
             }
             else {
                 // Non-boss coins grow by one per ten combo kills, so combo 1 to 9 gives 1 and
