@@ -31,21 +31,21 @@ namespace SnakeSence
 		
 		private void Start()
 		{
-			this.m_nState = 0;
+			this.m_nState = kRun;
 			this.m_Animator = base.GetComponent<Animator>();
 		}
 		
 		private void Update()
 		{
-			if (this.m_nState == 1)
+			if (this.m_nState == kTryDestroy)
 			{
 				this.m_fLeft -= Time.deltaTime;
 				if (this.m_fLeft <= 0f)
 				{
-					this.m_nState = 2;
+					this.m_nState = kDestroy;
 					if (this.m_Animator != null)
 					{
-						this.m_Animator.Play("end");
+						this.m_Animator.Play(kEndAnim);
 					}
 				}
 			}
@@ -59,9 +59,9 @@ namespace SnakeSence
 		protected void OnTryDestroy()
 		{
 			// Further requests are ignored once closing has started.
-			if (this.m_nState == 0)
+			if (this.m_nState == kRun)
 			{
-				this.m_nState = 1;
+				this.m_nState = kTryDestroy;
 				this.m_fLeft = 1.2f;
 			}
 		}
