@@ -55,8 +55,8 @@ namespace SnakeSence {
             case SenceMask.State.Close:
                 m_fRunningTime += Time.deltaTime;
                 // Reverse of opening: fill runs 1 to 0 over the same duration.
-                float fAmoutBegin = 1.0f - m_fRunningTime / m_FillTime;
-                if( fAmoutBegin <= 0.0f ) {
+                float fAmountLeft = 1.0f - m_fRunningTime / m_FillTime;
+                if( fAmountLeft <= 0.0f ) {
                     m_State = SenceMask.State.Unknown;
                     m_TextureMask.fillAmount = 0.0f;
                     MainSence.instance.SendMessage( "OnCloseMask", SendMessageOptions.DontRequireReceiver );
@@ -67,7 +67,7 @@ namespace SnakeSence {
                     }
                 }
                 else {
-                    m_TextureMask.fillAmount = fAmoutBegin;
+                    m_TextureMask.fillAmount = fAmountLeft;
                 }
                 break;
             }
