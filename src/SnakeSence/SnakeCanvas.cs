@@ -70,7 +70,7 @@ namespace SnakeSence {
             m_MoveState = GameObject.Find( kMoveState );
             if( m_MoveState != null ) {
                 // Slot 4 of payBuff controls whether the move icon shows.
-                m_MoveState.SetActive( PlayerData.instance.missionData.payBuff[4] );
+                m_MoveState.SetActive( PlayerData.instance.missionData.payBuff[BonusSystem.kSpeed] );
             }
 
             parent = GameObject.Find( kMagnetState );
