@@ -49,7 +49,7 @@ namespace SnakeSence {
 
             // Picks one of four tip rows, indexes 13 to 16; Random.Range with ints excludes the
             // upper bound.
-            int nMark = 13 + Random.Range( 0, 4 );
+            int nMark = (int)Common.Globe.GlobeInformation.LoserTips + Random.Range( 0, 4 );
             m_TipsLabel.text = Common.Globe.g_GlobeInformation[nMark][0];
 
             m_nRaisedGold = PlayerData.instance.missionData.reviveCoin;
