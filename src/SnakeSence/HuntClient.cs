@@ -139,7 +139,7 @@ namespace SnakeSence
                         m_AloneAvatars[i].Tick( fTime );
                         // Entries whose flags have bit 4 cleared are taken off the list. Only the
                         // list entry goes; the object is not destroyed here.
-                        if ( ( m_AloneAvatars[i].flags & 4 ) != 0 )
+                        if ( ( m_AloneAvatars[i].flags & Avatar.Flag.kAlone ) != 0 )
                         {
                             i++;
                         }
@@ -201,7 +201,7 @@ namespace SnakeSence
                 for ( int i = 0; i < m_AloneAvatars.Count; )
                 {
                     m_AloneAvatars[i].Tick( fTime );
-                    if ( ( m_AloneAvatars[i].flags & 4 ) != 0 )
+                    if ( ( m_AloneAvatars[i].flags & Avatar.Flag.kAlone ) != 0 )
                     {
                         i++;
                     }
@@ -268,13 +268,13 @@ namespace SnakeSence
             // full for the next run.
             m_CharacterStore.Clear();
             
-            Avatar a = m_PlayerAvatar;
-            while( a != null )
+            Avatar avatar = m_PlayerAvatar;
+            while( avatar != null )
             {
-                m_CharacterStore.Add( a.identity );
-                a.hp = a.maxHp;
+                m_CharacterStore.Add( avatar.identity );
+                avatar.hp = avatar.maxHp;
                 
-                a = a.next;
+                avatar = avatar.next;
             }
             
             // With a debut character, this method shows the debut canvas and does not call
@@ -296,30 +296,30 @@ namespace SnakeSence
                 }
         
                 // 添加存储的角色中不存在的
-                bool isRemove = true;
+                bool isMissing = true;
                 // The debut character is added to each list only when missing, so neither list
                 // gets a duplicate.
                 for( int i = 0; i < m_CharacterStore.Count; i ++ )
                 {
                     if( m_CharacterStore[i] == m_nDebutCharacter)
                     {
-                        isRemove = false;
+                        isMissing = false;
                         break;
                     }
                 }
-                if ( isRemove ) m_CharacterStore.Add( m_nDebutCharacter );
+                if ( isMissing ) m_CharacterStore.Add( m_nDebutCharacter );
                 
                 // 添加下一局携带角色中不存在的
-                isRemove = true;
+                isMissing = true;
                 for( int i = 0; i < m_PlayerCharacters.Count; i ++ )
                 {
                     if( m_PlayerCharacters[i] == m_nDebutCharacter)
                     {
-                        isRemove = false;
+                        isMissing = false;
                         break;
                     }
                 }
-                if ( isRemove ) m_PlayerCharacters.Add( m_nDebutCharacter );
+                if ( isMissing ) m_PlayerCharacters.Add( m_nDebutCharacter );
                 
                 data.missionData.characterList.Add( m_nDebutCharacter ); // 记录自动添加的
                 data.missionData.ReCalculate();
@@ -372,14 +372,14 @@ namespace SnakeSence
             
             if ( m_PlayerAvatar != null )
             {
-                Avatar a = m_PlayerAvatar;
-                while( a!= null)
+                Avatar avatar = m_PlayerAvatar;
+                while( avatar!= null)
                 {
-                    a.OnExitSpace();
+                    avatar.OnExitSpace();
                     
-                    GameObject.Destroy( a.gameObject );
+                    GameObject.Destroy( avatar.gameObject );
                     
-                    a = a.next;
+                    avatar = avatar.next;
                 }
                 m_PlayerAvatar = null;
             }
@@ -438,23 +438,23 @@ namespace SnakeSence
             // stageData[4].
             int nTimes = m_nCurrentStage - m_nCurrentStageKey;
             
-            m_nClearanceArray       = stageData[2] + nTimes * stageData[4];
-            m_nMaxSenceGuards       = stageData[3] + nTimes * stageData[5];
+            m_nClearanceArray       = stageData[Context.StageParameter.kBaseClearanceArray] + nTimes * stageData[Context.StageParameter.kIncClearanceArray];
+            m_nMaxSenceGuards       = stageData[Context.StageParameter.kBaseMaxSenceGuards] + nTimes * stageData[Context.StageParameter.kIncMaxSenceGuards];
             // The on-field cap never exceeds what the terrain chunk allows.
-            if ( stageData[13] > MainSence.instance.space.m_TerrainChunk.m_MaxGuards ) 
+            if ( stageData[Context.StageParameter.kMaxSenceArray] > MainSence.instance.space.m_TerrainChunk.m_MaxGuards ) 
                 m_nMaxSenceArray    = MainSence.instance.space.m_TerrainChunk.m_MaxGuards;
             else
-                m_nMaxSenceArray    = stageData[13];
+                m_nMaxSenceArray    = stageData[Context.StageParameter.kMaxSenceArray];
             // Table times are in milliseconds and become seconds here. The HP column at 418 is a
             // percentage, so 0.01 turns 150 into 1.5.
-            m_fBaseRefreshTime      = 0.001f * ( stageData[6] - nTimes * stageData[7] );
-            m_fDecRefreshTime       = 0.001f * stageData[16]; // 间隔减少量
-            m_fMinRefreshTime       = 0.001f * stageData[8];
-            m_nMaxCharacters        = stageData[9];
-            m_nMaxAloneCharacters   = stageData[10];
-            m_nBaseCharacterRate    = stageData[14];
-            m_nIncCharacterRate     = stageData[15];
-            m_fGuardHP              = 0.01f * ( stageData[11] + nTimes * stageData[12] );
+            m_fBaseRefreshTime      = 0.001f * ( stageData[Context.StageParameter.kBaseRefreshTime] - nTimes * stageData[Context.StageParameter.kDecRefreshTime] );
+            m_fDecRefreshTime       = 0.001f * stageData[Context.StageParameter.kStageDecRefreshTime]; // 间隔减少量
+            m_fMinRefreshTime       = 0.001f * stageData[Context.StageParameter.kMinRefreshTime];
+            m_nMaxCharacters        = stageData[Context.StageParameter.kMaxCharacters];
+            m_nMaxAloneCharacters   = stageData[Context.StageParameter.kAloneCharacter];
+            m_nBaseCharacterRate    = stageData[Context.StageParameter.kBaseCharacterRate];
+            m_nIncCharacterRate     = stageData[Context.StageParameter.kIncCharacterRate];
+            m_fGuardHP              = 0.01f * ( stageData[Context.StageParameter.kGuardHitPoint] + nTimes * stageData[Context.StageParameter.kIncGuardHitPoint] );
             
             // 从关卡中获取怪物列表
             m_BossGuards.Clear();
@@ -469,7 +469,7 @@ namespace SnakeSence
                 if ( monsterData[15] != -1 && m_nCurrentStage >= monsterData[15] ) continue; // 结束时间
                 if ( monsterData[22] != MainSence.instance.spaceIdentity ) continue; // 场景
                 
-                if ( monsterData[0] == 5 ) // boss
+                if ( monsterData[GuardAvatar.Parameter.kType] == Avatar.Type.kBoss ) // boss
                 {
                     m_BossGuards.Add( keysMonsters[i] );
                 }
@@ -485,9 +485,9 @@ namespace SnakeSence
                 }
                 if ( monsterData[24] != 0 && !m_MonsterInfo.ContainsKey( keysMonsters[i] ) )
                 {
-                    MonsterInfo t = new MonsterInfo();
-                    t.max = monsterData[24];
-                    m_MonsterInfo.Add( keysMonsters[i], t );
+                    MonsterInfo info = new MonsterInfo();
+                    info.max = monsterData[24];
+                    m_MonsterInfo.Add( keysMonsters[i], info );
                 }
             }
             // 过滤小怪跟随的
@@ -495,13 +495,13 @@ namespace SnakeSence
             for ( int i = 0; i < m_AppearGuards.Count; i++ )
             {
                 int[] monsterData = Context.g_MonsterAttributes[ m_AppearGuards[i] ];
-                if ( monsterData[0] == 3 || monsterData[0] == 4 ) continue;
+                if ( monsterData[GuardAvatar.Parameter.kType] == Avatar.Type.kElite || monsterData[GuardAvatar.Parameter.kType] == Avatar.Type.kLeader ) continue;
                 
                 m_EntourageGuards.Add( m_AppearGuards[i] );
             }
             
             // 获取 上一个和下一个 出新角色的位置
-            int t_check = int.MaxValue;
+            int nNextDebutStage = int.MaxValue;
             m_nDebutCharacter       = 0;
             m_nNextDebutCharacter   = 0;
             // A new character debuts only on a stage beyond the best completed one, so replaying
@@ -513,7 +513,7 @@ namespace SnakeSence
                 {
                     int[] characterData = Common.Globe.g_AvatarAttributes[ keysCharacters[i] ];
                     // A character with 0 in column 14 has no debut stage.
-                    if ( characterData[14] == 0 )continue;
+                    if ( characterData[PlayerAvatar.Parameter.kAppear] == 0 )continue;
                     
                     // 这里检查是否已解锁订阅
                     bool bUnsubscribed = false;
@@ -528,19 +528,19 @@ namespace SnakeSence
                     }
                     if ( bUnsubscribed )
                     {
-                        if ( characterData[14] == m_nCurrentStage )
+                        if ( characterData[PlayerAvatar.Parameter.kAppear] == m_nCurrentStage )
                         {
                             m_nDebutCharacter = keysCharacters[i];
                         }
                         else
                         {
-                            // t_check keeps the smallest debut stage above the current one. For
+                            // nNextDebutStage keeps the smallest debut stage above the current one. For
                             // example, on stage 5 with candidates at 7 and 9, the next debut is
                             // the one at 7.
-                            if ( characterData[14] > m_nCurrentStage && characterData[14] < t_check )
+                            if ( characterData[PlayerAvatar.Parameter.kAppear] > m_nCurrentStage && characterData[PlayerAvatar.Parameter.kAppear] < nNextDebutStage )
                             {
                                 m_nNextDebutCharacter = keysCharacters[i];
-                                t_check = characterData[14];
+                                nNextDebutStage = characterData[PlayerAvatar.Parameter.kAppear];
                             }
                         }
                     }
@@ -564,10 +564,10 @@ namespace SnakeSence
             // 玩家出生传送门
             if ( m_PlayerAvatar != null )
             {
-                int row     = m_PlayerAvatar.gridX;
+                int nGridX  = m_PlayerAvatar.gridX;
                 // The portal is placed four grid cells along z from the player's cell.
-                int col     = m_PlayerAvatar.gridZ + 4;
-                ChunkTerrain.Grid grid = MainSence.instance.space.m_TerrainChunk.GetGrid( row, col );
+                int nGridZ  = m_PlayerAvatar.gridZ + 4;
+                ChunkTerrain.Grid grid = MainSence.instance.space.m_TerrainChunk.GetGrid( nGridX, nGridZ );
                 
                 UnityEngine.Object pObject = Common.RezManager.instance.LoadResource( kPortalPrefab, typeof (GameObject) );
                 GameObject gameObject = UnityEngine.Object.Instantiate( pObject ) as GameObject;
@@ -581,16 +581,16 @@ namespace SnakeSence
             {
                 // Recruits are drawn from the pool until the store reaches the mission minimum.
                 // Each draw removes the character so it cannot be drawn twice.
-                int t = PlayerData.instance.missionData.minCharacters - this.m_CharacterStore.Count;
-                for ( int i = 0; i < t; i ++ )
+                int nMissing = PlayerData.instance.missionData.minCharacters - this.m_CharacterStore.Count;
+                for ( int i = 0; i < nMissing; i ++ )
                 {
-                    int t_character    = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
-                    int n_character    = m_AloneCharacters[t_character];
+                    int nIndex         = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
+                    int nCharacter     = m_AloneCharacters[nIndex];
                     
-                    m_AloneCharacters.RemoveAt( t_character );
+                    m_AloneCharacters.RemoveAt( nIndex );
                     m_nAloneCharacters --;
                     
-                    Avatar avatar = CreateAloneCharacter( n_character );
+                    Avatar avatar = CreateAloneCharacter( nCharacter );
                     if ( avatar != null )
                     {
                         avatar.transform.parent     = MainSence.instance.m_DropObjects;
@@ -687,7 +687,7 @@ namespace SnakeSence
             }
             
             guardAvatar.Load( nIdentity, avatarData );
-            guardAvatar.flags   |= 1;
+            guardAvatar.flags   |= Avatar.Flag.kLeader;
             guardAvatar.state   = Avatar.State.EnterSence;
             guardAvatar.terrain = MainSence.instance.space.m_TerrainChunk;
             guardAvatar.OnEnterSpace( vBornPosition );
@@ -728,7 +728,7 @@ namespace SnakeSence
                 }
             }
             
-            if ( avatarData[0] != 5 && avatarData[0] != 4 && m_EntourageGuards.Count != 0 )
+            if ( avatarData[GuardAvatar.Parameter.kType] != Avatar.Type.kBoss && avatarData[GuardAvatar.Parameter.kType] != Avatar.Type.kLeader && m_EntourageGuards.Count != 0 )
             {
                 // This is the number of leaders still needed after this one. The followers allowed
                 // (nMaxRandom) are what remains of the m_nCountGuards budget beyond them. For
@@ -867,13 +867,13 @@ namespace SnakeSence
             // 从容器中获取角色并删除
             if ( m_AloneCharacters.Count != 0 )
             {
-                int t_character    = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
-                int n_character    = m_AloneCharacters[t_character];
+                int nIndex         = UnityEngine.Random.Range( 0, m_AloneCharacters.Count );
+                int nCharacter     = m_AloneCharacters[nIndex];
             
-                m_AloneCharacters.RemoveAt( t_character );
+                m_AloneCharacters.RemoveAt( nIndex );
                 m_nAloneCharacters --;
                 
-                Avatar avatar = CreateAloneCharacter( n_character );
+                Avatar avatar = CreateAloneCharacter( nCharacter );
                 if ( avatar != null )
                 {
                     avatar.transform.parent     = MainSence.instance.m_DropObjects;
