@@ -79,7 +79,7 @@ namespace SenceSystem
         private Transform           m_StateBuffCoin;
         private Transform           m_StateBuff;
 		private Transform           m_BuffTransform;
-        private Transform           m_CanvasHunetr;
+        private Transform           m_CanvasHunter;
 
         //protected:
 	    //protected member variable {
@@ -149,7 +149,7 @@ namespace SenceSystem
 			m_StateBuffCoin      = GameObject.Find(StateControls.kStateBuffCoin).transform;
 			m_StateBuff          = GameObject.Find(StateControls.kStateBuff).transform;
 			m_BuffTransform      = GameObject.Find(ButtonParameter.kBuffTransform).transform;
-			m_CanvasHunetr       = GameObject.Find(ButtonParameter.kCanvasHunter).transform;
+			m_CanvasHunter       = GameObject.Find(ButtonParameter.kCanvasHunter).transform;
 			m_AddHunterBtn       = GameObject.Find(ButtonParameter.kAddHunter).GetComponent<UIButton>();
 			m_PayMissionBtn      = GameObject.Find(ButtonParameter.kBuffMission).GetComponent<UIButton>();
 			m_AddHeroCoin        = GameObject.Find(ButtonParameter.kAddHeroCoin).GetComponent<UILabel>();
@@ -254,7 +254,7 @@ namespace SenceSystem
 
 					    // When the hunter canvas already holds more avatars than minCharacters,
 					    // the next one is marked to get the appear effect.
-					    if(m_CanvasHunetr.childCount != data.missionData.minCharacters)
+					    if(m_CanvasHunter.childCount != data.missionData.minCharacters)
 					    {
 						    m_nAppearAnimation = data.missionData.minCharacters;
 					    }
@@ -630,7 +630,7 @@ namespace SenceSystem
 					{
 						UnityEngine.Object obj = RezManager.instance.LoadResource(kBuffMoveEffect, typeof(GameObject));
 						m_BuffMoveEffect = UnityEngine.Object.Instantiate(obj) as GameObject;
-						m_BuffMoveEffect.transform.position = m_CanvasHunetr.position + new Vector3(0f, 0.15f, 0f);
+						m_BuffMoveEffect.transform.position = m_CanvasHunter.position + new Vector3(0f, 0.15f, 0f);
 						
 					}
 					else
@@ -663,7 +663,7 @@ namespace SenceSystem
 			{
                 GameObject avatar = UnityEngine.Object.Instantiate(obj) as GameObject;
 
-                avatar.transform.parent = m_CanvasHunetr.transform;
+                avatar.transform.parent = m_CanvasHunter.transform;
                 avatar.transform.localPosition = Vector3.zero;
                 avatar.transform.localScale = Vector3.one;
 				
@@ -671,10 +671,10 @@ namespace SenceSystem
 				
 				// Aura level is 1 based, so level 1 uses the first prefab file.
 				string auraPrefabFile = Context.s_PlayerAuraPrefabFile[attr[11] - 1];
-				UnityEngine.Object obj2 = RezManager.instance.LoadResource(auraPrefabFile, typeof(GameObject));
-				if(obj2 != null)
+				UnityEngine.Object auraPrefab = RezManager.instance.LoadResource(auraPrefabFile, typeof(GameObject));
+				if(auraPrefab != null)
 				{
-					GameObject effect = UnityEngine.Object.Instantiate(obj2) as GameObject;
+					GameObject effect = UnityEngine.Object.Instantiate(auraPrefab) as GameObject;
 					effect.name = "aura";
 					effect.transform.parent = avatar.transform;
 					effect.transform.localPosition = Vector3.zero;
@@ -728,23 +728,23 @@ namespace SenceSystem
 		/// </summary>
 		protected void ResetParty()
 		{
-			int nCharactesrCount = m_CanvasHunetr.childCount;
+			int nCharactersCount = m_CanvasHunter.childCount;
 			
 			//Every 2 place side by side, reserving space for a single
 			float left = 0f;
 			// With 0 or 1 avatars left stays 0; e.g. 3 avatars gives 1 * 0.6 + 1 * 0.3 = 0.9, then
 			// x = 0.9, 0.3, -0.3.
-			if(nCharactesrCount >> 1 > 0)
+			if(nCharactersCount >> 1 > 0)
 			{
-				left = ((nCharactesrCount >> 1) * kCharacterSpace + (nCharactesrCount % 2) * 0.5f * kCharacterSpace);
+				left = ((nCharactersCount >> 1) * kCharacterSpace + (nCharactersCount % 2) * 0.5f * kCharacterSpace);
 			}
 			
 			//Update the current party, add transparent flag added
 			PlayerData.MissionData mission = PlayerData.instance.missionData;
 			
-			for(int i=0; i < nCharactesrCount; i++)
+			for(int i=0; i < nCharactersCount; i++)
 			{
-				Transform trans = m_CanvasHunetr.GetChild(i);
+				Transform trans = m_CanvasHunter.GetChild(i);
 				trans.localPosition = new Vector3(left - i * kCharacterSpace, 0f, 0f);
 				
 				//Re Party sprite transparency
