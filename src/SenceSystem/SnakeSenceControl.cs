@@ -48,7 +48,7 @@ namespace SenceSystem
 		protected const int kBuffTweenAlpha = 4;
 
 		protected UILabel m_CoinLabel;
-		private UILabel m_TempCount;
+		private UILabel m_PartyCount;
 		private UISprite m_GameProgress;
 		private UISprite m_PickUpEffect;
 
@@ -96,7 +96,7 @@ namespace SenceSystem
 		private int m_MissionNum = 1;
 
 		private SenceData m_SenceData;
-		private IClientShell m_ChilentShell;
+		private IClientShell m_ClientShell;
 		private MainSence mainSence;
 
 		void Start()
@@ -122,7 +122,7 @@ namespace SenceSystem
 			m_ComboFire = UnityEngine.GameObject.Find( StateParameter.kComboFire ).transform;
 
 			m_CoinLabel = GameObject.Find( StateParameter.kStateCoin ).GetComponent< UILabel >();
-			m_TempCount = GameObject.Find( StateParameter.kStatePart ).GetComponent< UILabel >();
+			m_PartyCount = GameObject.Find( StateParameter.kStatePart ).GetComponent< UILabel >();
 
 			m_ScoreScale = m_Combo.GetComponent< TweenScale >();
 			m_MissionBar = m_MissionDesc.GetComponent< TweenPosition >();
@@ -137,7 +137,7 @@ namespace SenceSystem
 
 		/// <summary>
 		/// Waits one frame at a time until the MainSence instance, its client shell and its scene
-		/// data all exist. LateUpdate does nothing until m_ChilentShell is set here.
+		/// data all exist. LateUpdate does nothing until m_ClientShell is set here.
 		/// </summary>
 		protected override IEnumerator LoadData ()
 		{
@@ -158,7 +158,7 @@ namespace SenceSystem
 
 			m_SenceData = MainSence.instance.senceData;
 
-			m_ChilentShell = MainSence.instance.clientShell;
+			m_ClientShell = MainSence.instance.clientShell;
 
 			mainSence = MainSence.instance;
 		}
@@ -172,10 +172,10 @@ namespace SenceSystem
 		{
 			// Combo, buffs and score freeze once the game is won or lost. Coins and the progress
 			// bar still update.
-			if( m_ChilentShell != null )
+			if( m_ClientShell != null )
 			{
-				if( m_ChilentShell.state != IClientShell.State.GameOver 
-				   && m_ChilentShell.state != IClientShell.State.GameVictory )
+				if( m_ClientShell.state != IClientShell.State.GameOver 
+				   && m_ClientShell.state != IClientShell.State.GameVictory )
 				{
 					CalculateCombo();
 
@@ -290,20 +290,20 @@ namespace SenceSystem
 			// uses sprite "18+d". Example: comboKill 13 shows "12", which uses sprites "19" and
 			// "20". Children past the digit count are hidden.
 			m_ComboStr = "" + ( m_nComboKill - 1 );
-			GameObject temp = null;
+			GameObject digit = null;
 			
 			for( int i = 0; i < m_Combo.childCount; i++ )
 			{
-				temp = m_Combo.GetChild( i ).gameObject;
+				digit = m_Combo.GetChild( i ).gameObject;
 				
 				if( i < m_ComboStr.Length )
 				{
-					temp.SetActive( true );
-					temp.GetComponent< UISprite >().spriteName = "" + ( 18 + int.Parse( m_ComboStr.Substring( i, 1 ) ) );
+					digit.SetActive( true );
+					digit.GetComponent< UISprite >().spriteName = "" + ( 18 + int.Parse( m_ComboStr.Substring( i, 1 ) ) );
 				}
 				else
 				{
-					temp.SetActive( false );
+					digit.SetActive( false );
 				}
 			}
 		}
@@ -311,7 +311,7 @@ namespace SenceSystem
 		private void CalculateState()
 		{
 			// Shows the party size as current/maximum, e.g. "4/10".
-			m_TempCount.text = "" + m_ChilentShell.playerCount + "/" + PlayerData.instance.missionData.numCharacters;
+			m_PartyCount.text = "" + m_ClientShell.playerCount + "/" + PlayerData.instance.missionData.numCharacters;
 			
 			if( m_OldScore != m_SenceData.totalScore )
 			{
@@ -330,7 +330,7 @@ namespace SenceSystem
 	
 		public void CalculateGameProgress()
 		{
-			switch( m_ChilentShell.state )
+			switch( m_ClientShell.state )
 			{
 			case IClientShell.State.Running:
 				{
@@ -339,7 +339,7 @@ namespace SenceSystem
 					{
 						// Multiplying by 1.0f makes the division float; plain int division would
 						// round most values down to 0.
-						m_GameProgress.fillAmount = 1.0f * m_SenceData.killArray / m_ChilentShell.clearanceArray;
+						m_GameProgress.fillAmount = 1.0f * m_SenceData.killArray / m_ClientShell.clearanceArray;
 					}
 				}
 				break;
@@ -352,7 +352,7 @@ namespace SenceSystem
 				{
 					m_fPickUpTime = 0;
 					
-					m_ChilentShell.DoGameVictory();
+					m_ClientShell.DoGameVictory();
 				}
 				
 				int nCount = 0;
@@ -366,7 +366,7 @@ namespace SenceSystem
 				
 				// With no items left in the EffectPool and aloneCount at 0, the timer drops to 0.
 				// Victory then fires on the next frame's check.
-				if( nCount == 0 && m_ChilentShell.aloneCount == 0)
+				if( nCount == 0 && m_ClientShell.aloneCount == 0)
 				{			
 					m_fPickUpTime = 0;
 				}
