@@ -35,7 +35,7 @@ namespace MainSence
         protected UIButton m_PlayButton;
         protected UIButton m_IntroductionButton;
         public UILabel m_PayCharacterCoins;
-        protected UIButton m_UnlcokCharacterBtn;
+        protected UIButton m_UnlockCharacterBtn;
         protected UIButton m_UpgradeCharacterBtn;
 
         private void Start()
@@ -52,7 +52,7 @@ namespace MainSence
             this.m_PlayButton = GameObject.Find(Button.kPlay).GetComponent<UIButton>();
             this.m_IntroductionButton = GameObject.Find(Button.kIntroduction).GetComponent<UIButton>();
             this.m_UpgradeCharacterBtn = GameObject.Find(Button.kUpgradeCharacter).GetComponent<UIButton>();
-            this.m_UnlcokCharacterBtn = GameObject.Find(Button.kUnlcokCharacter).GetComponent<UIButton>();
+            this.m_UnlockCharacterBtn = GameObject.Find(Button.kUnlockCharacter).GetComponent<UIButton>();
             GameObject effect = UnityEngine.Object.Instantiate(Common.RezManager.instance.LoadResource(kUpgradeCharacterEffect, typeof(GameObject))) as GameObject;
             effect.transform.parent = this.m_UpgradeCharacterBtn.transform;
             effect.transform.localPosition = Vector3.zero;
@@ -224,7 +224,7 @@ namespace MainSence
                     nSound = 55;
                     RootSence.instance.SwitchPage(RootSence.PageKey.Upgrade);
                     break;
-                case Button.kUnlcokCharacter:
+                case Button.kUnlockCharacter:
                     this.UnlockCharacter();
                     break;
             }
@@ -240,7 +240,7 @@ namespace MainSence
         protected void ActiveCharacter(bool bActive)
         {
             this.m_PlayButton.gameObject.SetActive(bActive);
-            this.m_UnlcokCharacterBtn.gameObject.SetActive(!bActive);
+            this.m_UnlockCharacterBtn.gameObject.SetActive(!bActive);
         }
 
         protected void ActiveExpLabel()
@@ -456,8 +456,8 @@ namespace MainSence
                 // row per level, so the row index is level + 1. For example, aura 2 at level 0
                 // with TotalStat 10 reads row 21.
                 int index = (j * CommonRescource.Context.TotalStat) + (instance.auraData[j].level + 1);
-                int[] numArray = Common.Globe.g_AuraData[index];
-                instance.missionData.buffEffect[j] = numArray[0];
+                int[] auraRow = Common.Globe.g_AuraData[index];
+                instance.missionData.buffEffect[j] = auraRow[0];
             }
             instance.missionData.characterList.Clear();
             instance.missionData.characterList.Add(instance.hunterData[PlayerData.instance.m_SelectIndex].identity);
@@ -492,7 +492,7 @@ namespace MainSence
             public const string kAura = "AuraButton";
             public const string kShop = "ShopButton";
             public const string kOptions = "OptionsButton";
-            public const string kUnlcokCharacter = "UnlcokCharacterBtn";
+            public const string kUnlockCharacter = "UnlcokCharacterBtn";
             public const string kUpgradeCharacter = "UpgradeCharacterBtn";
         }
 
