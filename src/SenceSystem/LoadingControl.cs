@@ -33,7 +33,7 @@ namespace SenceSystem
 			string				achievementInformation = string.Empty;
 			Dictionary<int, string[]> achievementData = new Dictionary<int, string[]>();
 
-			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/RezManager")) as GameObject;
+			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/RezManager"));
 			gameResoures.name = "RezManager";
 			
 			while(Common.RezManager.instance == null || Common.RezManager.instance.isLoading)
@@ -124,7 +124,7 @@ namespace SenceSystem
             assetData.Dispose();
             Common.Globe.LoadAchievementInfo(achievementData);
 
-			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/PlayerData")) as GameObject;
+			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/PlayerData"));
             gameResoures.name = "PlayerData";
 
             while (PlayerData.instance == null || !PlayerData.instance.isLoadOver)
@@ -134,7 +134,7 @@ namespace SenceSystem
 
             CheckPlayerData();
 			
-			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/SoundManager")) as GameObject;
+			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/SoundManager"));
             gameResoures.name = "SoundManager";
 
             if (!PlayerPrefs.HasKey("MusicVolume"))
