@@ -206,7 +206,7 @@ namespace MainSence
 
                 // Reaching the top level reports achievement type 9 for this aura row. This runs
                 // on every refresh of a maxed aura.
-                PlayerData.instance.CheckAchievement(9, key, RootSence.instance.m_AchievementTips.AddNewAchievement, true);
+                PlayerData.instance.CheckAchievement(Common.Globe.AchievementType.kAura, key, RootSence.instance.m_AchievementTips.AddNewAchievement, true);
             }
         }
     }

@@ -333,7 +333,7 @@ namespace MainSence
                 // The hero is unlocked before CheckAchievement runs, so the unlock achievement
                 // sees it as already unlocked.
                 PlayerData.instance.hunterData[this.m_nSelectCharacter].block = 0;
-                PlayerData.instance.CheckAchievement(7, PlayerData.instance.hunterData[this.m_nSelectCharacter].identity, new PlayerData.IntDelegate(RootSence.instance.m_AchievementTips.AddNewAchievement), true);
+                PlayerData.instance.CheckAchievement(Common.Globe.AchievementType.kHeroLock, PlayerData.instance.hunterData[this.m_nSelectCharacter].identity, new PlayerData.IntDelegate(RootSence.instance.m_AchievementTips.AddNewAchievement), true);
                 RootSence.instance.PayCoin(nPrice);
                 this.DoPayInfo();
                 // The message is optional (DontRequireReceiver), so a grid without the handler

@@ -85,7 +85,7 @@ namespace MainSence
 			{
 				coin.text = "Sell out";
 				// A maxed item checks achievement 8 on every refresh.
-				PlayerData.instance.CheckAchievement( 8, id, RootSence.instance.m_AchievementTips.AddNewAchievement, true );
+				PlayerData.instance.CheckAchievement( Globe.AchievementType.kItem, id, RootSence.instance.m_AchievementTips.AddNewAchievement, true );
 			}
 			
 			if ( PlayerData.instance.m_SelectItemIndex == nSelect )

@@ -273,7 +273,7 @@ namespace MainSence
 				m_UpgradeCoin.alpha = 0;
 				m_LevelUpButton.gameObject.SetActive( false );
 				// Reaching the max level checks achievement 7 on every refresh.
-				PlayerData.instance.CheckAchievement( 7, nIdentity, RootSence.instance.m_AchievementTips.AddNewAchievement, true );
+				PlayerData.instance.CheckAchievement( Globe.AchievementType.kHeroLock, nIdentity, RootSence.instance.m_AchievementTips.AddNewAchievement, true );
 			}
 
             for ( int i = 0; i < m_LevelStar.childCount; ++ i )

@@ -175,7 +175,7 @@ namespace SenceSystem
         {
             PlayerData      data = PlayerData.instance;
 
-            data.CheckAchievement(2, data.maxMissionComplete, null);
+            data.CheckAchievement(Common.Globe.AchievementType.kStage, data.maxMissionComplete, null);
 
             for (int i = 0; i < data.hunterData.Count; ++i)
             {
@@ -188,7 +188,7 @@ namespace SenceSystem
 
                 if (data.hunterData[i].block == 0)
                 {
-                    data.CheckAchievement(7, PlayerData.instance.hunterData[i].identity, null, true);
+                    data.CheckAchievement(Common.Globe.AchievementType.kHeroLock, PlayerData.instance.hunterData[i].identity, null, true);
                 }
             }
         }

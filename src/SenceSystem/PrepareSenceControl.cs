@@ -220,7 +220,7 @@ namespace SenceSystem
 			m_bLoading = false;
 
             m_AchievementTips.isRunning = true;
-            PlayerData.instance.CheckAchievement(10, PlayerData.instance.numResurrection, m_AchievementTips.AddNewAchievement);
+            PlayerData.instance.CheckAchievement(Globe.AchievementType.kResurrection, PlayerData.instance.numResurrection, m_AchievementTips.AddNewAchievement);
 		}
 
 		/// <summary>
