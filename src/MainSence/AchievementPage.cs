@@ -128,7 +128,7 @@ namespace MainSence
             // Progress counts every unlocked achievement, claimed or not. A count under 10 is
             // zero-padded, so 7 of 40 shows "07/40".
             int iAchievement = lstGotten.Count + lstEmpty.Count;
-            m_ProgressText.text = Common.Globe.g_GlobeInformation[17][0] + (iAchievement < 10 ? ("0" + iAchievement) : ("" + iAchievement)) + "/" + m_nTotalAchievements;
+            m_ProgressText.text = Common.Globe.g_GlobeInformation[(int)Common.Globe.GlobeInformation.AchievementProgress][0] + (iAchievement < 10 ? ("0" + iAchievement) : ("" + iAchievement)) + "/" + m_nTotalAchievements;
             // If there are no achievements m_nTotalAchievements is 0, and the fill becomes NaN, or
             // 0/0.
             m_ProgressBar.fillAmount = 1f*iAchievement/m_nTotalAchievements;

@@ -99,7 +99,7 @@ namespace MainSence
 			// hold a plain integer.
 			m_PlayerCoin.text            = string.Empty + PlayerData.instance.coin;
             m_GameCenterMessage          = GameObject.Find (kGameCenterMessage).GetComponent< UILabel > ();
-            m_GameCenterMessage.text     = Globe.g_GlobeInformation[ 19 ][ 0 ];
+            m_GameCenterMessage.text     = Globe.g_GlobeInformation[ (int)Globe.GlobeInformation.ConnectGameCenter ][ 0 ];
             m_GameCenterMessageAlpha     = m_GameCenterMessage.GetComponent< TweenAlpha >();
 			GameObject coins             = GameObject.Find (kIncCoins);
 			// Both pools stay null when the holder object is missing or has no children. PayCoin
