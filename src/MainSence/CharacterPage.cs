@@ -355,7 +355,7 @@ namespace MainSence
             // Each tick moves about 1/25 of the pending experience plus one, so the bar fills in
             // roughly 25 frames. For example, 1000 exp gives steps of 41, and 24 exp gives steps
             // of 1. The plus one keeps the step above zero when totalExp is under 25.
-            int nAverageExp = ((int) ((MissionData.totalExp * 1f) / 25f)) + 1;
+            int nAverageExp = ((int) ((MissionData.totalExp * 1f) / kExpYieldCount)) + 1;
             this.ActiveExpLabel();
             while (true)
             {
@@ -443,7 +443,7 @@ namespace MainSence
             instance.missionData.totalCoin = 0;
             instance.missionData.minCharacters = 1;
             instance.missionData.kills = 0;
-            instance.missionData.reviveCoin = 0x3e8;
+            instance.missionData.reviveCoin = Common.Globe.kReviveInitialCoin;
             instance.missionData.isOneCharacter = true;
             instance.missionData.isSecurityTeam = true;
             for (int i = 0; i < instance.missionData.payBuff.Length; i++)

@@ -888,7 +888,7 @@ namespace SenceSystem
 		    {
 			    // A second back press while the quit hint tween is running leaves for the main
 			    // scene; otherwise the first press only shows the hint.
-			    if(PlayerData.instance.missionData.reviveCoin == 1000 || m_PrepareSenceQuitAlpha.enabled)
+			    if(PlayerData.instance.missionData.reviveCoin == Globe.kReviveInitialCoin || m_PrepareSenceQuitAlpha.enabled)
 			    {
 				    Application.LoadLevel(Globe.s_MainSence);
 			    }
