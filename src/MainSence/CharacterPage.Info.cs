@@ -21,25 +21,25 @@ namespace MainSence
             int[] avatarAttribute = baseAttribute;
             for (int i = 0; i < hunterData.level; i++)
             {
-                if (avatarAttribute[12] == 0)
+                if (avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel] == 0)
                 {
                     break;
                 }
-                avatarAttribute = Common.Globe.g_AvatarAttributes[avatarAttribute[12]];
+                avatarAttribute = Common.Globe.g_AvatarAttributes[avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel]];
             }
             string[] information = Common.Globe.g_CharacterInformation[hunterData.identity];
             bool bLocked = hunterData.block == 1;
             this.m_CharacterName.text = information[0];
             this.m_CharacterLockMsg.text = bLocked ? information[3] : string.Empty;
-            this.m_PayCharacterCoins.text = string.Empty + baseAttribute[17];
+            this.m_PayCharacterCoins.text = string.Empty + baseAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold];
             this.m_PayCharacterCoins.alpha = bLocked ? 1f : 0f;
-            SetState(this.m_AttState, avatarAttribute[3]);
-            SetState(this.m_DefState, avatarAttribute[2]);
+            SetState(this.m_AttState, avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kAttack]);
+            SetState(this.m_DefState, avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kHitPoints]);
             SetState(this.m_KillsState, System.Math.Min(hunterData.killed, kMaxKillsCount));
-            if (avatarAttribute[12] != 0)
+            if (avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel] != 0)
             {
                 // Level sprites are named by number, as on the upgrade page: level 0 is 165.
-                int nNextExp = avatarAttribute[16];
+                int nNextExp = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelExp];
                 this.m_CharacterLevel.alpha = 1f;
                 this.m_CharacterLevel.spriteName = string.Empty + (164 + hunterData.level + 1);
                 this.m_MaxLevel.alpha = 0f;

@@ -299,14 +299,14 @@ namespace MainSence
             int[] avatarAttribute = Common.Globe.g_AvatarAttributes[nIdentity];
             for (int i = 0; i < hunterData.level; i++)
             {
-                int nNextIdentity = avatarAttribute[12];
+                int nNextIdentity = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel];
                 if (nNextIdentity == 0)
                 {
                     break;
                 }
                 avatarAttribute = Common.Globe.g_AvatarAttributes[nNextIdentity];
             }
-            int nNeedExp = avatarAttribute[16] - hunterData.exp;
+            int nNeedExp = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelExp] - hunterData.exp;
             RootSence.instance.PayCoin(nNeedExp);
             this.DoPayInfo();
             // This overwrites any pending experience rather than adding to it.
@@ -323,13 +323,13 @@ namespace MainSence
             int[] avatarAttribute = Common.Globe.g_AvatarAttributes[nIdentity];
             // Slot 17 of the base row is the unlock price. When the player does not have enough
             // coins, the store opens with that price instead of charging.
-            if (PlayerData.instance.coin < avatarAttribute[17])
+            if (PlayerData.instance.coin < avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold])
             {
-                RootSence.instance.ShowStorePage(avatarAttribute[17]);
+                RootSence.instance.ShowStorePage(avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold]);
             }
             else
             {
-                int nPrice = avatarAttribute[17];
+                int nPrice = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold];
                 // The hero is unlocked before CheckAchievement runs, so the unlock achievement
                 // sees it as already unlocked.
                 PlayerData.instance.hunterData[this.m_nSelectCharacter].block = 0;
@@ -366,7 +366,7 @@ namespace MainSence
                 int nLevel = hunterData.level;
                 for (int i = 0; i < hunterData.level; i++)
                 {
-                    int nNextIdentity = avatarAttribute[12];
+                    int nNextIdentity = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel];
                     if (nNextIdentity == 0)
                     {
                         break;
@@ -375,14 +375,14 @@ namespace MainSence
                 }
                 // At the last level there is no next row, so all pending experience goes onto the
                 // hero at once and nothing is animated.
-                if (avatarAttribute[12] == 0)
+                if (avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel] == 0)
                 {
                     hunterData.exp += MissionData.totalExp;
                     MissionData.totalExp = 0;
                 }
                 else
                 {
-                    int nNextExp = avatarAttribute[0x10];
+                    int nNextExp = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelExp];
                     // The inner loop stops as soon as the level changes. The outer loop then
                     // rebuilds the row for the new level before spending any more experience.
                     while (((nLevel == hunterData.level) && (MissionData.totalExp != 0)))

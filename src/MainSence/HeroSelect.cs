@@ -143,7 +143,7 @@ namespace MainSence
                     int[] arrHunter = Common.Globe.g_AvatarAttributes[characterId];
 
                     //角色
-                    UnityEngine.Object hunter = Common.RezManager.instance.LoadResource("Z-Prefabs/avatar/Debut/Debut" + arrHunter[9], typeof(GameObject));
+                    UnityEngine.Object hunter = Common.RezManager.instance.LoadResource("Z-Prefabs/avatar/Debut/Debut" + arrHunter[SnakeSence.PlayerAvatar.Parameter.kPrefab], typeof(GameObject));
                     if (hunter != null)
                     {
                         GameObject preHunter = Object.Instantiate(hunter) as GameObject;
@@ -156,7 +156,7 @@ namespace MainSence
                         // hero is turned white and animated later.
                         preHunter.GetComponentInChildren<SpriteRenderer>().color = Color.gray;
 
-                        string auraFile = SnakeSence.Context.s_PlayerAuraPrefabFile[arrHunter[11] - 1];
+                        string auraFile = SnakeSence.Context.s_PlayerAuraPrefabFile[arrHunter[SnakeSence.PlayerAvatar.Parameter.kBuffColor] - 1];
                         UnityEngine.Object aura = Common.RezManager.instance.LoadResource(auraFile, typeof(GameObject));
                         if (aura != null)
                         {

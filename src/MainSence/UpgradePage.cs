@@ -67,7 +67,7 @@ namespace MainSence
 			int[] charaAttribute = Globe.g_AvatarAttributes[ nIdentity ];
 
 			//	初始化Hero
-			GameObject prefab = RezManager.instance.LoadResource( "Z-Prefabs/avatar/Debut/Debut" + charaAttribute [ 9 ], typeof( GameObject ) ) as GameObject;
+			GameObject prefab = RezManager.instance.LoadResource( "Z-Prefabs/avatar/Debut/Debut" + charaAttribute [ SnakeSence.PlayerAvatar.Parameter.kPrefab ], typeof( GameObject ) ) as GameObject;
 			m_UpgradeHero = Instantiate( prefab ) as GameObject;
 			m_UpgradeHero.transform.parent = m_HeroLocal;
 			m_UpgradeHero.transform.localPosition = Vector3.zero;
@@ -94,7 +94,7 @@ namespace MainSence
 			else
 			{
 				// Aura ids in column 11 start at 1, hence the minus 1.
-				string prefabfile = SnakeSence.Context.s_PlayerAuraPrefabFile[ charaAttribute[ 11 ] - 1 ];
+				string prefabfile = SnakeSence.Context.s_PlayerAuraPrefabFile[ charaAttribute[ SnakeSence.PlayerAvatar.Parameter.kBuffColor ] - 1 ];
 				GameObject auraprefab  = RezManager.instance.LoadResource( prefabfile, typeof(GameObject) ) as GameObject;
 				GameObject aura = Instantiate( auraprefab ) as GameObject;
 				aura.name = "aura";
@@ -113,12 +113,12 @@ namespace MainSence
             // Walks the level chain from the base row, writing one description per step. GetChild
             // throws past the last child rather than returning null, so the chain must not be
             // longer than the LevelDesc children.
-            for ( int i = 0; charaAttribute [12] != 0; ++ i )
+            for ( int i = 0; charaAttribute [SnakeSence.PlayerAvatar.Parameter.kNextLevel] != 0; ++ i )
             {
                 Transform child = m_LevelDesc.GetChild( i );
                 if ( child == null ) break;
                 UILabel cl = child.GetComponent< UILabel >();
-                nIdentity = charaAttribute[ 12 ];
+                nIdentity = charaAttribute[ SnakeSence.PlayerAvatar.Parameter.kNextLevel ];
                 charaAttribute = Globe.g_AvatarAttributes[ nIdentity ];
                 cl.text = Globe.g_CharacterInformation[ nIdentity ][ 2 ];
             }
@@ -188,13 +188,13 @@ namespace MainSence
 			// Advances to the row for the current level, stopping at the max-level row.
 			for ( int i = 0; i < data.level; ++ i )
 			{
-				if ( attributes[ 12 ] == 0 ) break;
+				if ( attributes[ SnakeSence.PlayerAvatar.Parameter.kNextLevel ] == 0 ) break;
 
-				attributes = Globe.g_AvatarAttributes[ attributes[ 12 ] ];
+				attributes = Globe.g_AvatarAttributes[ attributes[ SnakeSence.PlayerAvatar.Parameter.kNextLevel ] ];
 			}
 
 			// Stored exp reduces the coin price. Example: cost 500 and exp 120 mean 380 coins.
-			int payment    = attributes[ 16 ] - data.exp;
+			int payment    = attributes[ SnakeSence.PlayerAvatar.Parameter.kLevelExp ] - data.exp;
 			if ( PlayerData.instance.coin < payment )
 			{
 				RootSence.instance.ShowStorePage( payment );
@@ -222,13 +222,13 @@ namespace MainSence
 			int[] charaAttribute = Globe.g_AvatarAttributes[ nIdentity ];
             for ( int i = 0; i < data.level; ++ i )
             {
-                if ( charaAttribute[ 12 ] == 0 ) break;
+                if ( charaAttribute[ SnakeSence.PlayerAvatar.Parameter.kNextLevel ] == 0 ) break;
 
-                nIdentity = charaAttribute[ 12 ];
+                nIdentity = charaAttribute[ SnakeSence.PlayerAvatar.Parameter.kNextLevel ];
                 charaAttribute = Globe.g_AvatarAttributes[ nIdentity ];
             }
 
-			if ( charaAttribute [12] != 0 )
+			if ( charaAttribute [SnakeSence.PlayerAvatar.Parameter.kNextLevel] != 0 )
 			{
 				m_CharacterLevel.alpha   = 1;
 				// Level sprites are named by number: level 0 uses sprite 165, level 1 uses 166,
@@ -236,7 +236,7 @@ namespace MainSence
 				m_CharacterLevel.spriteName  = string.Empty + (164 + data.level + 1);
 				m_MaxLevel.alpha         = 0;
 
-				int exp = charaAttribute [16];
+				int exp = charaAttribute [SnakeSence.PlayerAvatar.Parameter.kLevelExp];
 				int delta = exp - data.exp;
 				m_UpgradeCoin.alpha = 1;
 				m_UpgradeCoin.text = string.Empty + delta;

@@ -181,7 +181,7 @@ namespace SenceSystem
             {
                 int[]   attributes = Common.Globe.g_AvatarAttributes[data.hunterData[i].identity];
                 
-                if (data.maxMissionComplete >= attributes[14])
+                if (data.maxMissionComplete >= attributes[SnakeSence.PlayerAvatar.Parameter.kAppear])
                 {
                     PlayerData.instance.hunterData[i].block = 0;
                 }

@@ -658,7 +658,7 @@ namespace SenceSystem
 			// level, starting at 1.
 			int[] attr = Globe.g_AvatarAttributes[nIdentity];
 
-			UnityEngine.Object obj = RezManager.instance.LoadResource("Z-Prefabs/avatar/Debut/Debut" + attr[9], typeof(GameObject));
+			UnityEngine.Object obj = RezManager.instance.LoadResource("Z-Prefabs/avatar/Debut/Debut" + attr[PlayerAvatar.Parameter.kPrefab], typeof(GameObject));
 			if(obj != null)
 			{
                 GameObject avatar = UnityEngine.Object.Instantiate(obj) as GameObject;
@@ -670,7 +670,7 @@ namespace SenceSystem
 				avatar.GetComponent<Animator>().Play("Right");
 				
 				// Aura level is 1 based, so level 1 uses the first prefab file.
-				string auraPrefabFile = Context.s_PlayerAuraPrefabFile[attr[11] - 1];
+				string auraPrefabFile = Context.s_PlayerAuraPrefabFile[attr[PlayerAvatar.Parameter.kBuffColor] - 1];
 				UnityEngine.Object auraPrefab = RezManager.instance.LoadResource(auraPrefabFile, typeof(GameObject));
 				if(auraPrefab != null)
 				{
@@ -796,12 +796,12 @@ namespace SenceSystem
             {
                 int[] attrData = Globe.g_AvatarAttributes[data.missionData.characterList[i]];
 				
-				int auraLevel = attrData[11];
+				int auraLevel = attrData[PlayerAvatar.Parameter.kBuffColor];
                 int continueCharacters = 0;
 				for(int j=(i+1); j < data.missionData.characterList.Count; j++)
 				{
 					attrData = Globe.g_AvatarAttributes[data.missionData.characterList[j]];
-					if(attrData[11] != auraLevel)
+					if(attrData[PlayerAvatar.Parameter.kBuffColor] != auraLevel)
 					{
 						break;
 					}
