@@ -68,13 +68,13 @@ namespace MainSence
                 int[] infos = Common.Globe.g_AuraData[key];
                 // Field 2 holds the key of the next level's row, 0 when there is none. Field 1 of
                 // that row is its coin price.
-                key = infos[2];
+                key = infos[SnakeSence.Context.AuraParameter.kNextID];
                 if (key == 0)
                 {
                     continue;
                 }
                 infos = Common.Globe.g_AuraData[key];
-                if (PlayerData.instance.coin >= infos[1])
+                if (PlayerData.instance.coin >= infos[SnakeSence.Context.AuraParameter.kGold])
                 {
                     ++iPay;
                 }
@@ -115,18 +115,18 @@ namespace MainSence
         {
             int index = (int)buffType;
             int[] level = Common.Globe.g_AuraData[index * CommonRescource.Context.TotalStat + PlayerData.instance.auraData[index].level + 1];
-            if (level[2] > 0)
+            if (level[SnakeSence.Context.AuraParameter.kNextID] > 0)
             {
-                int[] next = Common.Globe.g_AuraData[level[2]];
+                int[] next = Common.Globe.g_AuraData[level[SnakeSence.Context.AuraParameter.kNextID]];
                 // When short of coins the player is sent to the store with the needed price, and
                 // the level is not changed.
-                if (PlayerData.instance.coin < next[1])
+                if (PlayerData.instance.coin < next[SnakeSence.Context.AuraParameter.kGold])
                 {
-                    RootSence.instance.ShowStorePage(next[1]);
+                    RootSence.instance.ShowStorePage(next[SnakeSence.Context.AuraParameter.kGold]);
                 }
                 else
                 {
-                    int iPayCoin = next[1];
+                    int iPayCoin = next[SnakeSence.Context.AuraParameter.kGold];
                     // The level is raised before paying and refreshing, so the refresh shows the
                     // new stars and price.
                     PlayerData.instance.auraData[index].level++;
@@ -153,9 +153,9 @@ namespace MainSence
             // At the last level nextLevel falls back to the current row, so the price read below
             // still has a valid row.
             int[] nextLevel = currentLevel;
-            if (currentLevel[2] > 0)
+            if (currentLevel[SnakeSence.Context.AuraParameter.kNextID] > 0)
             {
-                nextLevel = Common.Globe.g_AuraData[currentLevel[2]];
+                nextLevel = Common.Globe.g_AuraData[currentLevel[SnakeSence.Context.AuraParameter.kNextID]];
             }
 
             Transform stars = m_AuraList[nIndex].GetChild(2);
@@ -181,8 +181,8 @@ namespace MainSence
             // disabled and the cost label reads "Sell out".
             if (data.level < 4)
             {
-                lblMoney.text = "" + nextLevel[1];
-                if (PlayerData.instance.coin < nextLevel[1])
+                lblMoney.text = "" + nextLevel[SnakeSence.Context.AuraParameter.kGold];
+                if (PlayerData.instance.coin < nextLevel[SnakeSence.Context.AuraParameter.kGold])
                 {
                     // When the player cannot afford it, the button stays clickable only if
                     // s_bPayEnabled, so the click can lead to the store. The pulse animation stops

@@ -457,7 +457,7 @@ namespace MainSence
                 // with TotalStat 10 reads row 21.
                 int index = (j * CommonRescource.Context.TotalStat) + (instance.auraData[j].level + 1);
                 int[] auraRow = Common.Globe.g_AuraData[index];
-                instance.missionData.buffEffect[j] = auraRow[0];
+                instance.missionData.buffEffect[j] = auraRow[SnakeSence.Context.AuraParameter.kEffect];
             }
             instance.missionData.characterList.Clear();
             instance.missionData.characterList.Add(instance.hunterData[PlayerData.instance.m_SelectIndex].identity);
