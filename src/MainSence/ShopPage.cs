@@ -45,11 +45,11 @@ namespace MainSence
 				PlayerData.ItemData item = PlayerData.instance.itemData[ i ];
 				// Example: item 2 at level 1 with TotalStat 5 reads row 2*5+1+1 = 12.
 				int[] attributes = Globe.g_ItemData[ i * CommonRescource.Context.TotalStat + item.level + 1 ];
-				int upgrade = attributes[ 6 ];
+				int upgrade = attributes[ SnakeSence.Context.ItemParameter.kNextID ];
 				if ( upgrade != 0 )
 				{
 					attributes = Globe.g_ItemData[ upgrade ];
-					if ( PlayerData.instance.coin >= attributes[ 5 ] )
+					if ( PlayerData.instance.coin >= attributes[ SnakeSence.Context.ItemParameter.kGold ] )
 					{
 						nResult ++;
 					}
@@ -75,11 +75,11 @@ namespace MainSence
 			description.text = Globe.g_ItemInformation[ id ][ 1 ];
 			int[] attributes = Globe.g_ItemData[ id ];
 			
-			int upgrade = attributes[ 6 ];
+			int upgrade = attributes[ SnakeSence.Context.ItemParameter.kNextID ];
 			if ( upgrade != 0 )
 			{
 				attributes = Globe.g_ItemData[ upgrade ];
-				coin.text = string.Empty + attributes[ 5 ];
+				coin.text = string.Empty + attributes[ SnakeSence.Context.ItemParameter.kGold ];
 			}
 			else
 			{
@@ -92,7 +92,7 @@ namespace MainSence
 			{
 				if ( upgrade != 0 )
 				{
-					if ( PlayerData.instance.coin < attributes[ 5 ] )
+					if ( PlayerData.instance.coin < attributes[ SnakeSence.Context.ItemParameter.kGold ] )
 					{
 						// When the player is short of coins, the button stays usable only if
 						// paying is enabled, because clicking it then opens the store.
@@ -151,17 +151,17 @@ namespace MainSence
 			int[] attributes = Globe.g_ItemData[ selectIndex * CommonRescource.Context.TotalStat + item.level + 1 ];
 			// The price is read before level increments. After PayCoin the refresh shows the next
 			// tier.
-			if ( attributes[ 6 ] > 0 )
+			if ( attributes[ SnakeSence.Context.ItemParameter.kNextID ] > 0 )
 			{
-				attributes = Globe.g_ItemData[ attributes[ 6 ] ];
-				if ( PlayerData.instance.coin < attributes[ 5 ] )
+				attributes = Globe.g_ItemData[ attributes[ SnakeSence.Context.ItemParameter.kNextID ] ];
+				if ( PlayerData.instance.coin < attributes[ SnakeSence.Context.ItemParameter.kGold ] )
 				{
 					// The shortfall path passes the full price, not the missing difference.
-					RootSence.instance.ShowStorePage( attributes[ 5 ] );
+					RootSence.instance.ShowStorePage( attributes[ SnakeSence.Context.ItemParameter.kGold ] );
 				}
 				else
 				{
-					int nCoin = attributes[ 5 ];
+					int nCoin = attributes[ SnakeSence.Context.ItemParameter.kGold ];
 					
 					item.level += 1;
 
