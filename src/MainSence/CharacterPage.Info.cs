@@ -29,8 +29,8 @@ namespace MainSence
             }
             string[] information = Common.Globe.g_CharacterInformation[hunterData.identity];
             bool bLocked = hunterData.block == 1;
-            this.m_CharacterName.text = information[0];
-            this.m_CharacterLockMsg.text = bLocked ? information[3] : string.Empty;
+            this.m_CharacterName.text = information[Common.Globe.CharacterInformation.kName];
+            this.m_CharacterLockMsg.text = bLocked ? information[Common.Globe.CharacterInformation.kLock] : string.Empty;
             this.m_PayCharacterCoins.text = string.Empty + baseAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold];
             this.m_PayCharacterCoins.alpha = bLocked ? 1f : 0f;
             SetState(this.m_AttState, avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kAttack]);

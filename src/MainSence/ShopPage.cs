@@ -71,8 +71,8 @@ namespace MainSence
 			Transform level = shop.FindChild( "Level" ).GetComponent< Transform >();
 			
 			int id = nSelect * CommonRescource.Context.TotalStat + item.level + 1;
-			name.text = Globe.g_ItemInformation[ id ][ 0 ];
-			description.text = Globe.g_ItemInformation[ id ][ 1 ];
+			name.text = Globe.g_ItemInformation[ id ][ Globe.ItemInformation.kName ];
+			description.text = Globe.g_ItemInformation[ id ][ Globe.ItemInformation.kDesc ];
 			int[] attributes = Globe.g_ItemData[ id ];
 			
 			int upgrade = attributes[ SnakeSence.Context.ItemParameter.kNextID ];

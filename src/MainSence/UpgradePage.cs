@@ -120,9 +120,9 @@ namespace MainSence
                 UILabel cl = child.GetComponent< UILabel >();
                 nIdentity = charaAttribute[ SnakeSence.PlayerAvatar.Parameter.kNextLevel ];
                 charaAttribute = Globe.g_AvatarAttributes[ nIdentity ];
-                cl.text = Globe.g_CharacterInformation[ nIdentity ][ 2 ];
+                cl.text = Globe.g_CharacterInformation[ nIdentity ][ Globe.CharacterInformation.kUpgrade ];
             }
-			m_DescriptionLabel.text = Globe.g_CharacterInformation[ data.identity ][ 1 ];
+			m_DescriptionLabel.text = Globe.g_CharacterInformation[ data.identity ][ Globe.CharacterInformation.kDesc ];
 
 			TweenScale ts = GetComponent< TweenScale >();
 			ts.tweenFactor = 0;
