@@ -286,11 +286,11 @@ namespace SenceSystem
                     break;
 
                 case BuffCtrls.kAttackButton:
-				    btnSound = PayBuff(0) ? 56 : -1;
+				    btnSound = PayBuff(BonusSystem.kAttack) ? 56 : -1;
 				    break;
 
                 case BuffCtrls.kSpeedButton:
-				    if(PayBuff(4))
+				    if(PayBuff(BonusSystem.kSpeed))
 				    {
 					    btnSound = 56;
 				    }
@@ -301,7 +301,7 @@ namespace SenceSystem
 				    break;
 
                 case BuffCtrls.kCureButton:
-				    if(PayBuff(3))
+				    if(PayBuff(BonusSystem.kCure))
 				    {
 					    btnSound = 56;
 				    }
@@ -312,7 +312,7 @@ namespace SenceSystem
 				    break;
 
                 case BuffCtrls.kDefenseButton:
-				    if(PayBuff(2))
+				    if(PayBuff(BonusSystem.kDefense))
 				    {
 					    btnSound = 56;
 				    }
@@ -323,7 +323,7 @@ namespace SenceSystem
 				    break;
 
                 case BuffCtrls.kAttackSpeedButton:
-				    if(PayBuff(1))
+				    if(PayBuff(BonusSystem.kAttackInterval))
 				    {
 					    btnSound = 56;
 				    }
@@ -474,7 +474,7 @@ namespace SenceSystem
 						buffLevel.alpha = j < m_AuraLevel[i] ? 1f : 0f;
 					}
 					buffLevel = trans.GetChild(3).GetComponent<UISprite>();
-					buffLevel.alpha = m_AuraLevel[i] == 3 ? 1f : 0f;
+					buffLevel.alpha = m_AuraLevel[i] == BonusSystem.kMaxBuffLevel ? 1f : 0f;
 
 					// Flash plays only when a level rises; m_LastAuraLv follows increases only, so
 					// a drop then rise to the old level does not flash.
@@ -614,7 +614,7 @@ namespace SenceSystem
 					lv.text = "MAX";
 				}
 			}
-			else if(nIndex == 4)
+			else if(nIndex == BonusSystem.kSpeed)
 			{
 				if(data.missionData.payBuff[nIndex])
 				{
@@ -830,7 +830,7 @@ namespace SenceSystem
 				if(data.missionData.payBuff[i])
 				{
 					// A bought buff forces its aura to the top level of 3, whatever the party has.
-					m_AuraLevel[i] = 3;
+					m_AuraLevel[i] = BonusSystem.kMaxBuffLevel;
 				}
 			}
 

@@ -230,7 +230,7 @@ namespace SenceSystem
 
 					// buff4
 					level = sprite.transform.GetChild( 3 ).GetComponent< UISprite >();
-					level.alpha = ( nLevel == ( 3 ) ) ? 1 : 0;
+					level.alpha = ( nLevel == ( BonusSystem.kMaxBuffLevel ) ) ? 1 : 0;
 
 					// buff图标动画
 					if( nLevel > nBuff )
