@@ -179,7 +179,7 @@ namespace MainSence
             UILabel lblMoney = m_AuraList[nIndex].GetChild(3).GetComponent<UILabel>();
             // Level 4 is treated as the cap here whatever field 2 says; at the cap the button is
             // disabled and the cost label reads "Sell out".
-            if (data.level < 4)
+            if (data.level < Common.Globe.kMaxAuraLevel)
             {
                 lblMoney.text = "" + nextLevel[SnakeSence.Context.AuraParameter.kGold];
                 if (PlayerData.instance.coin < nextLevel[SnakeSence.Context.AuraParameter.kGold])

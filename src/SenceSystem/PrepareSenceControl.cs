@@ -605,7 +605,7 @@ namespace SenceSystem
 			{
 				UILabel lv = trans.Find("Label").gameObject.GetComponent<UILabel>();
 				// Label shows the next level, or "MAX" at level 4 and above.
-				if(data.auraData[nIndex].level < 4)
+				if(data.auraData[nIndex].level < Globe.kMaxAuraLevel)
 				{
 					lv.text = "Lv." +(data.auraData[nIndex].level + 1);
 				}
