@@ -20,7 +20,7 @@ namespace MainSence
         // Use this for initialization
         void Start()
         {
-            m_UpgradeButtons = new UIButton[4];
+            m_UpgradeButtons = new UIButton[CommonRescource.Context.AuraNumber];
             m_UpgradeButtons[0] = GameObject.Find(kAuraAtt).GetComponent<UIButton>();
             m_UpgradeButtons[1] = GameObject.Find(kAuraAttSpeed).GetComponent<UIButton>();
             m_UpgradeButtons[2] = GameObject.Find(kAuraDefense).GetComponent<UIButton>();
@@ -59,7 +59,7 @@ namespace MainSence
         public int CalculatePayCount()
         {
             int iPay = 0;
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < CommonRescource.Context.AuraNumber; ++i)
             {
                 PlayerData.AuraData data = PlayerData.instance.auraData[i];
                 // Each aura owns a block of TotalStat rows in g_AuraData; the current row is
