@@ -31,7 +31,7 @@ namespace MainSence
 
             // Rows are sorted into three groups: unlocked but unclaimed, already claimed, and not
             // yet unlocked. Each group keeps the order of g_Achievements.
-            List<int> lstEmpty = new List<int>();
+            List<int> lstUnclaimed = new List<int>();
             List<int> lstGotten = new List<int>();
             List<int> lstLocked = new List<int>();
             Dictionary<int, PlayerData.AchievementData> achievements = PlayerData.instance.achievementData;
@@ -53,7 +53,7 @@ namespace MainSence
                         }
                         else
                         {
-                            lstEmpty.Add(key);
+                            lstUnclaimed.Add(key);
                         }
                     }
                     else
@@ -64,9 +64,9 @@ namespace MainSence
             }
 
             List<int> renderOrder = new List<int>();
-            for (int i = 0; i < lstEmpty.Count; ++i)
+            for (int i = 0; i < lstUnclaimed.Count; ++i)
             {
-                renderOrder.Add(lstEmpty[i]);
+                renderOrder.Add(lstUnclaimed[i]);
             }
             for (int i = 0; i < lstGotten.Count; ++i)
             {
@@ -127,7 +127,7 @@ namespace MainSence
 
             // Progress counts every unlocked achievement, claimed or not. A count under 10 is
             // zero-padded, so 7 of 40 shows "07/40".
-            int iAchievement = lstGotten.Count + lstEmpty.Count;
+            int iAchievement = lstGotten.Count + lstUnclaimed.Count;
             m_ProgressText.text = Common.Globe.g_GlobeInformation[(int)Common.Globe.GlobeInformation.AchievementProgress][0] + (iAchievement < 10 ? ("0" + iAchievement) : ("" + iAchievement)) + "/" + m_nTotalAchievements;
             // If there are no achievements m_nTotalAchievements is 0, and the fill becomes NaN, or
             // 0/0.

@@ -130,18 +130,18 @@ namespace MainSence
 
 		public void OnButtonClick( GameObject btn )
 		{
-			int nCode = 54;
+			int nSound = 54;
 			switch (btn.name)
 			{
 			case kShopUpgrade :
 				UpgradeItem();
 				break;
 			case kBackButton :
-				nCode = 56;
+				nSound = 56;
 				RootSence.instance.SwitchPage( RootSence.PageKey.Character );
 				break;
 			}
-			if ( SoundManager.Instance != null ) SoundManager.Instance.PlaySound( "s" + nCode );
+			if ( SoundManager.Instance != null ) SoundManager.Instance.PlaySound( "s" + nSound );
 		}
 
 		protected void UpgradeItem()

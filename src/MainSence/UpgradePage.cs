@@ -160,19 +160,19 @@ namespace MainSence
 
 		public void OnButtonClick( GameObject btn )
 		{
-			int nCode = 56;
+			int nSound = 56;
 			switch (btn.name)
 			{
 			case kBackButton :	//	返回主页
 				RootSence.instance.SwitchPage( RootSence.PageKey.Character );
 				break;
 			case kUpgradeLevelUp :
-				nCode = 54;
+				nSound = 54;
 				UpgradeCharacter ();
 				break;
 			}
 			
-			if ( SoundManager.Instance != null ) SoundManager.Instance.PlaySound( "s" + nCode );
+			if ( SoundManager.Instance != null ) SoundManager.Instance.PlaySound( "s" + nSound );
 		}
 		
 		protected void UpgradeCharacter()
