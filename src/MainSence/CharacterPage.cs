@@ -35,7 +35,7 @@ namespace MainSence
         protected UIButton m_PlayButton;
         protected UIButton m_IntroductionButton;
         public UILabel m_PayCharacterCoins;
-        protected UIButton m_UnlcokCharacterBtn;
+        protected UIButton m_UnlockCharacterBtn;
         protected UIButton m_UpgradeCharacterBtn;
 
         private void Start()
@@ -52,7 +52,7 @@ namespace MainSence
             this.m_PlayButton = GameObject.Find(Button.kPlay).GetComponent<UIButton>();
             this.m_IntroductionButton = GameObject.Find(Button.kIntroduction).GetComponent<UIButton>();
             this.m_UpgradeCharacterBtn = GameObject.Find(Button.kUpgradeCharacter).GetComponent<UIButton>();
-            this.m_UnlcokCharacterBtn = GameObject.Find(Button.kUnlcokCharacter).GetComponent<UIButton>();
+            this.m_UnlockCharacterBtn = GameObject.Find(Button.kUnlockCharacter).GetComponent<UIButton>();
             GameObject effect = UnityEngine.Object.Instantiate(Common.RezManager.instance.LoadResource(kUpgradeCharacterEffect, typeof(GameObject))) as GameObject;
             effect.transform.parent = this.m_UpgradeCharacterBtn.transform;
             effect.transform.localPosition = Vector3.zero;
@@ -224,7 +224,7 @@ namespace MainSence
                     nSound = 55;
                     RootSence.instance.SwitchPage(RootSence.PageKey.Upgrade);
                     break;
-                case Button.kUnlcokCharacter:
+                case Button.kUnlockCharacter:
                     this.UnlockCharacter();
                     break;
             }
@@ -240,7 +240,7 @@ namespace MainSence
         protected void ActiveCharacter(bool bActive)
         {
             this.m_PlayButton.gameObject.SetActive(bActive);
-            this.m_UnlcokCharacterBtn.gameObject.SetActive(!bActive);
+            this.m_UnlockCharacterBtn.gameObject.SetActive(!bActive);
         }
 
         protected void ActiveExpLabel()
@@ -299,14 +299,14 @@ namespace MainSence
             int[] avatarAttribute = Common.Globe.g_AvatarAttributes[nIdentity];
             for (int i = 0; i < hunterData.level; i++)
             {
-                int nNextIdentity = avatarAttribute[12];
+                int nNextIdentity = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel];
                 if (nNextIdentity == 0)
                 {
                     break;
                 }
                 avatarAttribute = Common.Globe.g_AvatarAttributes[nNextIdentity];
             }
-            int nNeedExp = avatarAttribute[16] - hunterData.exp;
+            int nNeedExp = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelExp] - hunterData.exp;
             RootSence.instance.PayCoin(nNeedExp);
             this.DoPayInfo();
             // This overwrites any pending experience rather than adding to it.
@@ -323,17 +323,17 @@ namespace MainSence
             int[] avatarAttribute = Common.Globe.g_AvatarAttributes[nIdentity];
             // Slot 17 of the base row is the unlock price. When the player does not have enough
             // coins, the store opens with that price instead of charging.
-            if (PlayerData.instance.coin < avatarAttribute[17])
+            if (PlayerData.instance.coin < avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold])
             {
-                RootSence.instance.ShowStorePage(avatarAttribute[17]);
+                RootSence.instance.ShowStorePage(avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold]);
             }
             else
             {
-                int nPrice = avatarAttribute[17];
+                int nPrice = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelGold];
                 // The hero is unlocked before CheckAchievement runs, so the unlock achievement
                 // sees it as already unlocked.
                 PlayerData.instance.hunterData[this.m_nSelectCharacter].block = 0;
-                PlayerData.instance.CheckAchievement(7, PlayerData.instance.hunterData[this.m_nSelectCharacter].identity, new PlayerData.IntDelegate(RootSence.instance.m_AchievementTips.AddNewAchievement), true);
+                PlayerData.instance.CheckAchievement(Common.Globe.AchievementType.kHeroLock, PlayerData.instance.hunterData[this.m_nSelectCharacter].identity, new PlayerData.IntDelegate(RootSence.instance.m_AchievementTips.AddNewAchievement), true);
                 RootSence.instance.PayCoin(nPrice);
                 this.DoPayInfo();
                 // The message is optional (DontRequireReceiver), so a grid without the handler
@@ -355,7 +355,7 @@ namespace MainSence
             // Each tick moves about 1/25 of the pending experience plus one, so the bar fills in
             // roughly 25 frames. For example, 1000 exp gives steps of 41, and 24 exp gives steps
             // of 1. The plus one keeps the step above zero when totalExp is under 25.
-            int nAverageExp = ((int) ((MissionData.totalExp * 1f) / 25f)) + 1;
+            int nAverageExp = ((int) ((MissionData.totalExp * 1f) / kExpYieldCount)) + 1;
             this.ActiveExpLabel();
             while (true)
             {
@@ -366,7 +366,7 @@ namespace MainSence
                 int nLevel = hunterData.level;
                 for (int i = 0; i < hunterData.level; i++)
                 {
-                    int nNextIdentity = avatarAttribute[12];
+                    int nNextIdentity = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel];
                     if (nNextIdentity == 0)
                     {
                         break;
@@ -375,14 +375,14 @@ namespace MainSence
                 }
                 // At the last level there is no next row, so all pending experience goes onto the
                 // hero at once and nothing is animated.
-                if (avatarAttribute[12] == 0)
+                if (avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kNextLevel] == 0)
                 {
                     hunterData.exp += MissionData.totalExp;
                     MissionData.totalExp = 0;
                 }
                 else
                 {
-                    int nNextExp = avatarAttribute[0x10];
+                    int nNextExp = avatarAttribute[SnakeSence.PlayerAvatar.Parameter.kLevelExp];
                     // The inner loop stops as soon as the level changes. The outer loop then
                     // rebuilds the row for the new level before spending any more experience.
                     while (((nLevel == hunterData.level) && (MissionData.totalExp != 0)))
@@ -443,7 +443,7 @@ namespace MainSence
             instance.missionData.totalCoin = 0;
             instance.missionData.minCharacters = 1;
             instance.missionData.kills = 0;
-            instance.missionData.reviveCoin = 0x3e8;
+            instance.missionData.reviveCoin = Common.Globe.kReviveInitialCoin;
             instance.missionData.isOneCharacter = true;
             instance.missionData.isSecurityTeam = true;
             for (int i = 0; i < instance.missionData.payBuff.Length; i++)
@@ -456,8 +456,8 @@ namespace MainSence
                 // row per level, so the row index is level + 1. For example, aura 2 at level 0
                 // with TotalStat 10 reads row 21.
                 int index = (j * CommonRescource.Context.TotalStat) + (instance.auraData[j].level + 1);
-                int[] numArray = Common.Globe.g_AuraData[index];
-                instance.missionData.buffEffect[j] = numArray[0];
+                int[] auraRow = Common.Globe.g_AuraData[index];
+                instance.missionData.buffEffect[j] = auraRow[SnakeSence.Context.AuraParameter.kEffect];
             }
             instance.missionData.characterList.Clear();
             instance.missionData.characterList.Add(instance.hunterData[PlayerData.instance.m_SelectIndex].identity);
@@ -492,7 +492,7 @@ namespace MainSence
             public const string kAura = "AuraButton";
             public const string kShop = "ShopButton";
             public const string kOptions = "OptionsButton";
-            public const string kUnlcokCharacter = "UnlcokCharacterBtn";
+            public const string kUnlockCharacter = "UnlcokCharacterBtn";
             public const string kUpgradeCharacter = "UpgradeCharacterBtn";
         }
 

@@ -45,11 +45,11 @@ namespace MainSence
 				PlayerData.ItemData item = PlayerData.instance.itemData[ i ];
 				// Example: item 2 at level 1 with TotalStat 5 reads row 2*5+1+1 = 12.
 				int[] attributes = Globe.g_ItemData[ i * CommonRescource.Context.TotalStat + item.level + 1 ];
-				int upgrade = attributes[ 6 ];
+				int upgrade = attributes[ SnakeSence.Context.ItemParameter.kNextID ];
 				if ( upgrade != 0 )
 				{
 					attributes = Globe.g_ItemData[ upgrade ];
-					if ( PlayerData.instance.coin >= attributes[ 5 ] )
+					if ( PlayerData.instance.coin >= attributes[ SnakeSence.Context.ItemParameter.kGold ] )
 					{
 						nResult ++;
 					}
@@ -71,28 +71,28 @@ namespace MainSence
 			Transform level = shop.FindChild( "Level" ).GetComponent< Transform >();
 			
 			int id = nSelect * CommonRescource.Context.TotalStat + item.level + 1;
-			name.text = Globe.g_ItemInformation[ id ][ 0 ];
-			description.text = Globe.g_ItemInformation[ id ][ 1 ];
+			name.text = Globe.g_ItemInformation[ id ][ Globe.ItemInformation.kName ];
+			description.text = Globe.g_ItemInformation[ id ][ Globe.ItemInformation.kDesc ];
 			int[] attributes = Globe.g_ItemData[ id ];
 			
-			int upgrade = attributes[ 6 ];
+			int upgrade = attributes[ SnakeSence.Context.ItemParameter.kNextID ];
 			if ( upgrade != 0 )
 			{
 				attributes = Globe.g_ItemData[ upgrade ];
-				coin.text = string.Empty + attributes[ 5 ];
+				coin.text = string.Empty + attributes[ SnakeSence.Context.ItemParameter.kGold ];
 			}
 			else
 			{
 				coin.text = "Sell out";
 				// A maxed item checks achievement 8 on every refresh.
-				PlayerData.instance.CheckAchievement( 8, id, RootSence.instance.m_AchievementTips.AddNewAchievement, true );
+				PlayerData.instance.CheckAchievement( Globe.AchievementType.kItem, id, RootSence.instance.m_AchievementTips.AddNewAchievement, true );
 			}
 			
 			if ( PlayerData.instance.m_SelectItemIndex == nSelect )
 			{
 				if ( upgrade != 0 )
 				{
-					if ( PlayerData.instance.coin < attributes[ 5 ] )
+					if ( PlayerData.instance.coin < attributes[ SnakeSence.Context.ItemParameter.kGold ] )
 					{
 						// When the player is short of coins, the button stays usable only if
 						// paying is enabled, because clicking it then opens the store.
@@ -130,18 +130,18 @@ namespace MainSence
 
 		public void OnButtonClick( GameObject btn )
 		{
-			int nCode = 54;
+			int nSound = 54;
 			switch (btn.name)
 			{
 			case kShopUpgrade :
 				UpgradeItem();
 				break;
 			case kBackButton :
-				nCode = 56;
+				nSound = 56;
 				RootSence.instance.SwitchPage( RootSence.PageKey.Character );
 				break;
 			}
-			if ( SoundManager.Instance != null ) SoundManager.Instance.PlaySound( "s" + nCode );
+			if ( SoundManager.Instance != null ) SoundManager.Instance.PlaySound( "s" + nSound );
 		}
 
 		protected void UpgradeItem()
@@ -151,17 +151,17 @@ namespace MainSence
 			int[] attributes = Globe.g_ItemData[ selectIndex * CommonRescource.Context.TotalStat + item.level + 1 ];
 			// The price is read before level increments. After PayCoin the refresh shows the next
 			// tier.
-			if ( attributes[ 6 ] > 0 )
+			if ( attributes[ SnakeSence.Context.ItemParameter.kNextID ] > 0 )
 			{
-				attributes = Globe.g_ItemData[ attributes[ 6 ] ];
-				if ( PlayerData.instance.coin < attributes[ 5 ] )
+				attributes = Globe.g_ItemData[ attributes[ SnakeSence.Context.ItemParameter.kNextID ] ];
+				if ( PlayerData.instance.coin < attributes[ SnakeSence.Context.ItemParameter.kGold ] )
 				{
 					// The shortfall path passes the full price, not the missing difference.
-					RootSence.instance.ShowStorePage( attributes[ 5 ] );
+					RootSence.instance.ShowStorePage( attributes[ SnakeSence.Context.ItemParameter.kGold ] );
 				}
 				else
 				{
-					int nCoin = attributes[ 5 ];
+					int nCoin = attributes[ SnakeSence.Context.ItemParameter.kGold ];
 					
 					item.level += 1;
 

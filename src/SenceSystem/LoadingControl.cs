@@ -33,7 +33,7 @@ namespace SenceSystem
 			string				achievementInformation = string.Empty;
 			Dictionary<int, string[]> achievementData = new Dictionary<int, string[]>();
 
-			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/RezManager")) as GameObject;
+			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/RezManager"));
 			gameResoures.name = "RezManager";
 			
 			while(Common.RezManager.instance == null || Common.RezManager.instance.isLoading)
@@ -124,7 +124,7 @@ namespace SenceSystem
             assetData.Dispose();
             Common.Globe.LoadAchievementInfo(achievementData);
 
-			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/PlayerData")) as GameObject;
+			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/PlayerData"));
             gameResoures.name = "PlayerData";
 
             while (PlayerData.instance == null || !PlayerData.instance.isLoadOver)
@@ -134,7 +134,7 @@ namespace SenceSystem
 
             CheckPlayerData();
 			
-			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/SoundManager")) as GameObject;
+			gameResoures = (GameObject)Instantiate (Resources.Load ("Prefabs/SoundManager"));
             gameResoures.name = "SoundManager";
 
             if (!PlayerPrefs.HasKey("MusicVolume"))
@@ -175,20 +175,20 @@ namespace SenceSystem
         {
             PlayerData      data = PlayerData.instance;
 
-            data.CheckAchievement(2, data.maxMissionComplete, null);
+            data.CheckAchievement(Common.Globe.AchievementType.kStage, data.maxMissionComplete, null);
 
             for (int i = 0; i < data.hunterData.Count; ++i)
             {
                 int[]   attributes = Common.Globe.g_AvatarAttributes[data.hunterData[i].identity];
                 
-                if (data.maxMissionComplete >= attributes[14])
+                if (data.maxMissionComplete >= attributes[SnakeSence.PlayerAvatar.Parameter.kAppear])
                 {
                     PlayerData.instance.hunterData[i].block = 0;
                 }
 
                 if (data.hunterData[i].block == 0)
                 {
-                    data.CheckAchievement(7, PlayerData.instance.hunterData[i].identity, null, true);
+                    data.CheckAchievement(Common.Globe.AchievementType.kHeroLock, PlayerData.instance.hunterData[i].identity, null, true);
                 }
             }
         }

@@ -79,7 +79,7 @@ namespace SenceSystem
         private Transform           m_StateBuffCoin;
         private Transform           m_StateBuff;
 		private Transform           m_BuffTransform;
-        private Transform           m_CanvasHunetr;
+        private Transform           m_CanvasHunter;
 
         //protected:
 	    //protected member variable {
@@ -149,7 +149,7 @@ namespace SenceSystem
 			m_StateBuffCoin      = GameObject.Find(StateControls.kStateBuffCoin).transform;
 			m_StateBuff          = GameObject.Find(StateControls.kStateBuff).transform;
 			m_BuffTransform      = GameObject.Find(ButtonParameter.kBuffTransform).transform;
-			m_CanvasHunetr       = GameObject.Find(ButtonParameter.kCanvasHunter).transform;
+			m_CanvasHunter       = GameObject.Find(ButtonParameter.kCanvasHunter).transform;
 			m_AddHunterBtn       = GameObject.Find(ButtonParameter.kAddHunter).GetComponent<UIButton>();
 			m_PayMissionBtn      = GameObject.Find(ButtonParameter.kBuffMission).GetComponent<UIButton>();
 			m_AddHeroCoin        = GameObject.Find(ButtonParameter.kAddHeroCoin).GetComponent<UILabel>();
@@ -220,7 +220,7 @@ namespace SenceSystem
 			m_bLoading = false;
 
             m_AchievementTips.isRunning = true;
-            PlayerData.instance.CheckAchievement(10, PlayerData.instance.numResurrection, m_AchievementTips.AddNewAchievement);
+            PlayerData.instance.CheckAchievement(Globe.AchievementType.kResurrection, PlayerData.instance.numResurrection, m_AchievementTips.AddNewAchievement);
 		}
 
 		/// <summary>
@@ -254,7 +254,7 @@ namespace SenceSystem
 
 					    // When the hunter canvas already holds more avatars than minCharacters,
 					    // the next one is marked to get the appear effect.
-					    if(m_CanvasHunetr.childCount != data.missionData.minCharacters)
+					    if(m_CanvasHunter.childCount != data.missionData.minCharacters)
 					    {
 						    m_nAppearAnimation = data.missionData.minCharacters;
 					    }
@@ -286,11 +286,11 @@ namespace SenceSystem
                     break;
 
                 case BuffCtrls.kAttackButton:
-				    btnSound = PayBuff(0) ? 56 : -1;
+				    btnSound = PayBuff(BonusSystem.kAttack) ? 56 : -1;
 				    break;
 
                 case BuffCtrls.kSpeedButton:
-				    if(PayBuff(4))
+				    if(PayBuff(BonusSystem.kSpeed))
 				    {
 					    btnSound = 56;
 				    }
@@ -301,7 +301,7 @@ namespace SenceSystem
 				    break;
 
                 case BuffCtrls.kCureButton:
-				    if(PayBuff(3))
+				    if(PayBuff(BonusSystem.kCure))
 				    {
 					    btnSound = 56;
 				    }
@@ -312,7 +312,7 @@ namespace SenceSystem
 				    break;
 
                 case BuffCtrls.kDefenseButton:
-				    if(PayBuff(2))
+				    if(PayBuff(BonusSystem.kDefense))
 				    {
 					    btnSound = 56;
 				    }
@@ -323,7 +323,7 @@ namespace SenceSystem
 				    break;
 
                 case BuffCtrls.kAttackSpeedButton:
-				    if(PayBuff(1))
+				    if(PayBuff(BonusSystem.kAttackInterval))
 				    {
 					    btnSound = 56;
 				    }
@@ -474,7 +474,7 @@ namespace SenceSystem
 						buffLevel.alpha = j < m_AuraLevel[i] ? 1f : 0f;
 					}
 					buffLevel = trans.GetChild(3).GetComponent<UISprite>();
-					buffLevel.alpha = m_AuraLevel[i] == 3 ? 1f : 0f;
+					buffLevel.alpha = m_AuraLevel[i] == BonusSystem.kMaxBuffLevel ? 1f : 0f;
 
 					// Flash plays only when a level rises; m_LastAuraLv follows increases only, so
 					// a drop then rise to the old level does not flash.
@@ -605,7 +605,7 @@ namespace SenceSystem
 			{
 				UILabel lv = trans.Find("Label").gameObject.GetComponent<UILabel>();
 				// Label shows the next level, or "MAX" at level 4 and above.
-				if(data.auraData[nIndex].level < 4)
+				if(data.auraData[nIndex].level < Globe.kMaxAuraLevel)
 				{
 					lv.text = "Lv." +(data.auraData[nIndex].level + 1);
 				}
@@ -614,7 +614,7 @@ namespace SenceSystem
 					lv.text = "MAX";
 				}
 			}
-			else if(nIndex == 4)
+			else if(nIndex == BonusSystem.kSpeed)
 			{
 				if(data.missionData.payBuff[nIndex])
 				{
@@ -630,7 +630,7 @@ namespace SenceSystem
 					{
 						UnityEngine.Object obj = RezManager.instance.LoadResource(kBuffMoveEffect, typeof(GameObject));
 						m_BuffMoveEffect = UnityEngine.Object.Instantiate(obj) as GameObject;
-						m_BuffMoveEffect.transform.position = m_CanvasHunetr.position + new Vector3(0f, 0.15f, 0f);
+						m_BuffMoveEffect.transform.position = m_CanvasHunter.position + new Vector3(0f, 0.15f, 0f);
 						
 					}
 					else
@@ -658,23 +658,23 @@ namespace SenceSystem
 			// level, starting at 1.
 			int[] attr = Globe.g_AvatarAttributes[nIdentity];
 
-			UnityEngine.Object obj = RezManager.instance.LoadResource("Z-Prefabs/avatar/Debut/Debut" + attr[9], typeof(GameObject));
+			UnityEngine.Object obj = RezManager.instance.LoadResource("Z-Prefabs/avatar/Debut/Debut" + attr[PlayerAvatar.Parameter.kPrefab], typeof(GameObject));
 			if(obj != null)
 			{
                 GameObject avatar = UnityEngine.Object.Instantiate(obj) as GameObject;
 
-                avatar.transform.parent = m_CanvasHunetr.transform;
+                avatar.transform.parent = m_CanvasHunter.transform;
                 avatar.transform.localPosition = Vector3.zero;
                 avatar.transform.localScale = Vector3.one;
 				
 				avatar.GetComponent<Animator>().Play("Right");
 				
 				// Aura level is 1 based, so level 1 uses the first prefab file.
-				string auraPrefabFile = Context.s_PlayerAuraPrefabFile[attr[11] - 1];
-				UnityEngine.Object obj2 = RezManager.instance.LoadResource(auraPrefabFile, typeof(GameObject));
-				if(obj2 != null)
+				string auraPrefabFile = Context.s_PlayerAuraPrefabFile[attr[PlayerAvatar.Parameter.kBuffColor] - 1];
+				UnityEngine.Object auraPrefab = RezManager.instance.LoadResource(auraPrefabFile, typeof(GameObject));
+				if(auraPrefab != null)
 				{
-					GameObject effect = UnityEngine.Object.Instantiate(obj2) as GameObject;
+					GameObject effect = UnityEngine.Object.Instantiate(auraPrefab) as GameObject;
 					effect.name = "aura";
 					effect.transform.parent = avatar.transform;
 					effect.transform.localPosition = Vector3.zero;
@@ -728,23 +728,23 @@ namespace SenceSystem
 		/// </summary>
 		protected void ResetParty()
 		{
-			int nCharactesrCount = m_CanvasHunetr.childCount;
+			int nCharactersCount = m_CanvasHunter.childCount;
 			
 			//Every 2 place side by side, reserving space for a single
 			float left = 0f;
 			// With 0 or 1 avatars left stays 0; e.g. 3 avatars gives 1 * 0.6 + 1 * 0.3 = 0.9, then
 			// x = 0.9, 0.3, -0.3.
-			if(nCharactesrCount >> 1 > 0)
+			if(nCharactersCount >> 1 > 0)
 			{
-				left = ((nCharactesrCount >> 1) * kCharacterSpace + (nCharactesrCount % 2) * 0.5f * kCharacterSpace);
+				left = ((nCharactersCount >> 1) * kCharacterSpace + (nCharactersCount % 2) * 0.5f * kCharacterSpace);
 			}
 			
 			//Update the current party, add transparent flag added
 			PlayerData.MissionData mission = PlayerData.instance.missionData;
 			
-			for(int i=0; i < nCharactesrCount; i++)
+			for(int i=0; i < nCharactersCount; i++)
 			{
-				Transform trans = m_CanvasHunetr.GetChild(i);
+				Transform trans = m_CanvasHunter.GetChild(i);
 				trans.localPosition = new Vector3(left - i * kCharacterSpace, 0f, 0f);
 				
 				//Re Party sprite transparency
@@ -796,12 +796,12 @@ namespace SenceSystem
             {
                 int[] attrData = Globe.g_AvatarAttributes[data.missionData.characterList[i]];
 				
-				int auraLevel = attrData[11];
+				int auraLevel = attrData[PlayerAvatar.Parameter.kBuffColor];
                 int continueCharacters = 0;
 				for(int j=(i+1); j < data.missionData.characterList.Count; j++)
 				{
 					attrData = Globe.g_AvatarAttributes[data.missionData.characterList[j]];
-					if(attrData[11] != auraLevel)
+					if(attrData[PlayerAvatar.Parameter.kBuffColor] != auraLevel)
 					{
 						break;
 					}
@@ -830,7 +830,7 @@ namespace SenceSystem
 				if(data.missionData.payBuff[i])
 				{
 					// A bought buff forces its aura to the top level of 3, whatever the party has.
-					m_AuraLevel[i] = 3;
+					m_AuraLevel[i] = BonusSystem.kMaxBuffLevel;
 				}
 			}
 
@@ -888,7 +888,7 @@ namespace SenceSystem
 		    {
 			    // A second back press while the quit hint tween is running leaves for the main
 			    // scene; otherwise the first press only shows the hint.
-			    if(PlayerData.instance.missionData.reviveCoin == 1000 || m_PrepareSenceQuitAlpha.enabled)
+			    if(PlayerData.instance.missionData.reviveCoin == Globe.kReviveInitialCoin || m_PrepareSenceQuitAlpha.enabled)
 			    {
 				    Application.LoadLevel(Globe.s_MainSence);
 			    }
