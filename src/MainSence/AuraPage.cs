@@ -173,9 +173,9 @@ namespace MainSence
             }
 
             UILabel lblTitle = m_AuraList[nIndex].GetChild(0).GetComponent<UILabel>();
-            lblTitle.text = Common.Globe.g_AuraInformation[key][0];
-            UILabel lblNumber = m_AuraList[nIndex].GetChild(1).GetComponent<UILabel>();
-            lblNumber.text = Common.Globe.g_AuraInformation[key][1];
+            lblTitle.text = Common.Globe.g_AuraInformation[key][Common.Globe.AuraInformation.kName];
+            UILabel lblDesc = m_AuraList[nIndex].GetChild(1).GetComponent<UILabel>();
+            lblDesc.text = Common.Globe.g_AuraInformation[key][Common.Globe.AuraInformation.kDesc];
             UILabel lblMoney = m_AuraList[nIndex].GetChild(3).GetComponent<UILabel>();
             // Level 4 is treated as the cap here whatever field 2 says; at the cap the button is
             // disabled and the cost label reads "Sell out".

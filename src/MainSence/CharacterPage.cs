@@ -16,7 +16,7 @@ namespace MainSence
         protected const string kUpgradeCharacterEffect = "Z-Prefabs/item/UPTipsEffect";
         protected bool m_bActiveExp;
         protected Transform m_Background;
-        protected const int kMaxKillsCount = 0xf4240;
+        protected const int kMaxKillsCount = 1000000;
         public GameObject m_AttState;
         public GameObject m_DefState;
         public UISprite m_CharacterExp;
@@ -28,7 +28,7 @@ namespace MainSence
         protected UILabel m_GetCoinsLabel;
         protected UILabel m_AuraPayLabel;
         protected UILabel m_ItemPayLabel;
-        protected const int kExpYieldCount = 0x19;
+        protected const int kExpYieldCount = 25;
         public GameObject m_KillsState;
         public UISprite m_MaxLevel;
         protected int m_nSelectCharacter;
