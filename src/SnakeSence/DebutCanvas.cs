@@ -135,13 +135,13 @@ namespace SnakeSence
 			{
 				if (this.m_nDebutCharacter != 0 && this.m_CharacterName != null)
 				{
-					this.m_CharacterName.text = Globe.g_CharacterInformation[this.m_nDebutCharacter][0];
+					this.m_CharacterName.text = Globe.g_CharacterInformation[this.m_nDebutCharacter][Globe.CharacterInformation.kName];
 				}
 				if (this.m_nNextDebutCharacter != 0)
 				{
 					if (this.m_NextCharacterDesc != null)
 					{
-						string sCharacterName = Globe.g_CharacterInformation[this.m_nNextDebutCharacter][0];
+						string sCharacterName = Globe.g_CharacterInformation[this.m_nNextDebutCharacter][Globe.CharacterInformation.kName];
 						int[] attributeData = Globe.g_AvatarAttributes[this.m_nNextDebutCharacter];
 						if (Globe.s_CurrentLanguage == Globe.Language.Chinese)
 						{

@@ -10,7 +10,7 @@ namespace SnakeSence
     {
         protected const string kSenceMask = "SenceMask";
         protected const int kEffectFrequency = 10;
-        protected const int kMaxNumEffect = 0x19;
+        protected const int kMaxNumEffect = 25;
         protected const int kMaxEnemyTips = 5;
 
         public AchievementTips m_AchievementTips;
