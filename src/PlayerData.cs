@@ -549,7 +549,7 @@ public class PlayerData : MonoBehaviour
         {
             int[] attributes = Common.Globe.g_AvatarAttributes[keys[i]];
 
-            if (attributes[0] != 7)
+            if (attributes[SnakeSence.PlayerAvatar.Parameter.kType] != SnakeSence.Avatar.Type.kUpgrade)
             {
                 have.Add(keys[i]);
             }
@@ -563,7 +563,7 @@ public class PlayerData : MonoBehaviour
 			HunterData data = new HunterData();
 			
 			data.identity = have[i];
-			data.block = attributes[0] == 8 ? 0 : 1;
+			data.block = attributes[SnakeSence.PlayerAvatar.Parameter.kType] == SnakeSence.Avatar.Type.kOpenCharacter ? 0 : 1;
 			data.exp = 0;
 			data.killed = 0;
 			data.level = 0;
@@ -603,11 +603,11 @@ public class PlayerData : MonoBehaviour
 				
 				UnityEngine.Object[]	gameObjects = FindObjectsOfType (typeof(GameObject));
 				
-				foreach (GameObject pos in gameObjects) 
+				foreach (GameObject obj in gameObjects) 
 				{
-					if (pos != gameObject)
+					if (obj != gameObject)
 					{
-						pos.SendMessage ("OnRestore", SendMessageOptions.DontRequireReceiver);
+						obj.SendMessage ("OnRestore", SendMessageOptions.DontRequireReceiver);
 					}
 				}
 			}
