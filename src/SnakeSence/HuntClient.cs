@@ -670,7 +670,7 @@ namespace SnakeSence
             }
             int[] avatarData = Context.g_MonsterAttributes[nIdentity];
             
-            GameObject avatarObject = CreateAvatar( avatarData[9], "Z-Prefabs/avatar/Monsters/Monster" );
+            GameObject avatarObject = CreateAvatar( avatarData[(int)Common.Globe.MonsterValues.MODEL_ID], "Z-Prefabs/avatar/Monsters/Monster" );
             if ( avatarObject == null )
             {
                 m_bCreateGuard = false;
@@ -774,7 +774,7 @@ namespace SnakeSence
                         }
                         avatarData = Context.g_MonsterAttributes[nIdentity];
                         
-                        avatarObject = CreateAvatar( avatarData[9], "Z-Prefabs/avatar/Monsters/Monster" );
+                        avatarObject = CreateAvatar( avatarData[(int)Common.Globe.MonsterValues.MODEL_ID], "Z-Prefabs/avatar/Monsters/Monster" );
                         GuardAvatar followAvatar = avatarObject != null ? avatarObject.GetComponent<GuardAvatar>() : null;
                         if ( followAvatar == null )
                         {

@@ -337,7 +337,7 @@ namespace SnakeSence {
             // 创建引导角色
             int nCharacterID = 100;
             int[] information = Context.g_MonsterAttributes[nCharacterID];
-            GameObject obj = CreateAvatar(information[(int)(Common.Globe.MonsterValues.MODEL_ID)], "Z-Prefabs/avatar/Monsters/Monster");
+            GameObject obj = CreateAvatar(information[(int)Common.Globe.MonsterValues.MODEL_ID], "Z-Prefabs/avatar/Monsters/Monster");
             if (obj == null) {
                 Destroy(obj);
                 return;
