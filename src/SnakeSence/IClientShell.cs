@@ -184,8 +184,8 @@ public class IClientShell
         // Lowered before the avatar joins the stray list, so playerCount stops counting it
         // straight away.
         --m_nPlayerCharacters;              //先减去
-        // Assigned rather than OR-ed, so every other flag bit is cleared; 4 is the same bit that
-        // CreateAloneCharacter sets with 1 << 2.
+        // Assigned rather than OR-ed, so every other flag bit is cleared; kAlone is the same bit
+        // that CreateAloneCharacter sets.
         avatar.flags = Avatar.Flag.kAlone;
         m_AloneAvatars.Add(avatar);
 
@@ -290,8 +290,8 @@ public class IClientShell
         if (avatar == null) {
             return null;
         }
-        // Bit 2 (value 4) marks the avatar as a stray, matching the value DropAvatar assigns.
-        avatar.flags |= 1 << 2;
+        // kAlone marks the avatar as a stray, matching the value DropAvatar assigns.
+        avatar.flags |= Avatar.Flag.kAlone;
         m_AloneAvatars.Add(avatar);
         return avatar;
     }
